@@ -1,0 +1,35 @@
+using Windows.ApplicationModel.Background;
+
+namespace Yandex.Disk.WP8.AutouploadTask
+{
+    sealed class BackgroundUploadTask : Windows.ApplicationModel.Background.IBackgroundTask
+    {
+        private Windows.ApplicationModel.Background.BackgroundTaskDeferral _deferral;
+
+        private bool completed;
+
+        public void Run(Windows.ApplicationModel.Background.IBackgroundTaskInstance taskInstance)
+        {
+        }
+
+        private void AutoUploader_Stopped(string msg = "")
+        {
+            // Both the uploader stopping and the system cancelling the job end up here, so this
+            // flag lets the deferral be completed only once.
+            if (completed)
+            {
+                return;
+            }
+            completed = true;
+            _deferral.Complete();
+        }
+
+        /// <summary>
+        /// Cancellation ends the job through the same path as a normal stop.
+        /// </summary>
+        private void OnCancel(Windows.ApplicationModel.Background.IBackgroundTaskInstance s, Windows.ApplicationModel.Background.BackgroundTaskCancellationReason e)
+        {
+            AutoUploader_Stopped("");
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Windows.Storage;
+using SQLite;
+using Yandex.Disk.WP.Models.Files;
+using Yandex.Disk.WP.Models;
+using Yandex.Disk.WP.Utils;
+
+namespace Yandex.Disk.WP.Models
+{
+    public static partial class OfflineDB
+    {
+        /// <summary>
+        /// Ignores its argument: answers whether any offline item exists at all, not this file.
+        /// </summary>
+        public static async Task<bool> IsExist(NetFile file)
+        {
+            // True if a folder with nonzero FolderIndex has status 3, or any row has status 4.
+            NetFile file1 = await _dbAsync.Table<NetFile>().Where(e => (e.IsDirectory && e.FolderIndex != 0 && (int)e.Status == 3) || (int)e.Status == 4).FirstOrDefaultAsync();
+            if (file1 == null)
+                return false;
+            else
+                return true;
+        }
+
+        public static async Task<ObservableCollection<NetFile>> GetOfflineFolders()
+        {
+            // Folders need nonzero FolderIndex; status 5 rows are left out of folders and files.
+            List<NetFile> folders = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory && e.FolderIndex != 0 && (int)e.Status != 5).OrderBy(e => e.Name).ToListAsync();
+
+            var t = _dbAsync.Table<NetFile>()
+                .Where(e => e.IsDirectory == false && (int)e.Status != 5)
+                .OrderBy(e => e.Name)
+                .ToListAsync();
+            var files = await t;
+            // A file is added only when at the root or under no listed folder; a prefix match, so
+            // "/a" also covers "/ab".
+            folders.AddRange(files.Where(e => (e.Path == "/" || !folders.Any(r => e.Path.StartsWith(r.FullPath)))));
+            return new ObservableCollection<NetFile>(folders);
+        }
+
+        public static async Task<ObservableCollection<GroupedOC>> GetOfflineFolderFiles(NetFile folder)
+        {
+            // Direct children only: rows whose Path equals the folder's FullPath.
+            var db = _dbAsync.Table<NetFile>().Where(e => e.Path.Equals(folder.FullPath));
+            var files = await db.ToListAsync();
+            List<NetFile> list1 = files;
+            
+            var groups = new ObservableCollection<GroupedOC>();
+            // Camera folders come back grouped by the helper; others as one group.
+            if (folder.IsPhotoCamera)
+                groups = CollectionHelpers.CreateGroupedOCImages(list1);
+            else
+            {
+                // OrderBy on bool puts folders (IsFile false) before files, each ordered by name.
+                GroupedOC neww = new GroupedOC(list1.OrderBy(e => e.IsFile).ThenBy(e => e.Name));
+                groups.Add(neww);
+            }
+            
+            return groups;
+
+        }
+
+        public static async Task<ObservableCollection<NetFile>> GetOfflineDeletedFolders()
+        {
+            List<NetFile> list1 = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory && (int)e.Status == 2).ToListAsync();
+            return new ObservableCollection<NetFile>(list1);
+        }
+
+        public static async Task<ObservableCollection<NetFile>> GetOfflineDeletedFiles()
+        {
+            List<NetFile> list1 = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory && (int)e.Status == 2 && e.FolderIndex != 0).ToListAsync();
+            return new ObservableCollection<NetFile>(list1);
+        }
+    }
+}

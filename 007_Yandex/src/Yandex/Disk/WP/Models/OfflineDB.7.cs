@@ -1,0 +1,110 @@
+using Sqlite;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Yandex.Disk.WP.Models;
+using Yandex.Disk.WP.Storage;
+using Windows.Storage.AccessCache;
+using System.Runtime.Serialization.Json;
+using Windows.Storage.Streams;
+using Windows.UI.Xaml;
+using Yandex.Disk.WP.Models.Files;
+using Windows.UI.Xaml.Media;
+using SQLite;
+using Yandex.Disk.WP.Models.Vault;
+using Yandex.Disk.WP;
+using Yandex.Disk.WP.Models.Settings;
+using Yandex.Disk.WP.Portable.Types;
+
+namespace Yandex.Disk.WP.Models
+{
+    public static partial class OfflineDB
+    {
+
+        
+        
+        /// <summary>
+        /// Writes sharing fields only, matched by FullPath; the path itself is never changed here.
+        /// Does nothing while the store is closed (_dbAsync null).
+        /// </summary>
+        public async static Task MoveItemAsync(NetFile item)
+        {
+            // Shared is sent as the text "1" or "0".
+            string shared = item.Shared ? "1" : "0";
+            if (_dbAsync != null)
+                await _dbAsync.ExecuteAsync("UPDATE NetFile SET Shared = @shared, PublicUrl = @url, IsReadOnly=@readonly where FullPath = @path", shared, item.PublicUrl, item.IsReadOnly, item.FullPath);
+        }
+
+        /// <summary>
+        /// Clears the folder index of this one row; child rows keep theirs.
+        /// </summary>
+        public async static Task UpdateFolderIndex(NetFile item)
+        {
+            if (_dbAsync != null)
+                await _dbAsync.ExecuteAsync("UPDATE NetFile SET FolderIndex=0 where FullPath = @path", item.FullPath);
+        }
+
+
+        // Status
+        public async static Task UpdateStatus(NetFile item, OfflineStatus status)
+        {
+            if (_dbAsync != null)
+                await _dbAsync.ExecuteAsync("UPDATE NetFile SET Status = @val where FullPath = @path", ((int)status).ToString(), item.FullPath);
+        }
+
+
+
+
+
+        public async static Task<bool> DoesOfflineCacheContainPath(string fullPath)
+        {
+            // Substring match on FullPath, so any cached row whose path contains fullPath counts,
+            // including deeper entries. Only rows with status value 5 are considered.
+            var item = await _dbAsync.Table<NetFile>().Where(e => (int)e.Status == 5 && e.FullPath.Contains(fullPath)).FirstOrDefaultAsync();
+          
+            return item!=null;
+        }
+
+        public async static Task SharedAsync(NetFile item)
+        {
+            if (_dbAsync != null)
+                await _dbAsync.ExecuteAsync("UPDATE NetFile SET PublicUrl = @url where FullPath = @path", item.PublicUrl, item.FullPath);
+        }
+
+		// Deletion
+		public async static Task<int> DeleteItemAsync(string fullPath)
+		{
+
+            // The row is looked up first because DeleteAsync works from the object's primary key.
+            NetFile i = await GetItem(fullPath);
+
+            return await _dbAsync.DeleteAsync(i);
+          
+            
+		}
+
+		/// <summary>
+		/// Drops the table, closes the connection, nulls both handles, then deletes the file. Later
+		/// guarded calls become no-ops; unguarded ones need the store reopened.
+		/// </summary>
+		public async static Task DropTable()
+		{
+			await _dbAsync.DropTableAsync<NetFile>();
+            _db.Close();
+            _dbAsync = null;
+            _db = null;
+            await LocalStorage.DeleteFile(DB_PATH);
+            
+		}
+
+        public async static Task<NetFile> GetIndexedFolder(NetFile item)
+        {
+            if (item.IsDirectory && item.FolderIndex > 0)
+                return item;
+
+            // Matches any indexed folder whose path is a substring of the item's path; with
+            // several candidates, whichever comes first wins.
+            return await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory && e.FolderIndex > 0 && item.FullPath.Contains(e.FullPath)).FirstOrDefaultAsync();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Yandex.Disk.WP.Portable.Types;
+
+namespace WebDav
+{
+  /// <summary>
+  /// Receives a NetResult when an operation completes.
+  /// </summary>
+  public delegate void Callback(NetResult nr);
+}

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Yandex.Disk.WP.Models;
+using Yandex.Disk.WP.Models.Files;
+using Yandex.Disk.WP.Portable.Types;
+using Yandex.Disk.WP.Storage;
+using Yandex.Disk.WP.AlriRia;
+
+namespace Yandex.Disk.WP.AlriRia
+{
+    public static partial class OfflineDownloader
+    {
+        /// <summary>
+        /// Indexes a remote folder and queues what it lacks offline; returns true when the folder
+        /// is finished or queued, and false on any failure or when queuing must not go on.
+        /// </summary>
+        public static async Task<bool> EnqueueFolder(NetFile folder, bool isRoot)
+        {
+            try
+            {
+                var cts = new System.Threading.CancellationTokenSource();
+                var index = await IndexFolder.Create(folder, cts.Token);
+                if (index != null)
+                {
+                    var existedFolder = await OfflineDB.GetItem(folder.FullPath);
+                    if (existedFolder.Status != OfflineStatus.Deleting)
+                    {
+                        folder.MpfsId = index.MpfsId;
+                        if (await FolderIsFinished(existedFolder, index))
+                            return true;
+
+                        var items = await OfflineDB.GetAllItems(index.FullPath);
+                        // Process runs synchronously here, so Items and Folders carry their
+                        // exception flags before the queries below enumerate them.
+                        index.Process(items).Wait(cts.Token);
+                        // These queries are lazy and are re-run on each enumeration, so every
+                        // later pass sees the state Process left.
+                        var netFiles = index.Items.Where(x => !x.IsExcepted).Select(x => x.File);
+                        var folders = index.Folders.Where(x => !x.IsExcepted).Select(x => x.File);
+                        // Deepest folders come first, counted by '/' in the name, so a child is
+                        // handled before its parent.
+                        var ordered = folders.OrderByDescending(x => x.Name.Count(c => c == '/'));
+
+                        if (isRoot)
+                        {
+                            folder.FolderIndex = index.Index;
+                        }
+
+                        // All returns true when items is empty, so a folder with no database
+                        // entries counts as fully offline.
+                        var allOffline = items.All(x => x.Status == OfflineStatus.Offline);
+                        if (!netFiles.Any() && !ordered.Any() && allOffline)
+                        {
+                            folder.Status = OfflineStatus.Offline;
+                            await OfflineDB.Update(folder);
+
+                            await LocalStorage.CreateFolderIfNotExists(OfflineStorage.GetOfflineExtFullPath(folder));
+
+                            // Only a nested folder calls CheckFoldersForFinish; the root call
+                            // skips it.
+                            if (!isRoot)
+                                await CheckFoldersForFinish(folder);
+                        }
+                        else
+                        {
+                            // A false result stops queuing before any item is marked for download.
+                            if (!await ExceptWithLongPathAndCheckContinuation(netFiles, folder))
+                                return false;
+
+                            foreach (var ifolder in ordered)
+                                if (!ifolder.IsOffline)
+                                    await UpdateInDbForDownload(ifolder, false);
+
+                            foreach (var ifolder in netFiles)
+                                await UpdateInDbForDownload(ifolder, false);
+
+                            if (!await CanDownload(index, existedFolder))
+                                return false;
+
+                            if (!netFiles.Any() && existedFolder != null && allOffline)
+                            {
+                                folder.Status = OfflineStatus.Offline;
+                                await OfflineDB.Update(folder);
+
+                                foreach (var fld in ordered)
+                                {
+                                    await OfflineDB.UpdateStatus(fld, OfflineStatus.Offline);
+                                    await LocalStorage.CreateFolderIfNotExists(OfflineStorage.GetOfflineExtFullPath(fld));
+                                }
+                            }
+                            else
+                            {
+                                foreach (var fld in ordered)
+                                {
+                                    // The trailing "/" keeps a sibling such as "a/bc" from
+                                    // matching folder "a/b".
+                                    List<string> paths = netFiles.Where(x => x.FullPath.StartsWith(fld.FullPath + "/")).Select(x => x.Name).ToList();
+                                    // Contains, unlike the StartsWith test above, also matches a
+                                    // path that holds the folder path elsewhere, which keeps the
+                                    // folder queued.
+                                    if (!paths.Any() && !netFiles.Any(x => x.FullPath.Contains(fld.FullPath)))
+                                    {
+                                        fld.Status = OfflineStatus.Offline;
+                                        await OfflineDB.UpdateStatus(fld);
+                                        await LocalStorage.CreateFolderIfNotExists(OfflineStorage.GetOfflineExtFullPath(fld));
+                                    }
+                                    else
+                                    {
+                                        // A queued folder also waits for its subfolders, listed by
+                                        // the same Contains test.
+                                        paths.AddRange(ordered.Where(x => x.FullPath.Contains(fld.FullPath)).Select(x => x.Name));
+                                        // This records the names each subfolder still waits for;
+                                        // the folder stays Queued until they arrive.
+                                        _syncFolders[fld] = paths;
+                                        await OfflineDB.UpdateStatus(fld, OfflineStatus.Queued);
+                                    }
+                                }
+
+                                List<string> syncpaths = netFiles.Where(x => x.FullPath.Contains(folder.FullPath)).Select(x => x.Name).ToList();
+                                syncpaths.AddRange(ordered.Where(x => x.FullPath.Contains(folder.FullPath)).Select(x => x.Name));
+                                _syncFolders[folder] = syncpaths;
+                                // The root folder's entry lists every pending file and subfolder
+                                // under it.
+                                SetSyncingInfo(folder);
+
+                                await OfflineDB.Update(folder);
+                                await EndAddGroup(netFiles, cts);
+                            }
+                        }
+
+                        return true;
+                    }
+                }
+                return false;
+            }
+            catch (Exception)
+            { return false; }
+        }
+    }
+}

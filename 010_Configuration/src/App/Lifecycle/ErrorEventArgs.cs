@@ -1,0 +1,33 @@
+using System;
+using Configuration.Loading;
+using Strings;
+
+namespace App.Lifecycle
+{
+    /// <summary>
+    /// Carries an exception to event handlers. The constructor rejects a null exception.
+    /// </summary>
+    internal class ErrorEventArgs : EventArgs
+    {
+        private Exception error;
+        public ErrorEventArgs([Config] Exception exception)
+        {
+            if (exception == null)
+            {
+                throw new ArgumentNullException(ErrorMessages.StringAt56());
+            }
+            Error = exception;
+        }
+        public Exception Error
+        {
+            get
+            {
+                return error;
+            }
+            set
+            {
+                error = value;
+            }
+        }
+    }
+}

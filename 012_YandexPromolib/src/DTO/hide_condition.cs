@@ -1,0 +1,9 @@
+namespace Yandex.Promolib.DTO
+{
+    /// <summary>
+    /// Условие скрытия кампании.
+    /// </summary>
+    public abstract class hide_condition
+    {
+    }
+}

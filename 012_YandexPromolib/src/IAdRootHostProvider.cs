@@ -1,0 +1,13 @@
+namespace Yandex.Promolib
+{
+    /// <summary>
+    /// Провайдер корневого хоста.
+    /// </summary>
+    public interface IAdRootHostProvider
+    {
+        /// <summary>
+        /// Получает корневой хост.
+        /// </summary>
+        string GetAdsHost();
+    }
+}
