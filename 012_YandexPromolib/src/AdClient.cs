@@ -8,7 +8,6 @@ using Yandex.Net.Portable.Http;
 using Yandex.Promolib.Converters;
 using Yandex.Promolib.Exceptions;
 using Yandex.Promolib.Models;
-using Yandex.Promolib.Services;
 using Yandex.Serialization.Interfaces;
 using DTO = Yandex.Promolib.DTO;
 

@@ -75,9 +75,9 @@ namespace Yandex.Promolib
                 return null;
             }
 
-            // OrderBy is ascending, so the campaign with the lowest Priority value is tried first;
-            // campaigns with a null Priority sort ahead of all others.
-            var enumerator = campaigns.OrderBy(item => item.Priority).GetEnumerator();
+            // The campaign with the highest Priority value is tried first; campaigns with a null
+            // Priority come after all others.
+            var enumerator = campaigns.OrderByDescending(item => item.Priority).GetEnumerator();
             using (enumerator)
             {
                 while (enumerator.MoveNext())

@@ -1,4 +1,5 @@
 using JetBrains.Annotations;
+using Windows.Storage;
 
 namespace Yandex.Promolib
 {
@@ -8,12 +9,12 @@ namespace Yandex.Promolib
         #region IAdRootHostProvider
         
         /// <summary>
-        /// This is the fixed root for fetching the campaign list; the banner and report hosts come
-        /// from elsewhere.
+        /// This is the root for fetching the campaign list (the "AdsHost" setting, else the fixed one);
+        /// the banner and report hosts come from elsewhere.
         /// </summary>
         public string GetAdsHost()
         {
-            return "http://banners.ads.example/campaigns";
+            return ApplicationData.Current.LocalSettings.Values["AdsHost"] as string ?? "http://banners.ads.example/campaigns";
         }
 
         #endregion IAdRootHostProvider

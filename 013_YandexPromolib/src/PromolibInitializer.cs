@@ -22,8 +22,7 @@ namespace Yandex.Promolib
 			Container.Register<IUiDispatcher, UiDispatcher>();
 			Container.Register<IAsyncFileStorage, AsyncCachedDirectoryIsolatedStorage>();
 			Container.Register<IDeviceInfo, WpDeviceInfo>();
-			// Registered through a factory, so every resolve gets a new empty dictionary, not one
-			// shared across consumers.
+			// Registered through a factory as a singleton, so all consumers share one dictionary.
 			Container.Register<System.Collections.Generic.IDictionary<string, bool>, System.Collections.Generic.Dictionary<string, bool>>(() => new System.Collections.Generic.Dictionary<string, bool>(), null, true);
 			Container.Register<IPath, Path>();
             // A single PromoUuidRepository instance is registered under both IUuidProvider and
@@ -38,8 +37,8 @@ namespace Yandex.Promolib
 			Container.Register<IAdClient, AdClient>();
 			Container.Register<IAdUriBuilder, QueryStringUtilAdUriBuilder>();
 			Container.Register<IAdRootHostProvider, ProductionAdRootHostProvider>();
-            // Passes the same extra arguments as the dictionary registration, so it keeps the same
-            // registration options as that entry.
+            // A singleton, like the dictionary: the hosts that one AdClient stores are read by the
+            // uri builder of another.
             Container.Register<IAdHostProvider, InMemoryAdHostProvider>(null, true);
 			Container.Register<IAdsConverter, AdsConverter>();
 			Container.Register<IStartupParametersProvider, StartupV2ParametersProvider>();

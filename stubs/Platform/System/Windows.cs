@@ -1,0 +1,72 @@
+// Stand-in for the non-visual Silverlight pieces of System.Windows: the application's dispatcher
+// (one UI thread that runs posted work in order) and Size.
+using System.Collections.Concurrent;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace System.Windows
+{
+    public class Deployment
+    {
+        static readonly Deployment _current = new Deployment();
+
+        public static Deployment Current { get { return _current; } }
+
+        public Threading.Dispatcher Dispatcher { get; } = new Threading.Dispatcher();
+    }
+
+    public struct Size
+    {
+        public Size(double width, double height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public double Width { get; set; }
+        public double Height { get; set; }
+    }
+}
+
+namespace System.Windows.Threading
+{
+    public class Dispatcher
+    {
+        readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+        readonly Thread _thread;
+
+        internal Dispatcher()
+        {
+            _thread = new Thread(() =>
+            {
+                foreach (var action in _queue.GetConsumingEnumerable())
+                {
+                    try { action(); }
+                    catch (Exception e) { Console.Error.WriteLine(e); }
+                }
+            }) { IsBackground = true, Name = "UI" };
+            _thread.Start();
+        }
+
+        public bool CheckAccess()
+        {
+            return Thread.CurrentThread == _thread;
+        }
+
+        public void BeginInvoke(Action a)
+        {
+            _queue.Add(a);
+        }
+
+        public Task InvokeAsync(Action a)
+        {
+            var done = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _queue.Add(() =>
+            {
+                try { a(); done.SetResult(null); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            return done.Task;
+        }
+    }
+}
