@@ -28,7 +28,7 @@ namespace YandexDisk.Tests
                 ApplicationData.Current.LocalSettings.Values["AdsHost"] = server.BaseUrl + "/campaigns";
                 CultureInfo.CurrentUICulture = new CultureInfo("ru");
 
-                AdPromoter.SetConfiguration(new Configuration("uuid-1"));
+                AdPromoter.SetConfiguration(new Yandex.Promolib.Configuration("uuid-1"));
                 // The finished campaign answers 404 and is dismissed; the next by priority is served.
                 var banner = await AdPromoter.GetBannerAsync(CancellationToken.None);
                 Assert.Equal("high", banner.Campaign.Id);

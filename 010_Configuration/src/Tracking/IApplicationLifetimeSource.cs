@@ -3,8 +3,8 @@ using System;
 namespace Tracking
 {
     /// <summary>
-    /// Changed carries ChangeArgs, while the other four events use the plain EventHandler
-    /// signature.
+    /// UnhandledError carries ErrorEventArgs, while the other four events use the plain
+    /// EventHandler signature.
     /// </summary>
     internal interface IApplicationLifetimeSource
     {
@@ -18,6 +18,6 @@ namespace Tracking
 
         event EventHandler Closed;
 
-        event EventHandler<global::B.ChangeArgs> Changed;
+        event EventHandler<App.Lifecycle.ErrorEventArgs> UnhandledError;
     }
 }

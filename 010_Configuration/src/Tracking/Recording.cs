@@ -187,7 +187,7 @@ namespace Tracking
             // more land here too.
             WireField field = WireCodec.A((byte) keyByte, stream);
             if (field.A() == 0U)
-              throw new InvalidDataException(Resources.ErrorMessages.h());
+              throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
             WireCodec.a(stream, field);
             continue;
         }
@@ -216,7 +216,7 @@ namespace Tracking
         {
           if (stream.Position == limit)
             break;
-          throw new InvalidOperationException(Resources.ErrorMessages.I());
+          throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
         }
         int keyByte = stream.ReadByte();
         // Inside a declared length, running out of bytes is an error, unlike in MergeFrom, where
@@ -255,7 +255,7 @@ namespace Tracking
           default:
             WireField field = WireCodec.A((byte) keyByte, stream);
             if (field.A() == 0U)
-              throw new InvalidDataException(Resources.ErrorMessages.h());
+              throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
             WireCodec.a(stream, field);
             continue;
         }
@@ -279,7 +279,7 @@ namespace Tracking
         {
           if (stream.Position == limit)
             break;
-          throw new InvalidOperationException(Resources.ErrorMessages.I());
+          throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
         }
         int keyByte = stream.ReadByte();
         if (keyByte == -1)
@@ -316,7 +316,7 @@ namespace Tracking
           default:
             WireField field = WireCodec.A((byte) keyByte, stream);
             if (field.A() == 0U)
-              throw new InvalidDataException(Resources.ErrorMessages.h());
+              throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
             WireCodec.a(stream, field);
             continue;
         }
@@ -335,7 +335,7 @@ namespace Tracking
       // A Recording without StartTime cannot be written, and this check runs before any byte goes
       // out. A Recording from an empty Parse therefore fails here.
       if (instance.StartTime() == null)
-        throw new ArgumentNullException(Resources.ErrorMessages.p(), Resources.ErrorMessages.Q());
+        throw new ArgumentNullException(Strings.ErrorMessages.StringAt31(), Strings.ErrorMessages.StringAt32());
       stream.WriteByte((byte) 10);
       using (MemoryStream ms = new MemoryStream())
       {
@@ -435,8 +435,8 @@ namespace Tracking
       TimeStamp start = new TimeStamp();
       // now.DateTime is the local clock time without its offset, which is why the offset goes in
       // its own entry on the next line.
-      start.A(TimeConverter.A(now.DateTime));
-      start.A((int) now.Offset.TotalSeconds);
+      start.Timestamp = TimeConverter.ToTimestamp(now.DateTime);
+      start.UtcOffset = (int) now.Offset.TotalSeconds;
       recording.StartTime(start);
       recording.Samples(samples);
       return recording;
@@ -626,7 +626,7 @@ namespace Tracking
             default:
               WireField field = WireCodec.A((byte) keyByte, stream);
               if (field.A() == 0U)
-                throw new InvalidDataException(Resources.ErrorMessages.h());
+                throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
               WireCodec.a(stream, field);
               continue;
           }
@@ -646,7 +646,7 @@ namespace Tracking
           {
             if (stream.Position == limit)
               break;
-            throw new InvalidOperationException(Resources.ErrorMessages.I());
+            throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
           }
           int keyByte = stream.ReadByte();
           if (keyByte == -1)
@@ -679,7 +679,7 @@ namespace Tracking
             default:
               WireField field = WireCodec.A((byte) keyByte, stream);
               if (field.A() == 0U)
-                throw new InvalidDataException(Resources.ErrorMessages.h());
+                throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
               WireCodec.a(stream, field);
               continue;
           }
@@ -697,7 +697,7 @@ namespace Tracking
           {
             if (stream.Position == limit)
               break;
-            throw new InvalidOperationException(Resources.ErrorMessages.I());
+            throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
           }
           int keyByte = stream.ReadByte();
           if (keyByte == -1)
@@ -730,7 +730,7 @@ namespace Tracking
             default:
               WireField field = WireCodec.A((byte) keyByte, stream);
               if (field.A() == 0U)
-                throw new InvalidDataException(Resources.ErrorMessages.h());
+                throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
               WireCodec.a(stream, field);
               continue;
           }
@@ -797,7 +797,7 @@ namespace Tracking
         this.Longitude(geocoordinate.Longitude);
         // Only the DateTime part of the offset timestamp is passed on, so the UTC offset of the
         // reading is not kept here.
-        this.Timestamp(TimeConverter.A(geocoordinate.Timestamp.DateTime));
+        this.Timestamp(TimeConverter.ToTimestamp(geocoordinate.Timestamp.DateTime));
         this.Accuracy((uint) geocoordinate.Accuracy);
         this.Heading((uint) geocoordinate.Heading.GetValueOrDefault());
         this.Speed((uint) geocoordinate.Speed.GetValueOrDefault());
@@ -916,7 +916,7 @@ namespace Tracking
             default:
               WireField field = WireCodec.A((byte) keyByte, stream);
               if (field.A() == 0U)
-                throw new InvalidDataException(Resources.ErrorMessages.h());
+                throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
               WireCodec.a(stream, field);
               continue;
           }
@@ -937,7 +937,7 @@ namespace Tracking
           {
             if (stream.Position == limit)
               break;
-            throw new InvalidOperationException(Resources.ErrorMessages.I());
+            throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
           }
           int keyByte = stream.ReadByte();
           if (keyByte == -1)
@@ -959,7 +959,7 @@ namespace Tracking
             default:
               WireField field = WireCodec.A((byte) keyByte, stream);
               if (field.A() == 0U)
-                throw new InvalidDataException(Resources.ErrorMessages.h());
+                throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
               WireCodec.a(stream, field);
               continue;
           }
@@ -978,7 +978,7 @@ namespace Tracking
           {
             if (stream.Position == limit)
               break;
-            throw new InvalidOperationException(Resources.ErrorMessages.I());
+            throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
           }
           int keyByte = stream.ReadByte();
           if (keyByte == -1)
@@ -1000,7 +1000,7 @@ namespace Tracking
             default:
               WireField field = WireCodec.A((byte) keyByte, stream);
               if (field.A() == 0U)
-                throw new InvalidDataException(Resources.ErrorMessages.h());
+                throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
               WireCodec.a(stream, field);
               continue;
           }
@@ -1018,7 +1018,7 @@ namespace Tracking
         stream.WriteByte((byte) 8);
         WireCodec.A(stream, instance.Time());
         if (instance.Fix() == null)
-          throw new ArgumentNullException(Resources.ErrorMessages.q(), Resources.ErrorMessages.Q());
+          throw new ArgumentNullException(Strings.ErrorMessages.StringAt33(), Strings.ErrorMessages.StringAt32());
         stream.WriteByte((byte) 18);
         using (MemoryStream ms = new MemoryStream())
         {
@@ -1200,7 +1200,7 @@ namespace Tracking
               default:
                 WireField field = WireCodec.A((byte) keyByte, stream);
                 if (field.A() == 0U)
-                  throw new InvalidDataException(Resources.ErrorMessages.h());
+                  throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 WireCodec.a(stream, field);
                 continue;
             }
@@ -1224,7 +1224,7 @@ namespace Tracking
             {
               if (stream.Position == limit)
                 break;
-              throw new InvalidOperationException(Resources.ErrorMessages.I());
+              throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
             }
             int keyByte = stream.ReadByte();
             if (keyByte == -1)
@@ -1255,7 +1255,7 @@ namespace Tracking
               default:
                 WireField field = WireCodec.A((byte) keyByte, stream);
                 if (field.A() == 0U)
-                  throw new InvalidDataException(Resources.ErrorMessages.h());
+                  throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 WireCodec.a(stream, field);
                 continue;
             }
@@ -1273,7 +1273,7 @@ namespace Tracking
             {
               if (stream.Position == limit)
                 break;
-              throw new InvalidOperationException(Resources.ErrorMessages.I());
+              throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
             }
             int keyByte = stream.ReadByte();
             if (keyByte == -1)
@@ -1304,7 +1304,7 @@ namespace Tracking
               default:
                 WireField field = WireCodec.A((byte) keyByte, stream);
                 if (field.A() == 0U)
-                  throw new InvalidDataException(Resources.ErrorMessages.h());
+                  throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 WireCodec.a(stream, field);
                 continue;
             }
@@ -1320,7 +1320,7 @@ namespace Tracking
         public static void WriteTo(Stream stream, Recording.Sample.Location instance)
         {
           if (instance.Stamp() == null)
-            throw new ArgumentNullException(Resources.ErrorMessages.R(), Resources.ErrorMessages.Q());
+            throw new ArgumentNullException(Strings.ErrorMessages.StringAt34(), Strings.ErrorMessages.StringAt32());
           stream.WriteByte((byte) 10);
           using (MemoryStream ms = new MemoryStream())
           {
@@ -1330,7 +1330,7 @@ namespace Tracking
             stream.Write(ms.GetBuffer(), 0, (int) length);
           }
           if (instance.Label() == null)
-            throw new ArgumentNullException(Resources.ErrorMessages.r(), Resources.ErrorMessages.Q());
+            throw new ArgumentNullException(Strings.ErrorMessages.StringAt35(), Strings.ErrorMessages.StringAt32());
           stream.WriteByte((byte) 18);
           // The string goes out as UTF-8, so its length prefix counts bytes, not characters. For
           // example, "é" is 2 bytes.
@@ -1487,7 +1487,7 @@ namespace Tracking
                 default:
                   WireField field = WireCodec.A((byte) keyByte, stream);
                   if (field.A() == 0U)
-                    throw new InvalidDataException(Resources.ErrorMessages.h());
+                    throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                   WireCodec.a(stream, field);
                   continue;
               }
@@ -1508,7 +1508,7 @@ namespace Tracking
               {
                 if (stream.Position == limit)
                   break;
-                throw new InvalidOperationException(Resources.ErrorMessages.I());
+                throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
               }
               int keyByte = stream.ReadByte();
               if (keyByte == -1)
@@ -1530,7 +1530,7 @@ namespace Tracking
                 default:
                   WireField field = WireCodec.A((byte) keyByte, stream);
                   if (field.A() == 0U)
-                    throw new InvalidDataException(Resources.ErrorMessages.h());
+                    throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                   WireCodec.a(stream, field);
                   continue;
               }
@@ -1549,7 +1549,7 @@ namespace Tracking
               {
                 if (stream.Position == limit)
                   break;
-                throw new InvalidOperationException(Resources.ErrorMessages.I());
+                throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
               }
               int keyByte = stream.ReadByte();
               if (keyByte == -1)
@@ -1571,7 +1571,7 @@ namespace Tracking
                 default:
                   WireField field = WireCodec.A((byte) keyByte, stream);
                   if (field.A() == 0U)
-                    throw new InvalidDataException(Resources.ErrorMessages.h());
+                    throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                   WireCodec.a(stream, field);
                   continue;
               }
@@ -1804,7 +1804,7 @@ namespace Tracking
                   default:
                     WireField field = WireCodec.A((byte) keyByte, stream);
                     if (field.A() == 0U)
-                      throw new InvalidDataException(Resources.ErrorMessages.h());
+                      throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                     WireCodec.a(stream, field);
                     continue;
                 }
@@ -1823,7 +1823,7 @@ namespace Tracking
                 {
                   if (stream.Position == limit)
                     break;
-                  throw new InvalidOperationException(Resources.ErrorMessages.I());
+                  throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
                 }
                 int keyByte = stream.ReadByte();
                 if (keyByte == -1)
@@ -1854,7 +1854,7 @@ namespace Tracking
                   default:
                     WireField field = WireCodec.A((byte) keyByte, stream);
                     if (field.A() == 0U)
-                      throw new InvalidDataException(Resources.ErrorMessages.h());
+                      throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                     WireCodec.a(stream, field);
                     continue;
                 }
@@ -1871,7 +1871,7 @@ namespace Tracking
                 {
                   if (stream.Position == limit)
                     break;
-                  throw new InvalidOperationException(Resources.ErrorMessages.I());
+                  throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
                 }
                 int keyByte = stream.ReadByte();
                 if (keyByte == -1)
@@ -1902,7 +1902,7 @@ namespace Tracking
                   default:
                     WireField field = WireCodec.A((byte) keyByte, stream);
                     if (field.A() == 0U)
-                      throw new InvalidDataException(Resources.ErrorMessages.h());
+                      throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                     WireCodec.a(stream, field);
                     continue;
                 }
@@ -2060,7 +2060,7 @@ namespace Tracking
                   default:
                     WireField field = WireCodec.A((byte) keyByte, stream);
                     if (field.A() == 0U)
-                      throw new InvalidDataException(Resources.ErrorMessages.h());
+                      throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                     WireCodec.a(stream, field);
                     continue;
                 }
@@ -2079,7 +2079,7 @@ namespace Tracking
                 {
                   if (stream.Position == limit)
                     break;
-                  throw new InvalidOperationException(Resources.ErrorMessages.I());
+                  throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
                 }
                 int keyByte = stream.ReadByte();
                 if (keyByte == -1)
@@ -2098,7 +2098,7 @@ namespace Tracking
                   default:
                     WireField field = WireCodec.A((byte) keyByte, stream);
                     if (field.A() == 0U)
-                      throw new InvalidDataException(Resources.ErrorMessages.h());
+                      throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                     WireCodec.a(stream, field);
                     continue;
                 }
@@ -2115,7 +2115,7 @@ namespace Tracking
                 {
                   if (stream.Position == limit)
                     break;
-                  throw new InvalidOperationException(Resources.ErrorMessages.I());
+                  throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
                 }
                 int keyByte = stream.ReadByte();
                 if (keyByte == -1)
@@ -2134,7 +2134,7 @@ namespace Tracking
                   default:
                     WireField field = WireCodec.A((byte) keyByte, stream);
                     if (field.A() == 0U)
-                      throw new InvalidDataException(Resources.ErrorMessages.h());
+                      throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                     WireCodec.a(stream, field);
                     continue;
                 }
@@ -2149,7 +2149,7 @@ namespace Tracking
             public static void WriteTo(Stream stream, Reading2.Note instance)
             {
               if (instance.Title() == null)
-                throw new ArgumentNullException(Resources.ErrorMessages.S(), Resources.ErrorMessages.Q());
+                throw new ArgumentNullException(Strings.ErrorMessages.StringAt36(), Strings.ErrorMessages.StringAt32());
               stream.WriteByte((byte) 10);
               WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Title()));
               stream.WriteByte((byte) 16);
@@ -2349,7 +2349,7 @@ namespace Tracking
               default:
                 WireField field = WireCodec.A((byte) keyByte, stream);
                 if (field.A() == 0U)
-                  throw new InvalidDataException(Resources.ErrorMessages.h());
+                  throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 WireCodec.a(stream, field);
                 continue;
             }
@@ -2372,7 +2372,7 @@ namespace Tracking
             {
               if (stream.Position == limit)
                 break;
-              throw new InvalidOperationException(Resources.ErrorMessages.I());
+              throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
             }
             int keyByte = stream.ReadByte();
             if (keyByte == -1)
@@ -2403,7 +2403,7 @@ namespace Tracking
               default:
                 WireField field = WireCodec.A((byte) keyByte, stream);
                 if (field.A() == 0U)
-                  throw new InvalidDataException(Resources.ErrorMessages.h());
+                  throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 WireCodec.a(stream, field);
                 continue;
             }
@@ -2420,7 +2420,7 @@ namespace Tracking
             {
               if (stream.Position == limit)
                 break;
-              throw new InvalidOperationException(Resources.ErrorMessages.I());
+              throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
             }
             int keyByte = stream.ReadByte();
             if (keyByte == -1)
@@ -2451,7 +2451,7 @@ namespace Tracking
               default:
                 WireField field = WireCodec.A((byte) keyByte, stream);
                 if (field.A() == 0U)
-                  throw new InvalidDataException(Resources.ErrorMessages.h());
+                  throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 WireCodec.a(stream, field);
                 continue;
             }
@@ -2959,7 +2959,7 @@ namespace Tracking
               switch (field.A())
               {
                 case 0U:
-                  throw new InvalidDataException(Resources.ErrorMessages.h());
+                  throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 case 16U:
                   // When field.a() is not 0, nothing is read for this entry, and the loop goes on
                   // at the next byte.
@@ -3019,7 +3019,7 @@ namespace Tracking
           {
             if (stream.Position == limit)
               break;
-            throw new InvalidOperationException(Resources.ErrorMessages.I());
+            throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
           }
           int keyByte = stream.ReadByte();
           if (keyByte == -1)
@@ -3076,7 +3076,7 @@ namespace Tracking
               switch (field.A())
               {
                 case 0U:
-                  throw new InvalidDataException(Resources.ErrorMessages.h());
+                  throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 case 16U:
                   if ((int) field.a() == 0)
                     instance.Kind((Recording.DeviceInfo.DeviceKind) (int) WireCodec.f(stream));
@@ -3127,7 +3127,7 @@ namespace Tracking
           {
             if (stream.Position == limit)
               break;
-            throw new InvalidOperationException(Resources.ErrorMessages.I());
+            throw new InvalidOperationException(Strings.ErrorMessages.StringAt16());
           }
           int keyByte = stream.ReadByte();
           if (keyByte == -1)
@@ -3184,7 +3184,7 @@ namespace Tracking
               switch (field.A())
               {
                 case 0U:
-                  throw new InvalidDataException(Resources.ErrorMessages.h());
+                  throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 case 16U:
                   if ((int) field.a() == 0)
                     instance.Kind((Recording.DeviceInfo.DeviceKind) (int) WireCodec.f(stream));

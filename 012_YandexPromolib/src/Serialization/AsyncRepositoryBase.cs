@@ -12,7 +12,7 @@ namespace Yandex.Serialization
     {
         private readonly IAsyncFileStorage _storage;
         private readonly IGenericXmlSerializer<T> _serializer;
-        private readonly string _fileName = typeof(T).Name + ".xml";
+        private readonly string _fileName = typeof(T).Name;
         private readonly object _lock = new object();
         private Task<T> _model;
 

@@ -1,5 +1,6 @@
-// Stand-in for the non-visual Silverlight pieces of System.Windows: the application's dispatcher
-// (one UI thread that runs posted work in order) and Size.
+// Stand-in for the non-visual Silverlight pieces of System.Windows: the application (Current, and its
+// UnhandledException for what fails on the UI thread), its dispatcher (one UI thread that runs posted
+// work in order) and Size.
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,6 +14,36 @@ namespace System.Windows
         public static Deployment Current { get { return _current; } }
 
         public Threading.Dispatcher Dispatcher { get; } = new Threading.Dispatcher();
+    }
+
+    public class Application
+    {
+        public Application()
+        {
+            Current = this;
+        }
+
+        public static Application Current { get; private set; }
+
+        public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
+
+        internal static void Report(Exception e)
+        {
+            var app = Current;
+            var handler = app == null ? null : app.UnhandledException;
+            if (handler != null) handler(app, new ApplicationUnhandledExceptionEventArgs(e));
+            else Console.Error.WriteLine(e);
+        }
+    }
+
+    public class ApplicationUnhandledExceptionEventArgs : EventArgs
+    {
+        public ApplicationUnhandledExceptionEventArgs(Exception ex)
+        {
+            ExceptionObject = ex;
+        }
+
+        public Exception ExceptionObject { get; private set; }
     }
 
     public struct Size
@@ -42,7 +73,7 @@ namespace System.Windows.Threading
                 foreach (var action in _queue.GetConsumingEnumerable())
                 {
                     try { action(); }
-                    catch (Exception e) { Console.Error.WriteLine(e); }
+                    catch (Exception e) { Application.Report(e); }
                 }
             }) { IsBackground = true, Name = "UI" };
             _thread.Start();

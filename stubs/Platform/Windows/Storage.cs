@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text.Json;
+using System.Threading.Tasks;
 
 namespace Windows.Storage
 {
@@ -121,6 +122,12 @@ namespace Windows.Storage
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
+    public enum CreationCollisionOption
+    {
+        ReplaceExisting,
+        OpenIfExists
+    }
+
     public sealed class StorageFolder
     {
         StorageFolder(string path)
@@ -134,6 +141,60 @@ namespace Windows.Storage
             return new StorageFolder(path);
         }
 
+        /// <summary>A path written with "\\" as on the phone, on this machine.</summary>
+        internal static string Map(string path)
+        {
+            return path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+        }
+
+        internal string Combine(string name)
+        {
+            return System.IO.Path.Combine(Path, Map(name));
+        }
+
         public string Path { get; private set; }
+
+        public Task<StorageFile> GetFileAsync(string name)
+        {
+            var path = Combine(name);
+            if (!File.Exists(path)) throw new FileNotFoundException(path);
+            return Task.FromResult(new StorageFile(path));
+        }
+    }
+
+    public sealed class StorageFile
+    {
+        internal StorageFile(string path)
+        {
+            Path = path;
+        }
+
+        public string Path { get; private set; }
+
+        public Task DeleteAsync()
+        {
+            File.Delete(Path);
+            return Task.CompletedTask;
+        }
+    }
+}
+
+namespace System.IO
+{
+    /// <summary>Stand-in for WindowsRuntimeStorageExtensions: .NET streams over storage items.</summary>
+    public static class WindowsRuntimeStorageExtensions
+    {
+        public static Task<Stream> OpenStreamForReadAsync(this global::Windows.Storage.StorageFolder folder, string name)
+        {
+            return Task.FromResult((Stream)File.OpenRead(folder.Combine(name)));
+        }
+
+        public static Task<Stream> OpenStreamForWriteAsync(this global::Windows.Storage.StorageFolder folder, string name, global::Windows.Storage.CreationCollisionOption option)
+        {
+            var path = folder.Combine(name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var mode = option == global::Windows.Storage.CreationCollisionOption.ReplaceExisting ? FileMode.Create : FileMode.OpenOrCreate;
+            return Task.FromResult((Stream)new FileStream(path, mode, FileAccess.ReadWrite));
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
 using Configuration.Loading;
+using JetBrains.Annotations;
 using Strings;
 using Tracking;
 using Sample = Tracking.Recording.Sample;
@@ -33,19 +34,19 @@ namespace App.Lifecycle
             DateTimeOffset now = DateTimeOffset.Now;
             ulong num = TimeConverter.ToTimestamp(now.UtcDateTime);
             Sample session = new Sample();
-            session.Time = num;
+            session.Time(num);
             Sample.Location location = new Sample.Location();
             // The label comes from the UI culture, not the formatting culture.
-            location.Label = LocaleFormatter.Format(CultureInfo.CurrentUICulture);
-            location.Reading = snapshotSource.TakeSnapshot();
-            SessionTimestamp timestamp = new SessionTimestamp();
+            location.Label(LocaleFormatter.Format(CultureInfo.CurrentUICulture));
+            location.Reading(snapshotSource.TakeSnapshot());
+            TimeStamp timestamp = new TimeStamp();
             timestamp.Timestamp = num;
             // The offset is in whole seconds, e.g. UTC+03:00 gives 10800.
             timestamp.UtcOffset = (int)now.Offset.TotalSeconds;
-            location.Stamp = timestamp;
-            session.Fix = location;
+            location.Stamp(timestamp);
+            session.Fix(location);
             // Starts with an empty, non-null annotation list.
-            session.Annotations = new List<Sample.Annotation>();
+            session.Annotations(new List<Sample.Annotation>());
             return session;
         }
 		

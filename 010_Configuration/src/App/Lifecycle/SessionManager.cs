@@ -54,7 +54,7 @@ namespace App.Lifecycle
 
 		private async Task<Sample> GetSessionAsync(bool forceNew = false)
 		{
-			ISessionRequest sessionParameters = await this.configRepository.GetConfig();
+			AppConfig sessionParameters = await this.configRepository.GetConfig();
 			if (forceNew)
 			{
 				return await this.LoadSessionAsync(sessionParameters);
@@ -86,13 +86,13 @@ namespace App.Lifecycle
 			return session;
 		}
 
-		private async Task<Sample> ResolveSessionAsync(ISessionRequest sessionParameters)
+		private async Task<Sample> ResolveSessionAsync(AppConfig sessionParameters)
 		{
 			Sample session = await this.sessionRepository.FindItem(this.backgroundSessionId);
 			if (session == null)
 			{
 				session = await this.sessionBuilder.GetItem();
-				session.Time = this.backgroundSessionId;
+				session.Time(this.backgroundSessionId);
 				await this.sessionRepository.AddItem(session);
 				// A newly created background session restarts its own event numbering.
 				sessionParameters.SetBackgroundEventNumber(0uL);
@@ -110,11 +110,11 @@ namespace App.Lifecycle
 		/// The counters are reset, and last activity is set to 0 so the new session cannot count as
 		/// timed out right away.
 		/// </summary>
-		private async Task<Sample> LoadSessionAsync(ISessionRequest sessionParameters)
+		private async Task<Sample> LoadSessionAsync(AppConfig sessionParameters)
 		{
 			Sample session = await this.sessionBuilder.GetItem();
 			await this.sessionRepository.AddItem(session);
-			sessionParameters.SetSessionId(session.Time);
+			sessionParameters.SetSessionId(session.Time());
 			sessionParameters.SetEventNumber(0uL);
 			sessionParameters.SetLastActivityTime(0uL);
 			await this.configRepository.SaveConfig(sessionParameters);
@@ -126,9 +126,9 @@ namespace App.Lifecycle
 		{
 			Sample session = await this.GetSessionAsync(false);
 			await this.sessionBuilder.SaveItem(session);
-			ISessionRequest sessionParameters = await this.configRepository.GetConfig();
+			AppConfig sessionParameters = await this.configRepository.GetConfig();
 			ulong eventNumber = this.GetEventNumber(session, sessionParameters);
-			SessionTimestamp sessionStart = session.Fix.GetStartTime();
+			TimeStamp sessionStart = session.Fix().Stamp();
 			// Every event in one batch gets the same offset from the session start.
 			ulong offset = TimeConverter.ToTimestamp(DateTime.Now) - sessionStart.GetValue();
 			using (IEnumerator<Annotation> enumerator = items.GetEnumerator())
@@ -138,9 +138,9 @@ namespace App.Lifecycle
 					Annotation item = enumerator.Current;
 					// Event numbers keep running from the stored counter, so they stay consecutive
 					// across batches.
-					item.Start = eventNumber++;
-					item.End = offset;
-					session.Annotations.Add(item);
+					item.Start(eventNumber++);
+					item.End(offset);
+					session.Annotations().Add(item);
 					this.CurrentSize += item.ComputeSize();
 				}
 			}
@@ -179,13 +179,13 @@ namespace App.Lifecycle
 
 		private async Task TrimAsync(int size = 0)
 		{
-			ISessionRequest parameters = await this.configRepository.GetConfig();
+			AppConfig parameters = await this.configRepository.GetConfig();
 			Sample session = await this.GetSessionAsync(false);
 			Sample newSession = await this.ResolveSessionAsync(parameters);
 			List<ulong> newSessionIdPair = new List<ulong>
 			{
-				newSession.Time,
-				session.Time
+				newSession.Time(),
+				session.Time()
 			};
 			IList<Sample> sessions = await this.sessionRepository.ListItems();
 			List<Sample> sessionsList = sessions as List<Sample> ?? sessions.ToList();
@@ -224,7 +224,7 @@ namespace App.Lifecycle
 			{
 				for (int j = 0; j != count / 2; j++)
 				{
-					if (!keptIds.Contains(sessions[j].Time))
+					if (!keptIds.Contains(sessions[j].Time()))
 					{
 						this.requestController.Deliver(sessions[j]);
 					}
@@ -235,15 +235,15 @@ namespace App.Lifecycle
 			if (count == 1)
 			{
 				Sample oldest = sessions[0];
-				int eventCount = oldest.Annotations.Count;
+				int eventCount = oldest.Annotations().Count;
 				// A lone session loses its older half of events, rounded up: 5 events drop 3. It
 				// is only removed once a single event remains.
 				if (eventCount > 1)
 				{
-					oldest.Annotations.RemoveRange(0, (eventCount + 1) / 2);
+					oldest.Annotations().RemoveRange(0, (eventCount + 1) / 2);
 					return;
 				}
-				if (oldest.Time != this.backgroundSessionId)
+				if (oldest.Time() != this.backgroundSessionId)
 				{
 					this.requestController.Deliver(oldest);
 				}
@@ -255,7 +255,7 @@ namespace App.Lifecycle
 		{
 			if (!sessions.Contains(session))
 			{
-				session.Annotations.Clear();
+				session.Annotations().Clear();
 				sessions.Add(session);
 			}
 		}
@@ -272,7 +272,7 @@ namespace App.Lifecycle
 		/// </summary>
 		public async Task ProcessRange(ulong sessionId, ulong eventNumber)
 		{
-			ISessionRequest sessionParameters = await this.configRepository.GetConfig();
+			AppConfig sessionParameters = await this.configRepository.GetConfig();
 			Sample session = await this.GetSessionAsync(false);
 			Sample newSession = await this.ResolveSessionAsync(sessionParameters);
 			IEnumerable<Sample> newSessions = await this.GetPending();
@@ -281,15 +281,15 @@ namespace App.Lifecycle
 			{
 				List<ulong> sessionIdPair = new List<ulong>
 				{
-					newSession.Time,
-					session.Time
+					newSession.Time(),
+					session.Time()
 				};
 				var flag = await this.TryDropOldestAsync(sessions, sessionId, sessionIdPair);
 				if (flag)
 				{
 					Sample h = sessions[0];
 					this.RemoveAnnotationsUntil(h, eventNumber);
-					if (((h.Annotations.Count == 0) && !sessionIdPair.Contains(h.Time)))
+					if (((h.Annotations().Count == 0) && !sessionIdPair.Contains(h.Time())))
 					{
 						await this.requestController.Deliver(h);
 						sessions.RemoveAt(0);
@@ -306,7 +306,7 @@ namespace App.Lifecycle
 			int i = 0;
 			foreach (Sample lh in sessions)
 			{
-				if (lh.Time == sessionId)
+				if (lh.Time() == sessionId)
 				{
 					break;
 				}
@@ -318,7 +318,7 @@ namespace App.Lifecycle
 			{
 				for (int j = 0; j != i; j++)
 				{
-					if (!keptIds.Contains(sessions[j].Time))
+					if (!keptIds.Contains(sessions[j].Time()))
 					{
 						await this.requestController.Deliver(sessions[j]);
 					}
@@ -335,17 +335,17 @@ namespace App.Lifecycle
 		private void RemoveAnnotationsUntil(Sample session, ulong eventNumber)
 		{
 			int i = 0;
-			foreach (Annotation lk in session.Annotations)
+			foreach (Annotation lk in session.Annotations())
 			{
-				if (lk.Start == eventNumber)
+				if (lk.Start() == eventNumber)
 				{
 					break;
 				}
 				i++;
 			}
-			if (i < session.Annotations.Count)
+			if (i < session.Annotations().Count)
 			{
-				session.Annotations.RemoveRange(0, i + 1);
+				session.Annotations().RemoveRange(0, i + 1);
 			}
 		}
 
@@ -361,27 +361,27 @@ namespace App.Lifecycle
 		/// Sessions other than the current and background ones start at 0, and SetEventNumber keeps
 		/// no counter for them.
 		/// </summary>
-		private ulong GetEventNumber(Sample session, ISessionRequest sessionParameters)
+		private ulong GetEventNumber(Sample session, AppConfig sessionParameters)
 		{
-			if (session.Time == sessionParameters.GetSessionId())
+			if (session.Time() == sessionParameters.GetSessionId())
 			{
 				return sessionParameters.GetEventNumber();
 			}
-			if (session.Time == this.backgroundSessionId)
+			if (session.Time() == this.backgroundSessionId)
 			{
 				return sessionParameters.GetBackgroundEventNumber();
 			}
 			return 0;
 		}
 
-		private void SetEventNumber(Sample session, ISessionRequest sessionParameters, ulong eventNumber)
+		private void SetEventNumber(Sample session, AppConfig sessionParameters, ulong eventNumber)
 		{
-			if (session.Time == sessionParameters.GetSessionId())
+			if (session.Time() == sessionParameters.GetSessionId())
 			{
 				sessionParameters.SetEventNumber(eventNumber);
 				return;
 			}
-			if (session.Time == this.backgroundSessionId)
+			if (session.Time() == this.backgroundSessionId)
 			{
 				sessionParameters.SetBackgroundEventNumber(eventNumber);
 			}

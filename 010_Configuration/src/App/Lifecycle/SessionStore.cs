@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Configuration.Loading;
+using JetBrains.Annotations;
 using Strings;
 using Tracking;
 using Sample = Tracking.Recording.Sample;
@@ -40,7 +41,7 @@ namespace App.Lifecycle
         public async Task<Sample> FindItem(ulong sessionId)
         {
             IList<Sample> d = await ListItems();
-            return d.FirstOrDefault((Sample c) => c.Time == sessionId);
+            return d.FirstOrDefault((Sample c) => c.Time() == sessionId);
         }
         public async Task<IList<Sample>> ListItems()
         {

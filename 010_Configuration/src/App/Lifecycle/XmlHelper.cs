@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Xml.Linq;
 using Configuration.Loading;
+using JetBrains.Annotations;
 using Strings;
 
 namespace App.Lifecycle

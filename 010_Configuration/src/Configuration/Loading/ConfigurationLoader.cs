@@ -4,7 +4,7 @@ using Tracking;
 
 namespace Configuration.Loading
 {
-    internal class ConfigurationLoader : ConfigurationSourceBase
+    internal class ConfigurationLoader : IRemoteConfig
     {
         private const string FileName = "Yandex.Metrica.Config";
 
@@ -16,31 +16,31 @@ namespace Configuration.Loading
         private AppConfig _cache;
 
         public ConfigurationLoader(
-            [N] IConfigStorage<AppConfig> storage,
-            [N] IApiKeyProvider apiKeyProvider,
-            [N] ILocationProvider locationProvider,
-            [N] IApplicationLifetimeSource applicationLifetimeEventSource
+            [Config] IConfigStorage<AppConfig> storage,
+            [Config] IApiKeyProvider apiKeyProvider,
+            [Config] ILocationProvider locationProvider,
+            [Config] IApplicationLifetimeSource applicationLifetimeEventSource
         )
         {
             // All four dependencies are required; any null fails construction.
             if (storage == null)
             {
-                throw new ArgumentNullException(Resources.ErrorMessages.i());
+                throw new ArgumentNullException(Strings.ErrorMessages.StringAt17());
             }
 
             if (apiKeyProvider == null)
             {
-                throw new ArgumentNullException(Resources.ErrorMessages.J());
+                throw new ArgumentNullException(Strings.ErrorMessages.StringAt18());
             }
 
             if (locationProvider == null)
             {
-                throw new ArgumentNullException(Resources.ErrorMessages.j());
+                throw new ArgumentNullException(Strings.ErrorMessages.StringAt19());
             }
 
             if (applicationLifetimeEventSource == null)
             {
-                throw new ArgumentNullException(Resources.ErrorMessages.K());
+                throw new ArgumentNullException(Strings.ErrorMessages.StringAt20());
             }
 
             _storage = storage;
@@ -49,7 +49,7 @@ namespace Configuration.Loading
             _applicationLifetimeEventSource = applicationLifetimeEventSource;
         }
 
-        public async Task<AppConfig> GetConfigAsync()
+        public async Task<AppConfig> GetConfig()
         {
             // Storage is read only on first use; later calls reuse the cache.
             if (_cache == null)
@@ -63,12 +63,12 @@ namespace Configuration.Loading
 
         private async Task<AppConfig> GetConfigurationFromStorage()
         {
-            var configuration = await _storage.A(Resources.ErrorMessages.k());
+            var configuration = await _storage.Get(Strings.ErrorMessages.StringAt21());
             // Nothing stored yet means starting with defaults.
             return configuration ?? new AppConfig();
         }
 
-        public async Task SaveConfigAsync(AppConfig configuration)
+        public async Task SaveConfig(AppConfig configuration)
         {
             // An unchanged set is neither pushed to the providers nor written to storage again.
             if (configuration.Equals((object)_cache))
@@ -82,10 +82,10 @@ namespace Configuration.Loading
             // Providers are updated before the write, so they already see the new values while
             // storage is awaited.
             _apiKeyProvider.A(configuration.d());
-            _locationProvider.A(configuration.F());
-            _applicationLifetimeEventSource.A(configuration.f());
+            _locationProvider.IsEnabled = configuration.F();
+            _applicationLifetimeEventSource.IsOnline = configuration.f();
 
-            await _storage.A(Resources.ErrorMessages.k(), configuration);
+            await _storage.Put(Strings.ErrorMessages.StringAt21(), configuration);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Yandex.Metrica
                 if (String.IsNullOrWhiteSpace(value))
                 {
                     throw new InvalidOperationException(
-                        Resources.ErrorMessages.L()
+                        Strings.ErrorMessages.StringAt22()
                     );
                 }
 
@@ -24,7 +24,7 @@ namespace Yandex.Metrica
                 if (!uint.TryParse(value, out apiKey))
                 {
                     throw new FormatException(
-                        Resources.ErrorMessages.l()
+                        Strings.ErrorMessages.StringAt23()
                     );
                 }
 
