@@ -30,16 +30,6 @@ namespace Yandex.Disk
 {
     public partial class App : Application
     {
-        static string _ver;
-        /// <summary>
-        /// The version is read from SysHelpers once and cached for later calls.
-        /// </summary>
-        internal static string ver { get {
-            if (_ver == null) {
-                _ver = SysHelpers.Version;
-            }
-            return _ver;
-        } }
         public static string IconsDir = "../Assets/Images/small/";
         public static string IconsBlockDir = "../Assets/Images/small_1.5/";
         public static string IconsProgressDir = "../Assets/Images/small/";
@@ -56,7 +46,6 @@ namespace Yandex.Disk
         public static event UnlockedEventHandler Unlocked;
         public delegate void UnlockedEventHandler();
         public static OfflineViewModel ovm;
-        public static PushService Push;
 
         private bool _wasRelaunched = false;
         private bool _phoneApplicationInitialized = false;

@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Windows.Storage;
 using Windows.Storage.FileProperties;
-using Yandex.Disk.App;
+using static Yandex.Disk.App;
 using Yandex.Disk.WP;
 using Yandex.Disk.WP.Elements;
 using Yandex.Disk.WP.Models;

@@ -1,5 +1,4 @@
 using Microsoft.Phone.BackgroundTransfer;
-using Microsoft.Phone.Controls;
 using Microsoft.Phone.Info;
 using Microsoft.Phone.Net.NetworkInformation;
 using System;
@@ -8,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net;
+using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -31,8 +31,6 @@ using Yandex.Disk.WP.Portable.Types;
 using Yandex.Disk.WP.Portable.Utils;
 using Yandex.Disk.WP.Storage;
 using Yandex.Disk.WP.Utils;
-using Yandex.Disk.WP.Utils.Converters;
-using Yandex.Disk.WP.ViewModels;
 
 namespace WebDav
 {
@@ -453,7 +451,7 @@ namespace WebDav
             Uri nurl = BWebDav.GetUri(Yandex.Disk.WP.Portable.Utils.PathHelpers.CorrectPath(savePath) + file.Name, true);
 
             var uurl = await BWebDav.GetUploadingFileStatus(nurl.ToString(), bytesTotal, MD5, SHA256);
-            switch (uurl.Status)
+            switch ((System.Net.HttpStatusCode)uurl.Status)
             {
                 case System.Net.HttpStatusCode.Created:
                 case System.Net.HttpStatusCode.Conflict:
@@ -568,7 +566,6 @@ namespace WebDav
             }
 
             WebClient wc = null;
-            WriteStreamClosedEventHandler wfunc = null;
             if (progress != null)
             {
                 await progress.StartItem(file, Lang.FilesUpP);
@@ -581,7 +578,7 @@ namespace WebDav
 
             var uurl = await BWebDav.GetUploadingFileStatus(nurl.ToString(), (ulong)file.Size, md5, sha256);
 
-            switch (uurl.Status)
+            switch ((System.Net.HttpStatusCode)uurl.Status)
             {
                 case System.Net.HttpStatusCode.Created:
                 case System.Net.HttpStatusCode.Conflict:
@@ -603,12 +600,6 @@ namespace WebDav
                     return new NetResult(uurl.Status.ToString(), false);
             }
             var tcs = new TaskCompletionSource<bool>();
-            // The result is decided by WriteStreamClosed, which reports whether the request body
-            // was delivered without error.
-            wfunc = delegate (object s, System.Net.WriteStreamClosedEventArgs e)
-            {
-                tcs.TrySetResult(e.Error == null);
-            };
             try
             {
                 long len = await HeadFile(file, savePath, true);
@@ -616,9 +607,6 @@ namespace WebDav
                 wc = CreateWebClient();
                 WebDavData.Abort = false;
                 curWCU = wc;
-
-                // Streams straight to the network instead of buffering the whole file in memory.
-                wc.AllowWriteStreamBuffering = false;
 
                 wc.Headers["X-Yandex-Target-MD5"] = md5;
                 wc.Headers["Content-Length"] = (file.Size - len).ToString();
@@ -630,7 +618,6 @@ namespace WebDav
                     wc.Headers["Content-Range"] = string.Format("bytes {0}-{1}/{2}", len, file.Size - 1, file.Size);
                 }
 
-                wc.WriteStreamClosed += wfunc;
                 Task<Stream> streamTask = wc.OpenWriteTaskAsync(nurl, "PUT");
 
                 // Waits without throwing, so a failed open is detected through
@@ -688,7 +675,10 @@ namespace WebDav
                     {
                         if (strw != null)
                         {
+                            // Closing the write stream sends the request; it throws when the
+                            // body was not delivered.
                             strw.Dispose();
+                            tcs.TrySetResult(true);
                         }
                     }
                 }
@@ -708,8 +698,7 @@ namespace WebDav
                 ResetUpload();
             }
             string answLocation = string.Empty;
-            // Awaited after the write stream is disposed, because the close event that completes
-            // tcs fires only once the stream has closed.
+            // Completed once the write stream is closed, or false when a block timed out.
             bool answ = await tcs.Task;
             return new NetResult(answLocation, answ);
         }
@@ -878,7 +867,7 @@ namespace WebDav
                                 }
                                 else if (ri.status.EndsWith("412 Precondition Failed"))
                                 {
-                                    errList.Add(HttpUtility.UrlDecode(Path.GetFileName(ri.href)));
+                                    errList.Add(WebUtility.UrlDecode(Path.GetFileName(ri.href)));
                                 }
                                 else if (!ri.status.EndsWith("OK"))
                                 {

@@ -7,7 +7,6 @@ using Windows.Storage;
 using Windows.Web.Http;
 using Windows.Web.Http.Headers;
 using WebDav;
-using WebDav.Elements.Root;
 using Yandex.Disk.WP.Portable.Elements;
 using Yandex.Disk.WP.Portable.Types;
 using Yandex.Disk.WP.AlriRia;
@@ -37,8 +36,8 @@ namespace WebDav
 			{
 				var props = await pic.GetBasicPropertiesAsync();
 				ulong fileLen = props.Size;
-				string md5 = await pic.GetMD5();
-				string sha256 = await pic.GetSHA256();
+				string md5 = await StreamHelpers.GetMD5(pic);
+				string sha256 = await StreamHelpers.GetSHA256(pic);
 				string ufileName = await GetAutouploadName(pic);
 				string uNewPath = WebDavData.Server + Path.Combine(path, ufileName);
 

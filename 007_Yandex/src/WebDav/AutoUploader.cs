@@ -13,7 +13,6 @@ using Windows.Storage.Streams;
 using SQLite;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Portable;
-using Yandex.Disk.WP.Portable.Storage;
 using Yandex.Disk.WP.Portable.Types;
 using Yandex.Disk.WP.Storage;
 using Yandex.Disk.WP.Utils;

@@ -88,7 +88,7 @@ namespace WebDav {
             catch (WebException e) {
                 var webResponse = e.Response as HttpWebResponse;
                 return webResponse != null 
-                    ? new UpladingFileStatus(webResponse.StatusCode) 
+                    ? new UpladingFileStatus((Windows.Web.Http.HttpStatusCode)webResponse.StatusCode) 
                     : new UpladingFileStatus(Windows.Web.Http.HttpStatusCode.BadRequest);
             }
             catch (Exception) {

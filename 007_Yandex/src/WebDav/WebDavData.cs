@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using Windows.Storage;
 using Newtonsoft.Json;
 using Yandex.Disk.WP.Elements;
-using Yandex.Disk.WP.Exceptions;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Models.Files;
 using Yandex.Disk.WP.Utils;

@@ -29,3 +29,46 @@ namespace Microsoft.Phone.Info
         }
     }
 }
+
+namespace Microsoft.Phone.Info
+{
+    public enum PowerSource
+    {
+        Battery,
+        External
+    }
+
+    /// <summary>This machine is plugged in.</summary>
+    public static class DeviceStatus
+    {
+        public static PowerSource PowerSource { get { return PowerSource.External; } }
+    }
+}
+
+namespace Windows.Phone.Devices.Power
+{
+    /// <summary>This machine runs on external power: its battery is full.</summary>
+    public sealed class Battery
+    {
+        public static Battery GetDefault()
+        {
+            return new Battery();
+        }
+
+        public int RemainingChargePercent { get { return 100; } }
+    }
+}
+
+namespace Windows.Phone.System.Power
+{
+    public enum PowerSavingMode
+    {
+        Off,
+        On
+    }
+
+    public static class PowerManager
+    {
+        public static PowerSavingMode PowerSavingMode { get { return PowerSavingMode.Off; } }
+    }
+}

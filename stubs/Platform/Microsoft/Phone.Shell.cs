@@ -11,6 +11,9 @@ namespace Microsoft.Phone.Shell
 
         public static PhoneApplicationService Current { get { return _current; } }
 
+        /// <summary>The app's state kept while it is deactivated.</summary>
+        public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
+
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ClosingEventArgs> Closing;
         public event EventHandler<ActivatedEventArgs> Activated;

@@ -46,6 +46,20 @@ namespace System.Windows
         public Exception ExceptionObject { get; private set; }
     }
 
+    /// <summary>
+    /// The app's XAML resources. Their files are not in the repository and there is no renderer: a
+    /// resource is known by its key.
+    /// </summary>
+    public class ResourceDictionary
+    {
+        public Uri Source { get; set; }
+
+        public object this[object key]
+        {
+            get { return key; }
+        }
+    }
+
     public struct Size
     {
         public Size(double width, double height)

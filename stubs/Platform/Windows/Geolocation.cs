@@ -7,11 +7,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Windows.Foundation;
 
-namespace Windows.Foundation
-{
-    public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
-}
-
 namespace Windows.Devices.Geolocation
 {
     public sealed class Geolocator

@@ -1,8 +1,8 @@
-namespace Disk.WP.Models
+namespace Yandex.Disk.WP.Models
 {
-    using Disk.WP.Portable.Elements;
-    using Disk.WP.Portable.Lang;
-    using Disk.WP.Models.Files;
+    using Yandex.Disk.WP.Portable.Elements;
+    using Yandex.Disk.WP.Portable.Lang;
+    using Yandex.Disk.WP.Models.Files;
     using System;
     using System.Windows;
     using System.Windows.Media.Imaging;

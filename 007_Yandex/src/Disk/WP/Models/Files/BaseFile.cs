@@ -1,11 +1,11 @@
-using Disk.WP.Portable.Elements;
-using Disk.WP.Portable.Utils;
+using Yandex.Disk.WP.Portable.Elements;
+using Yandex.Disk.WP.Portable.Utils;
 using System;
 using System.Runtime.Serialization;
 using System.Windows;
 using System.Windows.Media.Imaging;
 
-namespace Disk.WP.Models.Files
+namespace Yandex.Disk.WP.Models.Files
 {
     /// <summary>
     /// Serializable base for local and network files. Property changes are raised on the UI

@@ -1,4 +1,4 @@
-using Disk.WP.Utils;
+using Yandex.Disk.WP.Utils;
 using System;
 using System.IO;
 using Windows.Storage.Streams;
@@ -8,9 +8,8 @@ using System.Windows.Media.Imaging;
 
 using System.Windows;
 using System.IO.IsolatedStorage;
-using Disk.WP.Portable.Storage;
 
-namespace Disk.WP.Models.Files
+namespace Yandex.Disk.WP.Models.Files
 {
     /// <summary>
     /// Snapshot of the file being transferred: name, icon, size and an optional thumbnail.

@@ -46,11 +46,6 @@ namespace Yandex.Disk.WP.Models
     //------------------------------------------
     // Update/Add/Delete
 
-	public static Task<int> Add(NetFile item)
-	{
-		return _dbAsync.InsertAsync(item);
-	}
-
     //----------
 
     public static async Task<int> AddOrUpdate(NetFile item)
@@ -82,179 +77,43 @@ namespace Yandex.Disk.WP.Models
 
     public static async Task UpdateCheckTimeAndPubUrl(NetFile item)
     {
-      await _dbAsync.ExecuteAsync(
-        "UPDATE Files SET LastCheckTime = ?, PublicUrl = ? WHERE FullPath = ?",
-          item.LastCheckTime,
-          item.PublicUrl,
-          item.FullPath
-        );
+      await UpdatePublicUrl(item);
     }
 
     public static async Task UpdateThumbPath(string fullpath, string thumbpath)
     {
-      await _dbAsync.ExecuteAsync(
-          "UPDATE Files SET ThumbPath = ? WHERE FullPath = ?",
-          thumbpath,
-          fullpath
-        );
+      await UpdateThumbnailPath(fullpath, thumbpath);
     }
 
     public static async Task<string> UpdatePathForMove(NetFile item, string toFolderFullPath)
     {
-      var oldFilePath = item.FullPath;
-      var newFilePath = oldFilePath.RemoveHostAddress();
-
-      Debug.WriteLine("UpdatePathForMove("+ item.Name +") `" + oldFilePath + "` -> `" + newFilePath + "`");
-
-      // The move only happens when the path, with the host address removed, differs from
-      // ParentFolder. When the two are equal, nothing is written and the host-stripped path is
-      // returned instead.
-      if (newFilePath != item.ParentFolder)
-      {
-        // The new path is the normalized target folder, then '/', then the item name. For example,
-        // "/docs" and "a.txt" give "/docs/a.txt". ParentFolder stores toFolderFullPath as passed,
-        // without normalizing it.
-        newFilePath = toFolderFullPath.NormalizePath() + Path.AltDirectorySeparatorChar + item.Name;
-
-        Debug.WriteLine("UpdatePathForMove() Changed path:\n  from `" + item.FullPath + "`\n    to `" + newFilePath + "`");
-
-        // The row is matched by its old FullPath, so this must run before item.FullPath changes.
-        // The item object in memory is not changed.
-        await _dbAsync.ExecuteAsync(
-            "UPDATE Files SET FullPath = ?, ParentFolder = ? WHERE FullPath = ?",
-            newFilePath,
-            toFolderFullPath,
-            item.FullPath
-          );
-
-        // Only Synced items have a local copy to move. The copy is looked up in
-        // LocalInfo.StorageItems by its normalized LocalPath, and item.LocalPath is left as it
-        // was.
-        if (item.Status == OfflineStatus.Synced)
-        {
-          var oldFile = LocalInfo.StorageItems.FirstOrDefault(e => e.Path == item.LocalPath.NormalizePath());
-
-          if (oldFile != null)
-          {
-            await oldFile.MoveAsync<StorageFile>(newFilePath.NormalizePath());
-          }
-          else
-          {
-            Debug.WriteLine("UpdatePathForMove() Not found `" + item.LocalPath + "` in local cache");
-          }
-        }
-
-      }
-
-      return newFilePath;
+      // Moves the row into the target folder and returns the item's new local path.
+      return await MoveItem(item, toFolderFullPath);
     }
 
 
 
     public static async Task<string> UpdateName(NetFile item, string newName)
     {
-      var oldFilePath = item.FullPath;
-      var newFilePath = oldFilePath.RemoveHostAddress();
-
-      Debug.WriteLine("UpdateName() `" + oldFilePath + "` -> `" + newFilePath + "`");
-
-      // This uses the same guard as UpdatePathForMove. The new path keeps ParentFolder and swaps
-      // in newName.
-      if (newFilePath != item.ParentFolder)
-      {
-        newFilePath = item.ParentFolder + Path.AltDirectorySeparatorChar + newName;
-
-        Debug.WriteLine("UpdateName(). Changed path:\n  from " + item.FullPath + "\n    to " + newFilePath);
-
-        // Renaming clears the public-link and sharing fields and the item type both on the object
-        // and in the row, so stale link data is not shown for the new path.
-        item.LastCheckTime = DateTime.Now;
-        item.PublicUrl = null;
-        item.PublicKey = null;
-        item.ShowPublicLink = false;
-        item.AccessType = "none";
-        item.OwnerName = null;
-        item.Share = null;
-        item.ItemType = FileItemType.Blank;
-        item.ItemTypeValue = 0;
-
-        // The values are taken from item after the resets above. FullPath is set last, and the row
-        // is matched by the path from before the rename.
-        await _dbAsync.ExecuteAsync(
-            "UPDATE Files SET LastCheckTime = ?, PublicUrl = ?, PublicKey = ?, ShowPublicLink = ?,"+
-            " AccessType = ?, OwnerName = ?, Share = ?, ItemType = ?, ItemTypeValue = ?, FullPath = ? WHERE FullPath = ?",
-          item.LastCheckTime,
-          item.PublicUrl,
-          item.PublicKey,
-          item.ShowPublicLink,
-          item.AccessType,
-          item.OwnerName,
-          item.Share,
-          (int)item.ItemType,
-          item.ItemTypeValue,
-          newFilePath,
-          oldFilePath
-        );
-
-
-        if (item.Status == OfflineStatus.Synced)
-        {
-          var oldFile = LocalInfo.StorageItems.FirstOrDefault(e => e.Path == item.LocalPath.NormalizePath());
-
-          if (oldFile != null)
-          {
-            await oldFile.RenameAsync(newName);
-          }
-          else
-          {
-            Debug.WriteLine("UpdateName() Not found `" + item.LocalPath + "` in local cache");
-          }
-        }
-
-      }
-
-      return newFilePath;
+      // Renames the row and returns the item's new local path.
+      return await RenameItem(item, newName);
     }
 
     public static async Task UpdateAccessInfo(NetFile item)
     {
-        await _dbAsync.ExecuteAsync(
-            "UPDATE Files SET LastCheckTime = ?, PublicUrl = ?, PublicKey = ?, ShowPublicLink = ?, AccessType = ?, OwnerName = ?, Share = ? WHERE FullPath = ?",
-          item.LastCheckTime,
-          item.PublicUrl,
-          item.PublicKey,
-          item.ShowPublicLink,
-          item.AccessType,
-          item.OwnerName,
-          item.Share,
-          item.FullPath
-        );
+        item.LastCheckTime = DateTime.Now;
+        await MoveItemAsync(item);
     }
 
     /// <summary>
-    /// This sets IsRoot to 1, which is the opposite of what the method name says.
+    /// The folder is no longer an offline root: its index is cleared.
     /// </summary>
     public static async Task UpdateFolderToNotRoot(NetFile item)
     {
-      await _dbAsync.ExecuteAsync(
-        "UPDATE Files SET IsRoot = 1 WHERE FullPath = ?",
-            item.FullPath
-        );
+      await UpdateFolderIndex(item);
     }
 
 	//**********************************************************
-
-    public static async Task UpdateStatus(NetFile item, OfflineStatus status)
-    {
-      Debug.WriteLine("UpdateStatus {0} -> `{1}`, `{2}`", item.FullPath, status, item.LocalPath);
-
-      await _dbAsync.ExecuteAsync(
-        "UPDATE Files SET Status = ?, LocalPath = ? WHERE FullPath = ?",
-        status,
-        item.LocalPath,
-        item.FullPath
-      );
-    }
 
     /// <summary>
     /// True only when a row exists for the path and its status is DeletedLocal or
@@ -278,7 +137,7 @@ namespace Yandex.Disk.WP.Models
 
     public static async Task UpdatePubUrl(NetFile item)
     {
-      await _dbAsync.ExecuteAsync("UPDATE Files SET PublicUrl = ? WHERE FullPath = ?", item.PublicUrl, item.FullPath);
+      await SharedAsync(item);
     }
 
 	//**********************************************************
@@ -293,11 +152,11 @@ namespace Yandex.Disk.WP.Models
     /// </summary>
     public static async Task<int> Delete(string fullPath)
     {
-      var nres1 = await _dbAsync.ExecuteAsync("DELETE FROM Files WHERE FullPath = ?", fullPath);
+      var nres1 = await _dbAsync.ExecuteAsync("DELETE FROM NetFile WHERE FullPath = ?", fullPath);
       // Removes descendants by the "/" prefix. The LIKE pattern also treats '%' and '_' inside
       // fullPath as wildcards, so a path holding them can match other rows. The result is the
       // total rows removed by both statements.
-      var nres2 = await _dbAsync.ExecuteAsync("DELETE FROM Files WHERE FullPath like ?", fullPath + "/%");
+      var nres2 = await _dbAsync.ExecuteAsync("DELETE FROM NetFile WHERE FullPath like ?", fullPath + "/%");
       return nres1 + nres2;
     }
 
@@ -316,7 +175,7 @@ namespace Yandex.Disk.WP.Models
       // Errors are swallowed, so a failed clear is silent.
       try
       {
-        await _dbAsync.ExecuteAsync("DELETE FROM Files");
+        await _dbAsync.ExecuteAsync("DELETE FROM NetFile");
       }
       catch (Exception)
       {
@@ -359,7 +218,7 @@ namespace Yandex.Disk.WP.Models
     public static async Task<NetFile> GetRootForItem(NetFile item)
     {
       var roots = await _dbAsync.Table<NetFile>()
-        .Where(e => e.IsRoot == true)
+        .Where(e => e.FolderIndex != 0)
         .ToListAsync();
 
       return GetRootForItem(item, roots);

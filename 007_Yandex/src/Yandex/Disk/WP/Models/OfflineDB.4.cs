@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Yandex.Disk.WP.Core;
 using Yandex.Disk.WP.Models.Files;
 using SQLite;
+using Yandex.Disk.WP.Portable.Types;
 
 namespace Yandex.Disk.WP.Models
 {
@@ -15,7 +15,7 @@ namespace Yandex.Disk.WP.Models
         {
             // Exact Path match returns only direct children, not deeper descendants.
             var ls = await _dbAsync.Table<NetFile>()
-                .Where(e => e.Status == (int) NetFile.FileStatus.Offline && e.Path.Equals(folderPath)).ToListAsync();
+                .Where(e => e.Status == OfflineStatus.Offline && e.Path.Equals(folderPath)).ToListAsync();
      
             var paths = ls.Select(e => e.FullPath).ToList();
             return paths;
@@ -28,7 +28,7 @@ namespace Yandex.Disk.WP.Models
             // "/a" itself.
             var child =
                 await
-                    _dbAsync.Table<NetFile>().Where(e =>(e.Status == (int) NetFile.FileStatus.Offline ) && e.Path.StartsWith(folderPath)).FirstOrDefaultAsync();
+                    _dbAsync.Table<NetFile>().Where(e =>(e.Status == OfflineStatus.Offline ) && e.Path.StartsWith(folderPath)).FirstOrDefaultAsync();
 
             return child != null;
         }
@@ -42,8 +42,8 @@ namespace Yandex.Disk.WP.Models
                        _dbAsync.Table<NetFile>()
                            .Where(
                                e =>
-                                   ((e.Status == (int) NetFile.FileStatus.Offline ||
-                                     e.Status == (int) NetFile.FileStatus.Updated) && e.Path.StartsWith(folderPath)) &&
+                                   ((e.Status == OfflineStatus.Offline ||
+                                     e.Status == OfflineStatus.Waiting) && e.Path.StartsWith(folderPath)) &&
                                   (e.IsDirectory == false)).FirstOrDefaultAsync();
 
             return child != null;

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Yandex.Disk.WP.Models.Files;
+using Yandex.Disk.WP.Portable.Types;
 
 namespace Yandex.Disk.WP.Models
 {
@@ -30,7 +31,7 @@ namespace Yandex.Disk.WP.Models
 		public static async Task<List<NetFile>> GetFilesAsync(string folderPath)
 		{
 			var folders = await _dbAsync.Table<NetFile>().Where(e =>
-							e.IsDirectory && e.FolderIndex != 0 && e.Status != FileStatus.InQueue
+							e.IsDirectory && e.FolderIndex != 0 && e.Status != OfflineStatus.Pending
 							&& e.Path == folderPath
 						)
 						.ToListAsync();
@@ -38,7 +39,7 @@ namespace Yandex.Disk.WP.Models
 			// Unlike the slash-guarded prefix above, this raw prefix also matches siblings sharing
 			// the leading text, so "/a/b" picks up files under "/a/bc".
 			var files = (await _dbAsync.Table<NetFile>().Where(e =>
-							e.IsDirectory == false && e.Status != FileStatus.InQueue
+							e.IsDirectory == false && e.Status != OfflineStatus.Pending
 							&& e.Path.StartsWith(folderPath)
 						)
 						.ToListAsync())
@@ -62,7 +63,7 @@ namespace Yandex.Disk.WP.Models
 			{
 				// Only downloaded files count; queued items and folders add nothing.
 				var files = await _dbAsync.Table<NetFile>().Where(e =>
-										e.Status == FileStatus.Ready &&
+										e.Status == OfflineStatus.Synced &&
 										e.IsDirectory == false
 							).ToListAsync();
 

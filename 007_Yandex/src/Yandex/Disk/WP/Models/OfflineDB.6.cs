@@ -7,6 +7,7 @@ using Yandex.Disk.WP.Models.Files;
 using Windows.Storage;
 using System.IO;
 using Yandex.Disk.WP.Storage;
+using Yandex.Disk.WP.Portable.Types;
 
 namespace Yandex.Disk.WP.Models
 {
@@ -20,8 +21,9 @@ namespace Yandex.Disk.WP.Models
         {
             if (_dbAsync == null)
             {
-                _db = new SQLite.SQLiteConnection(DB_PATH);
-                _dbAsync = new SQLite.SQLiteAsyncConnection(DB_PATH);
+                // Dates are stored as text, as the statements here write them.
+                _db = new SQLite.SQLiteConnection(DB_PATH, false);
+                _dbAsync = new SQLite.SQLiteAsyncConnection(DB_PATH, false);
                 await _dbAsync.CreateTableAsync<NetFile>();
             }
         }
@@ -115,7 +117,7 @@ namespace Yandex.Disk.WP.Models
             // Pending or started downloads and zero-size files count as failed, while directories
             // are excluded.
             IEnumerable<NetFile> zeroSizeObject = await(from e in _dbAsync.Table<NetFile>()
-                                                 where ((e.Status == StatusDownload.Started || e.Status == StatusDownload.Added || e.Size == 0) && e.IsDirectory == false)
+                                                 where ((e.Status == OfflineStatus.Syncing || e.Status == OfflineStatus.Pending || e.Size == 0) && e.IsDirectory == false)
                                                  select e).ToListAsync();
             // Items found in the failed-folder list are left out of the result.
             return zeroSizeObject.Where((e) => !failFolders.Contains(e));

@@ -1,19 +1,14 @@
-using Sqlite;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Storage;
-using Windows.Storage.AccessCache;
 using System.Runtime.Serialization.Json;
 using Windows.Storage.Streams;
-using Windows.UI.Xaml;
 using Yandex.Disk.WP.Models.Files;
-using Windows.UI.Xaml.Media;
 using SQLite;
-using Yandex.Disk.WP.Models.Vault;
 using Yandex.Disk.WP;
-using Yandex.Disk.WP.Models.Settings;
 using Yandex.Disk.WP.Portable.Types;
 
 namespace Yandex.Disk.WP.Models
@@ -44,6 +39,60 @@ namespace Yandex.Disk.WP.Models
                 await _dbAsync.ExecuteAsync("UPDATE NetFile SET FolderIndex=0 where FullPath = @path", item.FullPath);
         }
 
+
+        /// <summary>
+        /// The items not yet downloaded: queued, downloading or waiting.
+        /// </summary>
+        public static Task<List<NetFile>> GetUpdaing()
+        {
+            return _dbAsync.Table<NetFile>().Where(e => e.Status == OfflineStatus.Pending || e.Status == OfflineStatus.Syncing
+                || e.Status == OfflineStatus.Waiting || e.Status == OfflineStatus.Queued).ToListAsync();
+        }
+
+        /// <summary>
+        /// Frees the space of deleted rows.
+        /// </summary>
+        public async static Task Vacuum()
+        {
+            if (_dbAsync != null)
+                await _dbAsync.ExecuteAsync("VACUUM");
+        }
+
+        /// <summary>
+        /// The folder at path, if stored, is queued again for its items.
+        /// </summary>
+        public async static Task UpdateDirectoryInPending(string path, System.Threading.CancellationToken token)
+        {
+            token.ThrowIfCancellationRequested();
+            if (_dbAsync != null)
+                await _dbAsync.ExecuteAsync("UPDATE NetFile SET Status = ? where FullPath = ? and IsDirectory = 1", (int)OfflineStatus.Pending, path);
+        }
+
+        /// <summary>
+        /// Stores a row for each folder path that has none, so the items queued in it are known to
+        /// lie in a stored folder.
+        /// </summary>
+        public async static Task UpdateAndProceedIfNotExist(IEnumerable<string> paths)
+        {
+            foreach (var path in paths)
+            {
+                if (!await Exists(path))
+                {
+                    var folder = new NetFile(path);
+                    folder.Path = Yandex.Disk.WP.Portable.Utils.PathHelpers.GetParentPath(path);
+                    await _dbAsync.InsertAsync(folder);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Forgets the download of the item at fullPath, or of every item when fullPath is null.
+        /// </summary>
+        public async static Task ResetDownloadGuid(string fullPath)
+        {
+            if (_dbAsync != null)
+                await _dbAsync.ExecuteAsync("UPDATE NetFile SET DownloadGuid = NULL where ? IS NULL OR FullPath = ?", fullPath, fullPath);
+        }
 
         // Status
         public async static Task UpdateStatus(NetFile item, OfflineStatus status)

@@ -4,13 +4,14 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Yandex.Disk.Client;
 using Yandex.Disk.WP.Models.Files;
 using System.IO;
+using Yandex.Disk.WP.Portable.Lang;
+using Yandex.Disk.WP.Portable.Types;
 
 namespace Yandex.Disk.WP.Models
 {
-    public static class OfflineDB
+    public static partial class OfflineDB
     {
         private static SQLite.SQLiteAsyncConnection _dbAsync;
         private static SQLite.SQLiteConnection _db;
@@ -48,21 +49,20 @@ namespace Yandex.Disk.WP.Models
 
         public static async Task<ObservableCollection<NetFile>> GetItems()
         {
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.IsOffline == true).ToArrayAsync();
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.None).ToArrayAsync();
             return new ObservableCollection<NetFile>(items);
         }
 
         public static async Task<ObservableCollection<NetFile>> GetPendingItems()
         {
-            // Offline items sort ahead of others.
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.IsPending == true).OrderByDescending(e => e.IsOffline).ToArrayAsync();
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status == OfflineStatus.Pending).ToArrayAsync();
             return new ObservableCollection<NetFile>(items);
         }
 
         public static async Task<ObservableCollection<NetFile>> GetPendingFiles(int count)
         {
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.IsPending == true && x.IsDir == false)
-                                      .OrderByDescending(e => e.IsOffline).ToArrayAsync();
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status == OfflineStatus.Pending && x.IsDirectory == false)
+                                      .ToArrayAsync();
 
             // All pending files are loaded and ordered before Take, so a count of 0 yields an
             // empty collection and a large count returns everything.
@@ -72,19 +72,18 @@ namespace Yandex.Disk.WP.Models
 
         public static async Task<IEnumerable<NetFile>> GetFailBySizeFolders()
         {
+            // A file that failed for lack of space carries the space error as its status message.
             var failedFiles = await _dbAsync.Table<NetFile>()
-                                            .Where(x => x.IsDir == false &&
-                                                (x.DownloadStatus == (int)DownloadError.OutOfDriveSpace ||
-                                                 x.DownloadStatus == (int)DownloadError.StorageFileSizeIsNotEnough ||
-                                                 x.DownloadStatus == (int)DownloadError.StorageFileIsNotCreated))
+                                            .Where(x => x.IsDirectory == false && x.StatusMessage == Lang.ErrSpace)
                                             .ToListAsync();
 
-            // Each distinct parent folder of a failed file becomes one entry; Result blocks until
-            // that folder's query finishes, one folder at a time.
-            var failedFolders = failedFiles.Select(netFile => netFile.Parent)
+            // Each distinct parent folder of a failed file becomes one entry, unless it is an
+            // offline root; Result blocks until that folder's query finishes, one folder at a time.
+            var failedFolders = failedFiles.Select(netFile => netFile.Path)
                                            .Distinct()
-                                           .Select(x => OfflineDB.GetSyncFolders(x))
-                                           .Select(x => x.Result.Pick(r => !r.IsRoot))
+                                           .Select(x => OfflineDB.GetItem(x))
+                                           .Select(x => x.Result)
+                                           .Where(r => r != null && r.FolderIndex == 0)
                                            .ToArray();
             return failedFolders;
         }
@@ -93,75 +92,43 @@ namespace Yandex.Disk.WP.Models
         {
             var items = await _dbAsync
                                 .Table<NetFile>()
-                                .Where(x => (x.IsPending == true && x.IsDir == false)
-                                         || (x.IsPending == true && x.IsDir == true &&
-                                            (x.SyncStatus == (int)SyncStatus.Syncing ||
-                                             x.SyncStatus == (int)SyncStatus.SynchronizedFotSome ||
-                                             x.SyncStatus == (int)SyncStatus.SynchronizedForSomeWithErrors
-                                            )))
+                                .Where(x => (x.Status == OfflineStatus.Pending && x.IsDirectory == false)
+                                         || (x.Status == OfflineStatus.Syncing && x.IsDirectory == true))
                                 .ToArrayAsync();
 
             return items.Any();
         }
 
 
-        public static async Task<ObservableCollection<NetFile>> GetViewItems()
+        /// <summary>
+        /// The items made offline by the user: offline root folders, and offline files outside them.
+        /// </summary>
+        public static Task<ObservableCollection<NetFile>> GetViewItems()
         {
-            var pendingItems = await _dbAsync
-                                .Table<NetFile>()
-                                .Where(x => (x.IsPending == true && x.IsDir == false)
-                                         || (x.IsPending == true && x.IsDir == true &&
-                                            (x.SyncStatus == (int)SyncStatus.Syncing ||
-                                             x.SyncStatus == (int)SyncStatus.SynchronizedFotSome || 
-                                             x.SyncStatus == (int)SyncStatus.SynchronizedForSomeWithErrors
-                                            )))
-                                .ToArrayAsync();
-
-            var problemItems = await _dbAsync.Table<NetFile>()
-                                .Where(x => x.IsDir == false &&
-                                                 (x.DownloadStatus == (int) DownloadError.FileDownloadIsNotStarted ||
-                                                  x.DownloadStatus == (int)DownloadError.FileUpdateIsNotStarted ||
-                                                  x.DownloadStatus == (int)DownloadError.StorageFileIsNotCreated ||
-                                                  x.DownloadStatus == (int)DownloadError.StorageFileSizeIsNotEnough ||
-                                                  x.DownloadStatus == (int)DownloadError.RevisionMismatch))
-                                .ToListAsync();
-
-            var unknownFolders = await GetUnknownFolders();
-
-            return new ObservableCollection<NetFile>(pendingItems
-                                     .Concat(problemItems)
-                                     .Concat(unknownFolders));
+            return GetOfflineFolders();
         }
 
         public static Task<List<NetFile>> GetUnknownFolders()
         {
             return _dbAsync.Table<NetFile>()
-                           .Where(e => e.IsDirectory && e.Status == 5)
+                           .Where(e => e.IsDirectory && e.Status == OfflineStatus.Unknown)
                            .ToListAsync();
         }
 
         public static async Task<ObservableCollection<GroupedOC>> GetViewItems(NetFile folder)
         {
-            // The operator precedence here differs from the parameterless overload: the SyncStatus
-            // check binds only to the folder branch, so pending files in the folder are always
-            // included.
             var pendingItems = await _dbAsync
                                 .Table<NetFile>()
-                                .Where(x => (x.IsPending == true && x.IsDir == false && x.Parent == folder.Path)
-                                         || (x.IsPending == true && x.IsDir == true && x.Parent == folder.Path) &&
-                                            (x.SyncStatus == (int)SyncStatus.Syncing ||
-                                             x.SyncStatus == (int)SyncStatus.SynchronizedFotSome ||
-                                             x.SyncStatus == (int)SyncStatus.SynchronizedForSomeWithErrors
-                                            ))
+                                .Where(x => (x.Status == OfflineStatus.Pending && x.IsDirectory == false && x.Path == folder.Path)
+                                         || (x.Status == OfflineStatus.Syncing && x.IsDirectory == true && x.Path == folder.Path))
                                 .ToArrayAsync();
 
-            // Any nonzero download status counts as a problem here, wider than the fixed list used
-            // by the parameterless overload.
+            // A file with a status message had a problem.
             var problemItems = await _dbAsync.Table<NetFile>()
-                                .Where(x => x.IsDir == false && x.DownloadStatus != null && x.DownloadStatus != 0 && x.Parent == folder.Path)
+                                .Where(x => x.IsDirectory == false && x.StatusMessage != null && x.StatusMessage != "" && x.Path == folder.Path)
                                 .ToListAsync();
 
-            var unknownFolders = (await GetUnknownFolders()).Pick(e => Equals(e.Parent, folder.Path));
+            var unknownFolders = (await GetUnknownFolders()).Where(e => Equals(e.Path, folder.Path));
 
             var viewItems = new ObservableCollection<NetFile>(pendingItems
                                      .Concat(problemItems)
@@ -174,15 +141,16 @@ namespace Yandex.Disk.WP.Models
         {
             var folders =
                 await
-                    _dbAsync.Table<NetFile>().Where(x => x.IsRoot == true).Where(x => x.IsDir == true).OrderBy(x => x.Name).ToListAsync();
+                    _dbAsync.Table<NetFile>().Where(x => x.FolderIndex != 0).Where(x => x.IsDirectory == true).OrderBy(x => x.Name).ToListAsync();
             return new ObservableCollection<NetFile>(folders);
         }
 
         public static async Task<ObservableCollection<NetFile>> GetSyncFolders()
         {
+            // The offline folders whose items are still being downloaded.
             var items = await _dbAsync.Table<NetFile>()
-                .Where(x => x.SyncStatus == 1)
-                .OrderBy(x => x.IsDir == false)
+                .Where(x => x.IsDirectory && x.Status != OfflineStatus.None && x.Status != OfflineStatus.Synced)
+                .OrderByDescending(x => x.IsDirectory)
                 .ThenBy(x => x.Name).ToArrayAsync();
             // FullPath must be non-null for every synced row, or LastIndexOf throws; only items
             // whose last slash lies past index 7 are kept, which drops entries sitting directly
@@ -193,9 +161,9 @@ namespace Yandex.Disk.WP.Models
         public static async Task<ObservableCollection<NetFile>> GetSyncFolders(string folderPath)
         {
             var items = await _dbAsync.Table<NetFile>()
-                                      .Where(x => x.SyncStatus == (int)SyncStatus.Synced)
-                                      .Where(x => x.Parent.Equals(folderPath) || x.IsRoot == true).ToArrayAsync();
-            return new ObservableCollection<NetFile>(items.Where(e => Equals(e.Parent, folderPath) || e.IsRoot));
+                                      .Where(x => x.Status != OfflineStatus.None)
+                                      .Where(x => x.Path.Equals(folderPath) || x.FolderIndex != 0).ToArrayAsync();
+            return new ObservableCollection<NetFile>(items.Where(e => Equals(e.Path, folderPath) || e.FolderIndex != 0));
         }
 
         public static async Task<string> GetItemsMpfsIds()
@@ -203,14 +171,10 @@ namespace Yandex.Disk.WP.Models
             var items =
                 await
                     _dbAsync.Table<NetFile>()
-                        .Where(x => x.IsOffline == true || x.IsRoot == true && x.SyncStatus == (int)SyncStatus.Synced)
+                        .Where(x => x.Status != OfflineStatus.None)
                         .ToListAsync();
-            // Only the first matching row's id is returned, so with several offline items the
-            // result depends on table order.
-            var first = items.FirstOrDefault();
-            if (first == null)
-                return string.Empty;
-            return first.MpfsId;
+            // The ids of all offline items, comma separated; items without an id are left out.
+            return string.Join(",", items.Where(e => !string.IsNullOrEmpty(e.MpfsId)).Select(e => e.MpfsId));
         }
 
         public static Task<int> CountOfItemsInFolder(string folderPath)
@@ -222,40 +186,32 @@ namespace Yandex.Disk.WP.Models
 
         public static async Task<ObservableCollection<NetFile>> GetItems(string folderPath)
         {
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.SyncStatus == (int)SyncStatus.Synced).ToArrayAsync();
+            // The items directly in the folder.
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Path == folderPath).ToArrayAsync();
 
-            // Paths are compared case-insensitively; a row is kept if it equals the folder or
-            // continues it with "/", so "/a/b" keeps "/a/b/c" but not "/a/bc".
-            var items2 = items.Where(e => e.FullPath.ToLower().StartsWith(folderPath.ToLower()))
-                              .Where(e => e.FullPath.ToLower() == folderPath.ToLower() || e.FullPath.ToLower().Remove(0, folderPath.Length).StartsWith("/"))
-                .OrderByDescending(e => Equals(e.Name, e.ContentType));
-
-            return new ObservableCollection<NetFile>(items2);
+            return new ObservableCollection<NetFile>(items);
         }
 
         public static async Task<ObservableCollection<NetFile>> GetSyncFiles(string folderPath)
         {
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.SyncStatus == (int)SyncStatus.Synced).ToArrayAsync();
-            return new ObservableCollection<NetFile>(items.Where(e => Equals(e.ContentType, ApiMediaType.File.ToString())).Where(e => e.Parent.Equals(folderPath)));
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status == OfflineStatus.Synced).ToArrayAsync();
+            return new ObservableCollection<NetFile>(items.Where(e => e.IsFile).Where(e => e.Path.Equals(folderPath)));
         }
 
         public async static Task<IList<NetFile>> GetSyncedFiles()
         {
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.SyncStatus == (int)SyncStatus.Synced).ToArrayAsync();
-            // Only files whose downloaded size has reached the full size count as synced.
-            return items.Where(e => Equals(e.Size, e.AvailableOffline)).ToArray();
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status == OfflineStatus.Synced).ToArrayAsync();
+            return items.Where(e => e.IsFile).ToArray();
         }
 
         public static async Task<List<string>> GetSyncItemsPathList(string folderPath)
         {
             var itemsPath = await _dbAsync.Table<NetFile>()
-                                      .Where(x => x.SyncStatus == (int)SyncStatus.Synced || x.FullPath.Contains("Android/data/com.rovernet")).ToListAsync();
-            // Rows matching the excluded Android path are fetched by the query and then removed
-            // again here, along with roots and direct children of folderPath.
-            var nextItemsPath = itemsPath.Pick(e => !Equals(e.Parent, folderPath) && !e.IsRoot && !e.FullPath.Contains("Android/data/com.rovernet"));
+                                      .Where(x => x.Status == OfflineStatus.Synced).ToListAsync();
+            // Roots and direct children of folderPath are left out.
+            var nextItemsPath = itemsPath.Where(e => !Equals(e.Path, folderPath) && e.FolderIndex == 0);
             return nextItemsPath
-                    .OrderByDescending(e => Equals(e.Name, e.ContentType))
-                    .ThenByDescending(e => e.IsDir == false)
+                    .OrderByDescending(e => e.IsDirectory == false)
                     .ThenBy(e => e.Name)
                     .Select(e => e.FullPath)
                 .ToList();
@@ -263,13 +219,13 @@ namespace Yandex.Disk.WP.Models
 
         public static async Task<List<string>> GetSyncFoldersPathList(string folderPath)
         {
+            // The items directly in the folder that are still to be downloaded.
             var itemsPath = await _dbAsync.Table<NetFile>()
-                                      .Where(x => x.SyncStatus == 1 && x.IsDir == true || x.FullPath.Contains("Android/data/com.rovernet")).ToListAsync();
-            var nextitemsPath = itemsPath.Pick(e => !Equals(e.Parent, folderPath) && !e.IsRoot && !e.FullPath.Contains("Android/data/com.rovernet"));
+                                      .Where(x => x.Path == folderPath && x.Status != OfflineStatus.None && x.Status != OfflineStatus.Synced).ToListAsync();
+            var nextitemsPath = itemsPath;
 
             return nextitemsPath
-                    .OrderByDescending(e => Equals(e.Name, e.ContentType))
-                    .ThenByDescending(e => e.IsDir == false)
+                    .OrderByDescending(e => e.IsDirectory == false)
                     .ThenBy(e => e.Name)
                     .Select(e => e.FullPath)
                 .ToList();
@@ -277,59 +233,59 @@ namespace Yandex.Disk.WP.Models
 
         public static async Task<bool> IsHasSyncItems(string folderPath)
         {
-            return await _dbAsync.Table<NetFile>().Where(x => x.SyncStatus == (int)SyncStatus.Synced).AnyAsync(e => e.Parent.Equals(folderPath));
+            return await _dbAsync.Table<NetFile>().Where(x => x.Status == OfflineStatus.Synced).CountAsync(e => e.Path.Equals(folderPath)) > 0;
         }
 
 
         public static async Task<bool> IsHasSyncOrPendingFiles(string folderPath)
         {
-            // IsPending with DownloadStatus null means a pending file that has not yet hit any
-            // download error.
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.SyncStatus == (int)SyncStatus.Synced || x.IsPending == true && x.DownloadStatus == null).ToArrayAsync();
+            // Files still queued or downloading.
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status == OfflineStatus.Syncing || x.Status == OfflineStatus.Pending || x.Status == OfflineStatus.Waiting).ToArrayAsync();
 
             return (from item in items
-                    where Equals(item.Parent, folderPath)
-                    where Equals(item.ContentType, ApiMediaType.File.ToString())
+                    where Equals(item.Path, folderPath)
+                    where item.IsFile
                     select item).Any();
         }
 
         public static async Task<bool> IsHasItemsInFolder(string folderPath)
         {
-            return await _dbAsync.Table<NetFile>().Where(x => x.SyncStatus == (int)SyncStatus.Synced).AnyAsync(e => e.Parent.Equals(folderPath));
+            return await _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.None).CountAsync(e => e.Path.Equals(folderPath)) > 0;
         }
 
         public static async Task<bool> IsHasViewFiles()
         {
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.SyncStatus == (int)SyncStatus.Synced || x.IsPending == true && x.DownloadStatus == null).ToArrayAsync();
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.None).ToArrayAsync();
             return (from item in items
-                    where Equals(item.ContentType, ApiMediaType.File.ToString())
+                    where item.IsFile
                     select item).Any();
         }
 
         public static async Task<ObservableCollection<NetFile>> GetAllItems(string folderPath)
         {
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.SyncStatus == (int)SyncStatus.Synced).ToArrayAsync();
-            var items2 = items;
-            return new ObservableCollection<NetFile>(items2.Where(e => e.FullPath.StartsWith(folderPath)));
+            // The folder and everything in it.
+            var prefix = folderPath + "/";
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.FullPath == folderPath || x.FullPath.StartsWith(prefix)).ToArrayAsync();
+            return new ObservableCollection<NetFile>(items);
         }
 
         public static async Task<List<NetFile>> GetAllNotUnknownItems(string folderPath)
         {
             var items =
                 await
-                    _dbAsync.Table<NetFile>().Where(x => x.SyncStatus == (int)SyncStatus.Synced).Where(x => x.IsRoot == false).ToArrayAsync();
+                    _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.Unknown).Where(x => x.FolderIndex == 0).ToArrayAsync();
             return items.Where(e => e.FullPath.StartsWith(folderPath)).ToList();
         }
 
         public static async Task<ObservableCollection<NetFile>> GetAllItems()
         {
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.SyncStatus == (int)SyncStatus.Synced).OrderBy(x => x.IsDir == false).ThenBy(x => x.Name).ToArrayAsync();
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status == OfflineStatus.Synced).OrderByDescending(x => x.IsDirectory).ThenBy(x => x.Name).ToArrayAsync();
             return new ObservableCollection<NetFile>(items);
         }
 
         public static async Task<long> GetOfflineItemsSize()
         {
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.IsOffline == true && x.IsPending == false).ToArrayAsync();
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status == OfflineStatus.Synced).ToArrayAsync();
             // Sizes add up in a long, so the total does not overflow at 2 GB; pending items are
             // excluded so only completed offline content is counted.
             return items.Aggregate<NetFile, long>(0, (current, item) => current + item.Size);
@@ -337,42 +293,20 @@ namespace Yandex.Disk.WP.Models
 
         public static async Task<ObservableCollection<NetFile>> GetItemsForUpdate()
         {
-            // With no offline folders there can be nothing to update, so the file query is skipped
-            // and an empty set returned.
-            var itemsToFolders = await _dbAsync.Table<NetFile>().Where(x => x.IsOffline == true && x.IsDir == true).OrderBy(e => e.Path).ToArrayAsync();
-            if (itemsToFolders.Any())
-            {
-                var items = await _dbAsync.Table<NetFile>().Where(x => x.IsOffline == true && x.IsDir == false).ToArrayAsync();
-                var offlineFolderPath = ApiSettings.OfflineFilesPath;
-                var result = items
-                    .Where(item => item.IsForUpdate)
-                    .Where(item => !item.Path.StartsWith(offlineFolderPath))
-                    .Where(item => !itemsToFolders.Any(itemFolder => item.Path.StartsWith(itemFolder.Path + "/")))
-                    .ToArray();
-                return new ObservableCollection<NetFile>(result);
-
-            }
-            return new ObservableCollection<NetFile>();
+            // The offline root folders, and the offline files outside them.
+            var itemsToFolders = await _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.None && x.Status != OfflineStatus.Unknown && x.IsDirectory == true && x.FolderIndex != 0).OrderBy(e => e.Path).ToArrayAsync();
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.None && x.Status != OfflineStatus.Unknown && x.IsDirectory == false).ToArrayAsync();
+            var result = items
+                .Where(item => !itemsToFolders.Any(itemFolder => item.Path == itemFolder.FullPath || item.Path.StartsWith(itemFolder.FullPath + "/")))
+                .ToArray();
+            return new ObservableCollection<NetFile>(itemsToFolders.Concat(result));
         }
 
         public static async Task<IEnumerable<NetFile>> GetItemsForDownload()
         {
-            var itemsToFolders = await _dbAsync.Table<NetFile>().Where(x => x.IsOffline == true && x.IsDir == true).OrderBy(e => e.Path).ToArrayAsync();
-            if (itemsToFolders.Any())
-            {
-                var items = await _dbAsync.Table<NetFile>().Where(x => x.IsOffline == true && x.IsDir == false).ToArrayAsync();
-                var offlineFolderPath = ApiSettings.OfflineFilesPath;
-                // Same filtering as GetItemsForUpdate, selecting by IsForDownload instead of
-                // IsForUpdate.
-                var result = items
-                    .Where(item => item.IsForDownload)
-                    .Where(item => !item.Path.StartsWith(offlineFolderPath))
-                    .Where(item => !itemsToFolders.Any(itemFolder => item.Path.StartsWith(itemFolder.Path + "/")))
-                    .ToArray();
-
-                return result;
-            }
-            return Enumerable.Empty<NetFile>();
+            // Files queued, downloading or waiting for a download again.
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.IsDirectory == false && (x.Status == OfflineStatus.Pending || x.Status == OfflineStatus.Syncing || x.Status == OfflineStatus.Waiting || x.Status == OfflineStatus.ForceDownload)).ToArrayAsync();
+            return items;
         }
 
         public static Task<NetFile> GetItem(Guid guid)
@@ -395,12 +329,6 @@ namespace Yandex.Disk.WP.Models
             return Exists(item.FullPath);
         }
 
-        public static async Task<bool> Exists(string fullPath)
-        {
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.FullPath.Equals(fullPath)).ToArrayAsync();
-            return items.Any();
-        }
-
         public static Task<bool> IsInFolder(NetFile item)
         {
             // Checks whether the item's parent path has its own row.
@@ -409,36 +337,24 @@ namespace Yandex.Disk.WP.Models
 
         public static async Task InitOrCreate()
         {
-            // The connection opens this full path, while the existence probe below builds the same
-            // location by string concatenation; both must keep naming the same file.
-            string path = Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "offline.db");
-
             bool fileExists;
             // Any failure to resolve the file, not only its absence, is treated as a first run, so
             // the root folder is inserted again into an existing database in that case.
             try
             {
                 await
-                    Windows.Storage.StorageFile.GetFileFromPathAsync(
-                        Windows.Storage.ApplicationData.Current.LocalFolder.Path + "\\offline.db").AsTask().ConfigureAwait(false);
+                    Windows.Storage.StorageFile.GetFileFromPathAsync(DB_PATH).AsTask().ConfigureAwait(false);
                 fileExists = true;
             }
             catch (Exception)
             {
                 fileExists = false;
             }
-            // CreateTable is called on both branches so a database file from an older schema gains
-            // any new NetFile columns before use.
-            if (fileExists)
+            // CheckDB opens both connections and creates the table if needed, so a database file
+            // from an older schema gains any new NetFile columns before use.
+            await CheckDB();
+            if (!fileExists)
             {
-                _db = new SQLite.SQLiteConnection(path);
-                _db.CreateTable<NetFile>();
-            }
-            else
-            {
-                _db = new SQLite.SQLiteConnection(path);
-                _db.CreateTable<NetFile>();
-
                 // Only a freshly created database receives the root folder, so the root row is
                 // inserted exactly once per database file.
                 NetFile rootNetFolder = NetFile.CreateRootNetFolder();

@@ -8,7 +8,7 @@ using System.Collections.ObjectModel;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Models.Files;
 using Yandex.Disk.WP.Portable.Utils;
-using Yandex.Disk.WP.WebDav;
+using WebDav;
 using Yandex.Disk.WP.Portable.Types;
 using Yandex.Disk.WP.AlriRia;
 using Yandex.Disk.WP.Elements;

@@ -2,9 +2,6 @@ using System;
 using Windows.ApplicationModel.Background;
 using Windows.Storage;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 namespace Yandex.Disk.WP.Utils
 {

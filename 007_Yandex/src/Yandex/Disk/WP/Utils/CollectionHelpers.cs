@@ -79,7 +79,7 @@ namespace Yandex.Disk.WP.Utils
             return new ObservableCollection<GroupedOC>() { Files };
         }
 
-        public static ObservableCollection<GroupedOC> CreateGroupedOCFromGroupPropfind(Root r)
+        public static ObservableCollection<GroupedOC> CreateGroupedOCFromGroupPropfind(this Root r)
         {
             return CreateGroupedOC(r, null, true);
         }
@@ -97,7 +97,7 @@ namespace Yandex.Disk.WP.Utils
             return Files;
         }
 
-        public static NetFile CreateFile(Root r, NetFile parent)
+        public static NetFile CreateFile(this Root r, NetFile parent)
         {
             if (r == null) return null;
             // The file itself is response 0, so this needs at least one response.

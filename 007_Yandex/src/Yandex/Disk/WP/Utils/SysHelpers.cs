@@ -1,11 +1,9 @@
 using System;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Resources;
 using Microsoft.Phone.Info;
 using Newtonsoft.Json;
 using Yandex.Disk.WP;
-using System.Windows.Controls;
 using Yandex.Disk.WP.Portable.Utils;
 using System.Net.NetworkInformation;
 

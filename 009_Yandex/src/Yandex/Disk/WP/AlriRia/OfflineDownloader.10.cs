@@ -1,22 +1,13 @@
-using Yandex.Disk.WP.Content;
-using Yandex.Disk.WP.Localization;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Models.Files;
-using Yandex.Disk.WP.OnLaunch;
-using Yandex.Disk.WP.OnSync;
-using Yandex.Disk.WP.OnSync.Transfers;
-using Yandex.Disk.WP.PhotoSharing;
 using Yandex.Disk.WP.Storage;
 using Yandex.Disk.WP.Utils;
-using Yandex.Disk.WP.YDisk;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Yandex.Disk.WP.UserControls;
 using Windows.Storage;
 using Windows.Storage.Streams;
-using Yandex.Disk.WP.Models.Core;
 
 namespace Yandex.Disk.WP.AlriRia
 {

@@ -11,7 +11,6 @@ using Windows.Networking.BackgroundTransfer;
 using Windows.Storage;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Models.Files;
-using Yandex.Disk.WP.ProtocolExceptions;
 using Yandex.Disk.WP.Storage;
 
 #endregion
@@ -82,39 +81,13 @@ namespace Yandex.Disk.WP.AlriRia
             }
             catch (Exception ex)
             {
-                DebugHelper.ReportError("OfflineDownloader.CancelIfExists error guid=" + guid + " ex=" + ex);
+                Debug.WriteLine("OfflineDownloader.CancelIfExists error guid=" + guid + " ex=" + ex);
             }
         }
 
         public static Task CancelIfExistsFolder(NetFile folder)
         {
             return CancelIfExistsFolder(folder.FullPath);
-        }
-
-        public static async Task CancelIfExistsFolder(string fullPath)
-        {
-            try
-            {
-                var list = await NetFileDB.GetChildrenByFullpath(fullPath, 0);
-
-                // The folder entry takes index 0 and its children follow, so the folder is checked
-                // before its contents.
-                var l = new List<NetFile>
-                {
-                    null
-                };
-                l.AddRange(list);
-                l[0] = new NetFile(NetFile.TypeFolder)
-                {
-                    FullPath = fullPath
-                };
-
-                await CancelIfExists(l);
-            }
-            catch (Exception ex)
-            {
-                DebugHelper.ReportError("OfflineDownloader.CancelIfExistsFolder error path=" + fullPath + " ex=" + ex);
-            }
         }
 
         public static void CancelAllFolders()
@@ -139,7 +112,7 @@ namespace Yandex.Disk.WP.AlriRia
             {
                 var downloads = await BackgroundDownloader.GetCurrentDownloadsAsync("offline");
                 // Download GUIDs are reset in the database before the operations are cancelled.
-                await NetFileDB.ResetDownloadGuid(null);
+                await OfflineDB.ResetDownloadGuid(null);
                 _cancelling = true;
                 _informedAboutSpace = false;
                 foreach (var down in downloads)
@@ -154,7 +127,7 @@ namespace Yandex.Disk.WP.AlriRia
             }
             catch (Exception ex)
             {
-                DebugHelper.ReportError("OfflineDownloader.CancelAllFiles error ex=" + ex);
+                Debug.WriteLine("OfflineDownloader.CancelAllFiles error ex=" + ex);
             }
         }
 
@@ -166,23 +139,6 @@ namespace Yandex.Disk.WP.AlriRia
             FreeReservedSpace((long)downOperation.Progress.TotalBytesToReceive);
             // Cancelling the task returned by AttachAsync cancels the background download itself.
             downOperation.AttachAsync().Cancel();
-        }
-
-        public static async Task CancelIfExists(NetFile item)
-        {
-            try
-            {
-                var downloads = await BackgroundDownloader.GetCurrentDownloadsAsync("offline");
-                var down = downloads.FirstOrDefault(e => e.Guid.ToString().Equals(item.DownloadGuid));
-                if (down != null)
-                {
-                    CancelOperation(down);
-                }
-            }
-            catch (Exception ex)
-            {
-                DebugHelper.ReportError("OfflineDownloader.CancelIfExists error item=" + item + " ex=" + ex);
-            }
         }
 
         private static void FreeReservedSpace(long sz)
@@ -249,27 +205,6 @@ namespace Yandex.Disk.WP.AlriRia
             });
         }
 
-        public static async Task CancelIfExists(IEnumerable<NetFile> list)
-        {
-            try
-            {
-                var downloads = await BackgroundDownloader.GetCurrentDownloadsAsync("offline");
-
-                foreach (var item in list)
-                {
-                    var down = downloads.FirstOrDefault(e => e.Guid.ToString().Equals(item.DownloadGuid));
-                    if (down != null)
-                    {
-                        CancelOperation(down);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                DebugHelper.ReportError("OfflineDownloader.CancelIfExists error ex=" + ex);
-            }
-        }
-
         public static async Task CancelIfExistsFiles(IEnumerable<string> guids)
         {
             try
@@ -287,35 +222,9 @@ namespace Yandex.Disk.WP.AlriRia
             }
             catch (Exception ex)
             {
-                DebugHelper.ReportError("OfflineDownloader.CancelIfExistsFiles error ex=" + ex);
+                Debug.WriteLine("OfflineDownloader.CancelIfExistsFiles error ex=" + ex);
             }
         }
 
-        public static async Task CancelIfExistsFolders(IEnumerable<string> fullPathList)
-        {
-            try
-            {
-                // One failing folder stops the rest of the list, because the try block wraps the
-                // whole loop.
-                foreach (var fullPath in fullPathList)
-                {
-                    var list = await NetFileDB.GetChildrenByFullpath(fullPath, 0);
-
-                    var l = new List<NetFile>();
-                    l.AddRange(list);
-                    // Here the folder entry is added after its children.
-                    l.Add(new NetFile(NetFile.TypeFolder)
-                    {
-                        FullPath = fullPath
-                    });
-
-                    await CancelIfExists(l);
-                }
-            }
-            catch (Exception ex)
-            {
-                DebugHelper.ReportError("OfflineDownloader.CancelIfExistsFiles error ex=" + ex);
-            }
-        }
     }
 }

@@ -15,6 +15,7 @@ namespace Yandex.Disk.WP.AlriRia
 {
     public static partial class OfflineDownloader
     {
+        private static Action _toDoCallBack;
 
         public static async Task DownloadAllAsync(bool attach = true)
         {
@@ -120,12 +121,12 @@ namespace Yandex.Disk.WP.AlriRia
                     {
                         // A partial or mismatched temp file is not resumed here; the item is
                         // queued again.
-                        await Add(item, attach: false);
+                        await Add(item, informing: false);
                     }
                 }
                 else
                 {
-                    await Add(item, attach: false);
+                    await Add(item, informing: false);
                 }
             }
             else

@@ -14,6 +14,8 @@ namespace Yandex.Disk.WP.AlriRia
 {
     public static partial class OfflineDownloader
     {
+        private static CancellationTokenSource _singleCts;
+
         public async static Task RestartDownloaders()
         {
             if (_cts != null && !_cts.IsCancellationRequested)
@@ -95,7 +97,7 @@ namespace Yandex.Disk.WP.AlriRia
                 return;
 
             // Results other than -1 and 1 fall through and queue nothing.
-            switch (await InitAddOffline(item, true))
+            switch (await InitAddOfflineSpace(item, true))
             {
                 case -1:
                     return;
@@ -111,7 +113,7 @@ namespace Yandex.Disk.WP.AlriRia
         /// 1 if need add offline
         /// -1 if not enough space (error)
         /// </summary>
-        public async static Task<int> InitAddOffline(NetFile item, bool insertInDb)
+        public async static Task<int> InitAddOfflineSpace(NetFile item, bool insertInDb)
         {
             // The file must fit strictly inside the unreserved free space. For example, with 100
             // free, 30 reserved and a size of 70, the result is 0 and the file is rejected.
@@ -153,7 +155,7 @@ namespace Yandex.Disk.WP.AlriRia
                     continue;
                 }
 
-                var spaceMessage = await InitAddOffline(item, true);
+                var spaceMessage = await InitAddOfflineSpace(item, true);
                 // The first file without space stops the whole check with null. Files before it
                 // have already been recorded in the database as pending.
                 if (spaceMessage == -1)

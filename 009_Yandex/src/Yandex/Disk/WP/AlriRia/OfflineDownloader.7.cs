@@ -10,24 +10,13 @@ using Windows.ApplicationModel;
 using Windows.Networking.BackgroundTransfer;
 using Windows.Storage;
 using Windows.Storage.Streams;
-using Windows.UI.Xaml;
-using Windows.UI.Xaml.Media.Imaging;
-using Yandex.Disk.WP.Events;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Models.Files;
 using Yandex.Disk.WP.Portable.Lang;
-using Yandex.Disk.WP.Portable.Log;
-using Yandex.Disk.WP.Portable.Settings;
 using Yandex.Disk.WP.Portable.Types;
-using Yandex.Disk.WP.ShareCloud;
 using Yandex.Disk.WP.Storage;
 using Yandex.Disk.WP.Utils;
-using Yandex.Disk.WP.ViewModels;
-using Yandex.Disk.WP.ViewModels.Files;
-using Yandex.Disk.WP.Views;
-using Yandex.Disk.WP.AlriRia.WebDav;
-using Yandex.Disk.WP.AlriRia.WebDav.Services;
-using DownloadRequestBundle = Yandex.Disk.WP.Portable.Moduls.Download.DownloadRequestBundle;
+using WebDav;
 
 #endregion
 
@@ -72,9 +61,9 @@ namespace Yandex.Disk.WP.AlriRia
 
 			var cts = new CancellationTokenSource();
 			_downloadingFolders[folder.FullPath] = cts;
-			// The entry stays in _downloadingFolders when foo returns false, so a later call for
+			// The entry stays in _downloadingFolders when EnqueueFolder returns false, so a later call for
 			// the same folder is skipped until its token is cancelled.
-			return await Task.Run(() => foo(folder, isRoot), cts.Token).ContinueWith(task => 
+			return await Task.Run(() => EnqueueFolder(folder, isRoot), cts.Token).ContinueWith(task => 
 			{
 				if (task.Result)
 				{
@@ -84,6 +73,14 @@ namespace Yandex.Disk.WP.AlriRia
 
 				return task.Result;	
 			});
+		}
+		/// <summary>
+		/// The folder's index is taken and its items queued: listeners refresh it.
+		/// </summary>
+		private static void CallFolderComplete(NetFile folder)
+		{
+			if (FileUpdated != null)
+				FileUpdated(folder);
 		}
 		#endregion
 		#region [UpdateSyncFoldes]
@@ -141,8 +138,8 @@ namespace Yandex.Disk.WP.AlriRia
 				return await StartAddFolder(item, true);
 			}
 
-			// Group operations skip InitAddOffline and its start events.
-			var canAdd = isGroup || await InitAddOffline(item, informing) == 1;
+			// Group operations skip InitAddOfflineSpace and its start events.
+			var canAdd = isGroup || await InitAddOfflineSpace(item, informing) == 1;
 			if (!canAdd)
 				return false;
 

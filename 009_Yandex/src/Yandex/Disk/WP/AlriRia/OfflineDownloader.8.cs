@@ -8,16 +8,13 @@ using Windows.Storage;
 using Windows.Networking.BackgroundTransfer;
 using Windows.Storage.FileProperties;
 using Yandex.Disk.WP.Portable.Types;
-using Yandex.Disk.WP.Base;
 using Yandex.Disk.WP.Models.Files;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Portable.Utils;
-using Yandex.Disk.WP.Models.Transfer;
 using Yandex.Disk.WP.Elements;
 using Yandex.Disk.WP.Storage;
 using Yandex.Disk.WP.Utils;
 using Windows.ApplicationModel;
-using Windows.UI.Popups;
 using Windows.UI.Notifications;
 
 namespace Yandex.Disk.WP.AlriRia
@@ -31,6 +28,10 @@ namespace Yandex.Disk.WP.AlriRia
     /// </summary>
     public static partial class OfflineDownloader
     {
+        /// <summary>
+        /// An item finished syncing.
+        /// </summary>
+        public static event FileUpdatedEventHandler SyncErrorResponse;
 
         #region HandleDownloadAsync()
         private async static Task HandleDownloadAsync(Task<DownloadOperation> op)
@@ -159,14 +160,7 @@ namespace Yandex.Disk.WP.AlriRia
         #region GetOperationsAsync()
         public static async Task<IReadOnlyList<DownloadOperation>> GetOperationsAsync(string guid)
         {
-            if (downloads == null)
-            {
-                return null;
-            }
-            if (tasklist==null)
-            {
-                return null;
-            }
+            var tasklist = await BackgroundDownloader.GetCurrentDownloadsAsync("offline");
             
             // Returns at most one operation, matched by its guid in string form; null when nothing
             // matches.

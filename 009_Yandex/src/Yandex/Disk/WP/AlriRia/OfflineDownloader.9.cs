@@ -37,7 +37,7 @@ namespace Yandex.Disk.WP.AlriRia
             }
         }
 
-        internal static async Task CancelIfExists(NetFile item)
+        public static async Task CancelIfExists(NetFile item)
         {
             if (item.IsDirectory)
             {
@@ -62,7 +62,7 @@ namespace Yandex.Disk.WP.AlriRia
         /// The list is enumerated twice, so it must be re-enumerable. Files are cancelled by id
         /// first, then folders by path.
         /// </summary>
-        internal static async Task CancelIfExists(IEnumerable<NetFile> list)
+        public static async Task CancelIfExists(IEnumerable<NetFile> list)
         {
             await
                 CancelIfExistsFiles(
@@ -78,17 +78,7 @@ namespace Yandex.Disk.WP.AlriRia
                     select e.FullPath);
         }
 
-        internal static async Task CancelIfExistsFiles(IEnumerable<string> guids)
-        {
-            var downloads = await BackgroundDownloader.GetCurrentDownloadsAsync("offline");
-            var items = downloads.Where(e => guids.Contains(e.Guid.ToString()));
-            foreach (var item in items)
-            {
-                CancelOperation(item);
-            }
-        }
-
-        private static async Task CancelIfExistsFolder(string fullPath)
+        public static async Task CancelIfExistsFolder(string fullPath)
         {
             // A folder still being fetched is cancelled and removed from both tracking
             // collections.
@@ -109,7 +99,7 @@ namespace Yandex.Disk.WP.AlriRia
             await CancelIfExists(files);
         }
 
-        internal static async Task CancelIfExistsFolders(IEnumerable<string> fullPathList)
+        public static async Task CancelIfExistsFolders(IEnumerable<string> fullPathList)
         {
             // Folders are handled one at a time, in list order.
             foreach (var item in fullPathList)

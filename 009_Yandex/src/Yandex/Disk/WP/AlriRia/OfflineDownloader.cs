@@ -11,6 +11,7 @@ using Yandex.Disk.WP.Portable.Lang;
 using Yandex.Disk.WP.Portable.Types;
 using Yandex.Disk.WP.Storage;
 using Yandex.Disk.WP.Utils;
+using System.Windows;
 
 namespace Yandex.Disk.WP.AlriRia
 {
@@ -85,19 +86,8 @@ namespace Yandex.Disk.WP.AlriRia
 
         public static async Task FinishDownloads()
         {
-            foreach (var f in await OfflineDB.GetLoading())
-            {
-                if (f.CompletedTime == null)
-                {
-                    f.CompletedTime = DateTime.Now;
-                }
-
-                if (await OfflineStorage.Folder.ContainsItemAsync(f.InnerFile) &&
-                    await OfflineStorage.Folder.ContainsItemAsync(f.MetaName))
-                {
-                    await Finish(f, await OfflineStorage.Folder.GetFileAsync(f.InnerFile));
-                }
-            }
+            // Finishes the downloads that completed while the app was not running.
+            await RestoreFiles();
         }
 
         public static async Task RestartOld(bool attach)
@@ -106,9 +96,9 @@ namespace Yandex.Disk.WP.AlriRia
             // progress.
             if (_restarting) return;
             _restarting = true;
-            // Current operations are fetched only when reattaching; with attach false a null list
-            // reaches Update, and the lookup there fails into its catch branch.
-            IReadOnlyList<DownloadOperation> operationsList = attach ? await BackgroundDownloader.GetCurrentDownloadsAsync() : null;
+            // Current operations are fetched only when reattaching; with attach false an empty list
+            // reaches Update.
+            IReadOnlyList<DownloadOperation> operationsList = attach ? await BackgroundDownloader.GetCurrentDownloadsAsync() : new List<DownloadOperation>();
             var oldItems = await OfflineDB.GetUpdaing();
             foreach (var i in oldItems)
             {
@@ -121,7 +111,7 @@ namespace Yandex.Disk.WP.AlriRia
                 else
                 {
                     await Update(operationsList, i, attach);
-                    OfflineDB.UpdateInUi(i);
+                    FileUpdated?.Invoke(i);
                 }
             }
             // The flag is reset only on normal completion; an exception in the loop leaves it set
@@ -137,7 +127,7 @@ namespace Yandex.Disk.WP.AlriRia
         {
             Flush();
 
-            await OfflineDB.UpdateDownloadedBytes();
+            WaitPending();
         }
 
         public static async Task CancelPending()
@@ -159,66 +149,11 @@ namespace Yandex.Disk.WP.AlriRia
                 context.AttachAsync().Cancel();
             }
 
-            foreach (var oldItem in await OfflineDB.GetPending())
+            foreach (var oldItem in await OfflineDB.GetPendingItems())
             {
                 oldItem.Status = OfflineStatus.None;
                 oldItem.OfflineProgress = 0.0;
                 await OfflineDB.Update(oldItem);
-            }
-        }
-
-        public static async Task Update(IEnumerable<DownloadOperation> operationsList, NetFile item, bool attach)
-        {
-            var success = false;
-            try
-            {
-                // Operations are matched by substring of the requested address, so the first
-                // operation whose address contains the item's media path is taken, even when
-                // several match.
-                var op = operationsList.FirstOrDefault(o => o.RequestedUri.AbsoluteUri.Contains(item.MediaPath));
-                // With no matching operation nothing is written back, and the pending fallback
-                // further down is skipped because the method returns first.
-                if (op == null) return;
-
-                item.LastUpdateTime = DateTime.Now;
-                // A transfer whose total size is still unknown reports zero total bytes, so this
-                // ratio can come out as NaN or infinity until the server sends a length.
-                item.OfflineProgress = op.Progress.BytesReceived / (double)op.Progress.TotalBytesToReceive;
-                item.TotalDownloadBytes = (long)op.Progress.TotalBytesToReceive;
-
-                var res = await AttachAsyncWithCheck(op);
-                ProgressChanged(item, res);
-            }
-            catch (Exception)
-            {
-                // Any failure while reattaching lands here, and the download is recreated from the
-                // stored byte offset instead of from zero.
-                _bd.Method = "GET";
-                // The Range header asks the server to continue after the bytes already saved; with
-                // 1000 bytes downloaded the header is "bytes=1000-". It is set on the shared
-                // downloader, so later downloads created from it carry the same header.
-                _bd.SetRequestHeader("Range", "bytes=" + item.DownloadedBytes + "-");
-                Guid downGuid;
-                // A new download is only created when a stored transfer id parses; otherwise the
-                // item drops to the pending state below.
-                if (Guid.TryParse(item.DownloadGuid, out downGuid))
-                {
-                    var download = _bd.CreateDownload(new Uri(WebDav.WebDavData.DiskPath + item.ServerPath, UriKind.RelativeOrAbsolute),
-                        item.MetaFile);
-                    download.StartAsync().AsTask()
-                        .ContinueWith(async t => await CheckAndFinish(t));
-                    success = true;
-                }
-            }
-
-            // Reached when no replacement download was started, so the item is queued as pending
-            // and the remaining transfers are checked against free space.
-            if (!success)
-            {
-                SetPendingInfo(item);
-                await OfflineDB.Update(item);
-
-                await CancelAllOperationsBySize();
             }
         }
 
@@ -261,7 +196,7 @@ namespace Yandex.Disk.WP.AlriRia
                     // download; the same value is used in ProcessWithFile and
                     // CancelAllOperationsBySize.
                     i.OfflineProgress = -3.0;
-                    OfflineDB.UpdateInUi(i);
+                    FileUpdated?.Invoke(i);
                     // Folders also have their own cancellation source, which has to be cancelled
                     // separately from the background transfers.
                     if (i.IsDirectory && _downloadingFolders.ContainsKey(i.FullPath))
@@ -294,18 +229,9 @@ namespace Yandex.Disk.WP.AlriRia
             if (_cts == null || _cts.IsCancellationRequested)
             {
                 _cts = new CancellationTokenSource();
-                // On cancellation the database connection is closed, reopened and vacuumed; the
-                // callback is async void, so Cancel does not wait for it.
-                _cts.Token.Register(async () =>
-                {
-                    if (OfflineDB.Offline != null)
-                    {
-                        OfflineDB.Offline.Close();
-                        OfflineDB.Offline = null;
-                    }
-                    await OfflineDB.Get();
-                    OfflineDB.Vacuum();
-                });
+                // On cancellation the database is vacuumed; the callback is async void, so Cancel
+                // does not wait for it.
+                _cts.Token.Register(async () => await OfflineDB.Vacuum());
             }
             if (item.IsDirectory)
             {
@@ -317,11 +243,11 @@ namespace Yandex.Disk.WP.AlriRia
 
         private static async Task ProcessWithFolder(NetFile item)
         {
-            var list = await OfflineDB.Get(item.Path);
+            var list = await OfflineDB.GetItems(item.Path);
             foreach (var lit in list)
             {
-                if (lit.IsDirectory && DownloadAllQueue.IsInParallelQueue(lit.FullPath))
-                    DownloadAllQueue.RemoveFromParallelQueue(lit.FullPath);
+                if (lit.IsDirectory && _downloadingFolders.ContainsKey(lit.FullPath))
+                    _downloadingFolders.Remove(lit.FullPath);
             }
         }
 
@@ -331,23 +257,23 @@ namespace Yandex.Disk.WP.AlriRia
             // one item twice while it is still in the map fails here.
             _downloadingFolders.Add(item.FullPath, CancellationTokenSource.CreateLinkedTokenSource(ct));
 
-            await Task.WhenAll(from i in await OfflineDB.GetPending()
+            await Task.WhenAll(from i in await OfflineDB.GetPendingItems()
                                where i != null && i.Path != null && i.FullPath != null
                                join dow in _downloadingFolders on i.Path equals dow.Key
                                where i.FullPath.Length - (i.Path != "disk:" ? 5 : 6) >= item.FullPath.Length
-                               select OfflineDB.GetByPath(dow.Key).Do(async (f) =>
+                               select OfflineDB.GetItem(dow.Key).Do(async (f) =>
                                {
                                    // Only entries still tracked in the folder map are touched; a
                                    // cancelled one is reset to none with progress -3 and its token
                                    // source is disposed.
-                                   if (_downloadingFolders.ContainsKey(f.Id))
+                                   if (_downloadingFolders.ContainsKey(f.FullPath))
                                    {
                                        if (dow.Value.IsCancellationRequested)
                                        {
                                            f.Status = OfflineStatus.None;
                                            f.OfflineProgress = -3.0;
                                            await OfflineDB.Update(f);
-                                           OfflineDB.UpdateInUi(f);
+                                           FileUpdated?.Invoke(f);
                                            dow.Value.Dispose();
                                        }
                                        else
@@ -363,16 +289,7 @@ namespace Yandex.Disk.WP.AlriRia
             if (_cts == null || _cts.IsCancellationRequested)
             {
                 _cts = new CancellationTokenSource();
-                _cts.Token.Register(async () =>
-                {
-                    if (OfflineDB.Offline != null)
-                    {
-                        OfflineDB.Offline.Close();
-                        OfflineDB.Offline = null;
-                    }
-                    await OfflineDB.Get();
-                    OfflineDB.Vacuum();
-                });
+                _cts.Token.Register(async () => await OfflineDB.Vacuum());
             }
 
             foreach (var item in list)
@@ -397,28 +314,7 @@ namespace Yandex.Disk.WP.AlriRia
 
         public static async Task ResumeFolders(CancellationToken ct)
         {
-            while (DownloadAllQueue.StartedFoldersCount > 0 || DownloadAllQueue.HasParallelStartedFolders)
-            {
-                if (ct.IsCancellationRequested) return;
-                
-                // Five is the cap on folders started at once; when no slot is free a parallel
-                // folder is moved into the main queue, otherwise the loop polls every 10 ms.
-                if (0 == Math.Min(DownloadAllQueue.MaxActionsCount, 5 - DownloadAllQueue.StartedFoldersCount))
-                {
-                    if (DownloadAllQueue.HasParallelStartedFolders)
-                    {
-                        var folder = DownloadAllQueue.GetParallelStartedFolder(0);
-
-                        DownloadAllQueue.AddFolder(new DownloadAllItem(folder, ct, true));
-                    }
-                }
-                else
-                {
-                    // The empty continuation swallows the cancellation of the delay so the loop
-                    // ends through the token check instead of an exception.
-                    await Task.Delay(10, ct).ContinueWith(t => { });
-                }
-            }
+            await RestartPendingDownloadFolders(ct);
         }
 
         public static void Flush()
@@ -451,8 +347,6 @@ namespace Yandex.Disk.WP.AlriRia
                     await OfflineDB.UpdateDirectoryInPending(item.Path.TrimDisk(), ects.Token);
                 }
                 
-                // The folder count goes up by one for the whole group, not once per item.
-                await FolderCountIncrement(1);
                 await OfflineDB.UpdateAndProceedIfNotExist(list.Select(p => p.Path.TrimDisk()).Distinct());
 
                 foreach (var netFile in list)
@@ -470,7 +364,7 @@ namespace Yandex.Disk.WP.AlriRia
         /// </summary>
         public static async Task<int> InitAddOffline(NetFile item, bool informing)
         {
-            var parentFolder = await NetFile.GetByServerPath(item.Path);
+            var parentFolder = await OfflineDB.GetItem(item.Path);
 
             if (!IsEnabled)
             {
@@ -489,8 +383,9 @@ namespace Yandex.Disk.WP.AlriRia
                 {
                     // Only the exception from reading the property matters here; a throw counts as
                     // no connection.
-                    if (ManagerFactory.ConnectionManager.IsAuthorized)
+                    if (!WebDav.WebDavData.CanWork)
                     {
+                        return -4;
                     }
                 }
                 catch (Exception)
@@ -501,7 +396,7 @@ namespace Yandex.Disk.WP.AlriRia
 
             if (parentFolder != null)
             {
-                var insider = await NetFile.GetByServerPath(item.ServerPath);
+                var insider = await OfflineDB.GetItem(item.FullPath);
                 if (insider != null && insider.IsOffline)
                 {
                     return -5;
@@ -516,7 +411,7 @@ namespace Yandex.Disk.WP.AlriRia
 
                 if (item.IsDirectory)
                 {
-                    var indexFolder = await OfflineDB.GetIndexFolder(parentFolder);
+                    var indexFolder = await IndexFolder.Create(parentFolder, CancellationToken.None);
                     if (indexFolder == null)
                     {
                         return 0;
@@ -529,11 +424,6 @@ namespace Yandex.Disk.WP.AlriRia
                     {
                         return -2;
                     }
-                    indexFolder.State = FolderState.None;
-                    // The index folder state is reset so the folder is evaluated again before the
-                    // item is queued under its parent.
-                    OfflineDB.Offline.Update(indexFolder);
-
                     if (!_syncFolders.ContainsKey(parentFolder))
                     {
                         _syncFolders.Add(parentFolder, new List<string>());
@@ -545,23 +435,16 @@ namespace Yandex.Disk.WP.AlriRia
                 }
                 else
                 {
-                    var indexFolder = await OfflineDB.GetIndexFolder(parentFolder);
+                    var indexFolder = await IndexFolder.Create(parentFolder, CancellationToken.None);
                     if (indexFolder == null)
                     {
                         ShowItemSpaceError(item);
                         return -2;
                     }
-                    if (indexFolder.ErrorLogJson != null && (indexFolder.ErrorLogJson.CannotList.Count > 0 ||
-                                                             indexFolder.ErrorLogJson.CannotGetItems.Count > 0))
-                    {
-                        ShowItemSpaceError(item);
-                        return -3;
-                    }
-                    // The file has to appear exactly once among the parent's indexed items, empty
-                    // folders left out; zero or duplicate matches count as not downloadable.
-                    var ee = from DTreeItem treeItem in indexFolder.GetTreeList
-                             where !(treeItem is DTreeEmptyFolder)
-                             let name = treeItem.Path + treeItem.DisplayName
+                    // The file has to appear exactly once among the parent's indexed files; zero or
+                    // duplicate matches count as not downloadable.
+                    var ee = from IndexItem treeItem in indexFolder.Items
+                             let name = treeItem.netFile.FullPath
                              where name.Equals(item.FullPath)
                              select name;
                     if (ee.Count() != 1)
@@ -580,14 +463,10 @@ namespace Yandex.Disk.WP.AlriRia
 
         private static async Task<bool> FolderIsFinished(NetFile dbfolder, IndexFolder indexFolder)
         {
-            var folderSize = await OfflineDB.GetCountLoadedChildren(dbfolder);
-            // The folder is finished when the stored descendants equal the loaded children plus
-            // the folder itself, the non-file index entries equal that count, and the index logged
-            // no errors. For example, with 4 loaded children, 5 descendant rows and 4 non-file
-            // entries, the check passes.
-            return await OfflineDB.CountDescendant(dbfolder.ServerPath) == folderSize + 1 &&
-                   indexFolder.GetTreeList.Count(t => !(t is DTreeFile)) == folderSize &&
-                   indexFolder.ErrorLogJson.CannotList.Count == 0 && indexFolder.ErrorLogJson.CannotGetItems.Count == 0;
+            // The folder is finished when every file of its index is stored synced with the same
+            // etag.
+            var stored = await OfflineDB.GetAllItems(dbfolder.FullPath);
+            return indexFolder.Items.All(i => stored.Any(s => s.FullPath == i.netFile.FullPath && s.IsSynced && s.Etag == i.netFile.Etag));
         }
 
         private static async Task<bool> ExceptWithLongPathAndCheckContinuation(IEnumerable<NetFile> itemsToDownload, NetFile folder)
@@ -596,8 +475,8 @@ namespace Yandex.Disk.WP.AlriRia
             {
                 // The offset is the folder path length without its root prefix (5, or 6 at the
                 // disk root) plus the separator, so Substring yields the part below the folder.
-                var min = (!folder.Path.Equals("disk:")?folder.FullPath.Length-5 : folder.FullPath.Length-6) + IoHelper.GetPathSeparator().Length;
-                var tsa = itemsToDownload.Select(item => item.ServerPath.Substring(min)).Distinct();
+                var min = (!folder.Path.Equals("disk:")?folder.FullPath.Length-5 : folder.FullPath.Length-6) + "/".Length;
+                var tsa = itemsToDownload.Select(item => item.FullPath.Substring(min)).Distinct();
                 return tsa.Count() == 1 && tsa.First() != folder.FullPath.Substring(min);
             });
         }
@@ -610,7 +489,7 @@ namespace Yandex.Disk.WP.AlriRia
         {
             if (indexFolder != null && dbfolder != null)
             {
-                var list = await OfflineDB.GetPending();
+                var list = await OfflineDB.GetPendingItems();
                 
                 if (list.Any(f => f.Path.Equals(dbfolder.Path)))
                 {
@@ -622,16 +501,16 @@ namespace Yandex.Disk.WP.AlriRia
                 if (isFinished)
                 {
                     // A finished folder is marked Got only when no other item is still syncing.
-                    if (!list.Any(f => dbfolder.IsOffline && !f.Id.Equals(dbfolder.Id) && f.Status == OfflineStatus.Syncing))
+                    if (!list.Any(f => dbfolder.IsOffline && !f.FullPath.Equals(dbfolder.FullPath) && f.Status == OfflineStatus.Syncing))
                     {
                         dbfolder.Status = OfflineStatus.Got;
                         await OfflineDB.Update(dbfolder);
-                        IoHelper.ExistsOrCreateFolder(dbfolder.InnerFolder);
+                        await LocalStorage.CreateFolderIfNotExists(OfflineStorage.GetOfflineExtFullPath(dbfolder));
                         if (_cts != null && !_cts.IsCancellationRequested)
                         {
                             _cts.Cancel();
                         }
-                        OfflineDB.UpdateInUi(dbfolder);
+                        FileUpdated?.Invoke(dbfolder);
                         if (_syncFolders.ContainsKey(dbfolder))
                         {
                             _syncFolders.Remove(dbfolder);
@@ -690,8 +569,8 @@ namespace Yandex.Disk.WP.AlriRia
         
         private static async Task<bool> RestartAddFolder(string folderFullPath)
         {
-            var parentPath = folderFullPath.ToPath();
-            var folder = await OfflineDB.GetByPath(parentPath);
+            var parentPath = folderFullPath;
+            var folder = await OfflineDB.GetItem(parentPath);
 
             var downloadInfo = await StartAddFolder(folder);
             
@@ -708,7 +587,7 @@ namespace Yandex.Disk.WP.AlriRia
                 case -2:
                     if (isRoot)
                     {
-                        PopupHelper.ShowAsync(null, Lang.PopupFinishingMessage, "", "");
+                        ToastHelper.Show(Lang.PopupFinishingMessage);
                     }
                     return false;
                 case -3:
@@ -768,7 +647,7 @@ namespace Yandex.Disk.WP.AlriRia
         
         public static async Task AddItemToFoldeQueue(NetFile item)
         {
-            var toFolder = await OfflineDB.GetByPath(item.Parent);
+            var toFolder = await OfflineDB.GetItem(item.Path);
             await AddItemToFoldeQueue(item, toFolder);
         }
         
@@ -776,7 +655,7 @@ namespace Yandex.Disk.WP.AlriRia
         {
             // An existing database row for this path means the item is already offline, and only
             // the toast is shown.
-            var dbfolder = await OfflineDB.Get(item.ServerPath);
+            var dbfolder = await OfflineDB.GetItem(item.FullPath);
 
             if (dbfolder == null)
             {
@@ -816,20 +695,6 @@ namespace Yandex.Disk.WP.AlriRia
             return false;
         }
 
-        public static async Task<DownloadOperation> GetOperation(NetFile file)
-        {
-            try
-            {
-                // Any failure, such as an unparsable id or no matching transfer, gives null.
-                return (await BackgroundDownloader.GetCurrentDownloadsAsync()).First(d => d.Guid == Guid.Parse(file.DownloadGuid));
-            }
-            catch (Exception)
-            {
-
-            }
-            return null;
-        }
-
         private static void SetInfo(NetFile file)
         {
             file.LastUpdateTime = DateTime.Now;
@@ -862,157 +727,10 @@ namespace Yandex.Disk.WP.AlriRia
             file.StatusMessage = string.Empty;
         }
 
-        public static async void ProgressChanged(object sender, DownloadOperation downloadOperation)
-        {
-            var offlineItem = await OfflineDB.GetByServerPath((string)sender);
-            if (offlineItem == null)
-            {
-                var rrdpFolder = OfflineDB.GetNonRrdpFolder();
-                if (rrdpFolder != null)
-                {
-                    var op = await OfflineDB.GetAllByPath(rrdpFolder.Path);
-                    // When no row in the fallback folder matches, the second lookup also returns
-                    // null and the method returns; when one does match, the lookup is skipped and
-                    // a null item is passed on.
-                    if (op.FirstOrDefault(o => o.ServerPath == (string) sender) == null)
-                    {
-                        offlineItem = op.FirstOrDefault(o => o.ServerPath == (string) sender);
-                        if (offlineItem == null)
-                        {
-                            return;
-                        }
-                    }
-                }
-            }
-            ProgressChanged(offlineItem, downloadOperation);
-        }
-        
-        private static void ProgressChanged(NetFile item, DownloadOperation op)
-        {
-            // The interface is only refreshed while no item space error has been shown, but the
-            // database row and the FileUpdated event are always updated.
-            if (!IsOfflineItemErrorShown)
-            {
-                Execute.Action(() => OfflineDB.UpdateInUi(item, op));
-            }
-            OfflineDB.Offline.Update(item);
-            if (FileUpdated != null)
-            {
-                FileUpdated(item);
-            }
-        }
-        
-        private static async Task CheckAndFinish(Task<DownloadOperation> op)
-        {
-            // Result rethrows if the download task failed or was cancelled.
-            var opResult = op.Result;
-            var file = await OfflineDB.GetByServerPath(opResult.RequestedUri.AbsolutePath.ToPath());
-
-            if (file == null)
-            {
-                var rrdpFolder = OfflineDB.GetNonRrdpFolder();
-                if (rrdpFolder != null)
-                {
-                    var f = await OfflineDB.GetAllByPath(rrdpFolder.Path);
-                    if (f.FirstOrDefault(i => i.ServerPath == op.Result.RequestedUri.AbsolutePath) == null)
-                    {
-                        file = f.FirstOrDefault(i => i.ServerPath == op.Result.RequestedUri.AbsolutePath);
-                        if (file == null)
-                        {
-                            return;
-                        }
-                    }
-                }
-            }
-
-            var resultFile = opResult.ResultFile as StorageFile;
-            if (resultFile != null)
-            {
-                await Finish(file, resultFile);
-
-                if (DownloadAllQueue.ContainsParallelFolder(file.FullPath))
-                {
-                    DownloadAllQueue.RemoveFolder(file.FullPath);
-                    DownloadAllQueue.RemoveFromParallelQueue(file.FullPath);
-                }
-            }
-        }
-
-        private static Task Finish(NetFile offlineItem, StorageFile resultFile)
-        {
-            return Task.Run(async () =>
-            {
-                // Temporary files are removed before the item is marked as received.
-                OfflineStorage.DeleteTemp();
-
-                offlineItem.Status = OfflineStatus.Got;
-                offlineItem.InnerFile = resultFile.Name;
-                ulong size = (await resultFile.GetBasicPropertiesAsync()).Size;
-                offlineItem.TotalDownloadBytes = (long)size;
-
-                // Files and root folders use their downloaded file as the folder; nested folders
-                // are copied under the parent's folder at their path relative to the root.
-                if (!offlineItem.IsDirectory || await OfflineDB.IsRoot(offlineItem))
-                {
-                    offlineItem.InnerFolder = offlineItem.InnerFile;
-                }
-                else
-                {
-                    var parentFolder = await NetFile.GetByServerPath(offlineItem.Path);
-                    var availableFolder = OfflineStorage.OfflinePath + parentFolder.InnerFolder + "\\" + offlineItem.FullPath.Substring(offlineItem.GetRootFolder().Path.Length);
-                    IoHelper.ExistsOrCreateFolder(availableFolder.ToPath());
-                    IoHelper.CopyFolder(offlineItem.InnerFolder, availableFolder, true);
-                }
-                await OfflineDB.Update(offlineItem);
-            });
-        }
-
-        private static async Task ReinitSyncList()
-        {
-            _syncFolders.Clear();
-            var sourceList = await OfflineDB.GetSyncing();
-            var folders = new List<NetFile>();
-            foreach (var i in sourceList.Where(i => i.IsDirectory))
-            {
-                folders.Add(i);
-            }
-
-            foreach (var i in folders)
-            {
-                _syncFolders.Add(i, await getCollectionOfOneChildLevel(sourceList, i));
-            }
-        }
-        
-        public static async Task CheckFoldersForFinish(NetFile lastDownloadedItem)
-        {
-            // The sync map is rebuilt only when connected and the database is open or can be
-            // opened.
-            if (NetHelpers.IsConnected(AnyNetwork) && (OfflineDB.Offline != null || await OfflineDB.Get()))
-            {
-                await ReinitSyncList();
-            }
-        }
-
-        private static async Task<IList<string>> getCollectionOfOneChildLevel(List<NetFile> sourceList, NetFile parent)
-        {
-            var downloadFolders = new List<string>();
-            foreach (var i in sourceList.Where(i => i.Path.Equals(parent.FullPath)))
-            {
-                downloadFolders.Add(i.FullPath);
-            }
-
-            if (DownloadAllQueue.IsInParallelQueue(parent.FullPath))
-            {
-                DownloadAllQueue.RemoveFromParallelQueue(parent.FullPath);
-            }
-
-            return downloadFolders;
-        }
-        
         public static async Task CancelAllOperationsBySize()
         {
             // Transfers are stopped only when storage is out of free space.
-            if (await OfflineStorage.ContainsFreeSpace())
+            if (LocalStorage.HasSpace)
             {
                 return;
             }
@@ -1042,9 +760,37 @@ namespace Yandex.Disk.WP.AlriRia
             {
                 i.Status = OfflineStatus.None;
                 i.OfflineProgress = -3.0;
-                OfflineDB.UpdateInUi(i);
+                FileUpdated?.Invoke(i);
                 return OfflineDB.Update(i);
             }));
+        }
+
+        /// <summary>
+        /// Starts what the item at fullPath needs: a folder is indexed and its files queued, a file
+        /// is downloaded.
+        /// </summary>
+        private static async Task DownloadAll(string fullPath, CancellationTokenSource cts, bool isDir, bool informingError)
+        {
+            if (cts.IsCancellationRequested) return;
+            var item = await OfflineDB.GetItem(fullPath);
+            if (item == null) return;
+            if (isDir)
+                await AddAllFilesInFolder(item, item.FolderIndex != 0);
+            else
+                await StartAddItem(item, true, informingError);
+        }
+
+        private static async Task Do(this Task<NetFile> item, Func<NetFile, Task> action)
+        {
+            await action(await item);
+        }
+
+        /// <summary>
+        /// A disk path without the "disk:" root some paths carry.
+        /// </summary>
+        private static string TrimDisk(this string path)
+        {
+            return path.StartsWith("disk:") ? path.Substring(5) : path;
         }
     }
 }

@@ -1,7 +1,6 @@
 using Windows.Storage;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Models.Files;
-using Windows.ApplicationModel.Resources;
 
 namespace Yandex.Disk.WP.Elements
 {

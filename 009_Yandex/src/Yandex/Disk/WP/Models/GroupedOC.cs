@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 using Yandex.Disk.WP.Models.Files;
+using Yandex.Disk.WP.Utils;
 
 namespace Yandex.Disk.WP.Models
 {
@@ -26,6 +27,11 @@ namespace Yandex.Disk.WP.Models
             : base(items)
         {
 
+        }
+
+        public static ObservableCollection<GroupedOC> Create(ObservableCollection<NetFile> items)
+        {
+            return CollectionHelpers.CreateGroupedOC(items);
         }
 
         /// <summary>

@@ -118,7 +118,7 @@ namespace Yandex.Disk.WP.Models
         {
             // Deleted entries are looked up by path in the offline database and removed locally;
             // they are never kept in either list.
-            if (item.IndexStatus == IndexFileStatus.AllmostDeleted)
+            if (item.IndexStatus == IndexFileStatus.Deleted)
             {
                 NetFile res = await OfflineDB.GetItem(item.netFile.FullPath);
                 

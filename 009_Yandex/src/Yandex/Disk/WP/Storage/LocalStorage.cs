@@ -198,6 +198,24 @@ namespace Yandex.Disk.WP.Storage
             await file.CopyAsync(toFolder);
         }
 
+        /// <summary>
+        /// Moves a folder tree: its files and subfolders go into toFullPath, which is created if
+        /// needed, and the emptied folder is deleted.
+        /// </summary>
+        public static async Task MoveFolder(string fromFullPath, string toFullPath)
+        {
+            await CreateFolderIfNotExists(toFullPath);
+            foreach (var file in await GetFiles(fromFullPath))
+            {
+                await MoveFile(file.Path, Path.Combine(toFullPath, file.Name));
+            }
+            foreach (var folder in await GetFolders(fromFullPath))
+            {
+                await MoveFolder(folder.Path, Path.Combine(toFullPath, folder.Name));
+            }
+            await DeleteFolder(fromFullPath);
+        }
+
         public static async Task MoveFile(string fromFullPath, string toFullPath)
         {
             StorageFile file = await StorageFile.GetFileFromPathAsync(fromFullPath);

@@ -7,9 +7,7 @@ using Windows.Storage.Streams;
 using Yandex.Disk.WP.Elements;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Models.Files;
-using Yandex.Disk.WP.Models.Files.Preview;
 using Yandex.Disk.WP.Portable;
-using Yandex.Disk.WP.Data;
 
 namespace Yandex.Disk.WP.Storage
 {

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using SQLite;
 using WebDav;
 using Windows.Networking.BackgroundTransfer;
-using Windows.Phone.Storage.SharedAccess;
 using Windows.Storage;
 using Windows.UI.Notifications;
 using Yandex.Disk.WP.Elements;
@@ -30,6 +29,22 @@ namespace Yandex.Disk.WP.Models.Files
             FullPath = string.Empty;
             _key = string.Empty;
             FolderHash = -1;
+        }
+
+        /// <summary>
+        /// A folder by its full path, such as the root "/".
+        /// </summary>
+        public NetFile(string fullPath)
+            : this()
+        {
+            IsDirectory = true;
+            FullPath = fullPath;
+            Name = PathHelpers.GetName(fullPath);
+        }
+
+        public static NetFile CreateRootNetFolder()
+        {
+            return new NetFile("/");
         }
 
         public NetFile(string name, Prop prop, NetFile parent)

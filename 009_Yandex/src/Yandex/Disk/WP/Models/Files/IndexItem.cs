@@ -26,6 +26,19 @@ namespace Yandex.Disk.WP.Models.Files
 
         public NetFile netFile = new NetFile();
 
+        public NetFile File
+        {
+            get { return netFile; }
+        }
+
+        /// <summary>
+        /// Left out of the download: its local path would be too long.
+        /// </summary>
+        public bool IsExcepted
+        {
+            get { return netFile.IsHasTooLongLocalPath; }
+        }
+
         private bool isMaskSet(Int64 x, Int64 mask)
         {
             return ((x & mask) == mask);
