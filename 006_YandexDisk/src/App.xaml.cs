@@ -347,6 +347,7 @@ namespace Yandex.Disk
         {
             AdPromoter.SetConfiguration(new Yandex.Promolib.Configuration(SysHelpers.UUID));
             Yandex.Disk.Utils.Statistic.Init();
+            Yandex.Disk.WP.Storage.Cache.Init();
         }
 
         private void LoadBaseSettings()

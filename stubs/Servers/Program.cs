@@ -1,5 +1,7 @@
-// The server stand-ins run by themselves: "--ads <campaigns file> [--port N]" serves the ad service.
+// The server stand-ins run by themselves: "--disk <folder> --token <token>" serves the disk,
+// "--ads <campaigns file>" the ad service; "--port N" (disk) and "--ads-port N" pick their ports.
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace Servers
@@ -8,22 +10,28 @@ namespace Servers
     {
         public static void Main(string[] args)
         {
-            string ads = null;
-            var port = 0;
+            var options = new Dictionary<string, string>();
             for (var i = 0; i + 1 < args.Length; i += 2)
+                options[args[i]] = args[i + 1];
+            string value;
+            if (!options.ContainsKey("--disk") && !options.ContainsKey("--ads"))
             {
-                if (args[i] == "--ads") ads = args[i + 1];
-                else if (args[i] == "--port") port = int.Parse(args[i + 1]);
-            }
-            if (ads == null)
-            {
-                Console.Error.WriteLine("usage: --ads <campaigns file> [--port N]");
+                Console.Error.WriteLine("usage: [--disk <folder> --token <token> [--port N]] [--ads <campaigns file> [--ads-port N]]");
                 Environment.Exit(2);
             }
-            var server = new AdServer();
-            server.Load(ads);
-            server.Start(port);
-            Console.WriteLine("ad service: " + server.BaseUrl + "/campaigns");
+            if (options.TryGetValue("--disk", out value))
+            {
+                var disk = new DiskServer(value, options.ContainsKey("--token") ? options["--token"] : "token");
+                disk.Start(options.ContainsKey("--port") ? int.Parse(options["--port"]) : 0);
+                Console.WriteLine("disk: " + disk.BaseUrl);
+            }
+            if (options.TryGetValue("--ads", out value))
+            {
+                var ads = new AdServer();
+                ads.Load(value);
+                ads.Start(options.ContainsKey("--ads-port") ? int.Parse(options["--ads-port"]) : 0);
+                Console.WriteLine("ad service: " + ads.BaseUrl + "/campaigns");
+            }
             Thread.Sleep(Timeout.Infinite);
         }
     }

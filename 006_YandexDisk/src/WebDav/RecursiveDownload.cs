@@ -215,7 +215,7 @@ namespace WebDav
                     try
                     {
                         var folder = _folders.Pop();
-                        _fpath = PathHelpers.Correct(folder.CombinePath());
+                        _fpath = PathHelpers.SimpleCombine(folder.Path, PathHelpers.Correct(folder.NetFile.Name), "\\");
                         // -1 clears any cached listing hash so GetSimpleList fetches this folder
                         // fresh.
                         folder.NetFile.FolderHash = -1;
@@ -238,7 +238,7 @@ namespace WebDav
                             return;
                         }
 
-                        if (!await LocalStorage.ExistsFolder(_fpath)) FileStore.CreateDirectory(_fpath);
+                        if (!await LocalStorage.ExistsFolder(_fpath)) await LocalStorage.CreateFolder(_fpath);
                         Down();
                     }
                     catch (Exception)
@@ -378,7 +378,7 @@ namespace WebDav
                             // A failed save to the media library ends the run unless the chosen
                             // conflict policy is Skip. In that case the file is passed over and
                             // the queue goes on.
-                            if (!s && PhoneSaver.ExistsOp != ExistsOperation.Skip) Exep();
+                            if (!s && PhoneSaver.ExistsOp != ExistsOperation.Skip) { Exep(); return; }
                         }
                         // CountOp at or below 1 means this finished transfer is the only one
                         // counted. Success is reported only when both stacks are empty and no

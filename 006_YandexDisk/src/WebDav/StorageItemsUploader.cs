@@ -108,6 +108,7 @@ namespace WebDav
             if (files.Count == 0) return;
             if (WebDavData.CanWork)
             {
+                _folder = folder;
                 _rootPath = folder.FullPath;
                 SaveToOffline = folder.IsOffline;
                 Paused = false;

@@ -197,7 +197,7 @@ namespace WebDav
             CountOp++;
             // The temporary file name comes from hashes of the path and creation time, so the same
             // remote file always maps to the same transfer file, e.g. "12345_-678".
-            string uniqueIdString = file.FullPath.GetHashCode() + "_" + file.CreationTime.GetHashCode();
+            string uniqueIdString = file.FullPath.GetMd5Hash() + "_" + file.CreationTime.GetHashCode();
 
             // EscapeDataString also escapes "/", so "%2F" is turned back to keep the path
             // segments; for example "/a b/c" becomes "/a%20b/c".
@@ -734,7 +734,10 @@ namespace WebDav
                 action = Deployment.Current.Dispatcher.InvokeAsync(() =>
                 {
                     ImageFile = new BitmapImage();
-                    ImageFile.SetSource(str);
+                    // The network stream is read to its end by the save, so the image is decoded
+                    // from the saved file.
+                    using (var saved = File.OpenRead(path))
+                        ImageFile.SetSource(saved);
                 });
             }
             catch (WebException)
@@ -867,7 +870,9 @@ namespace WebDav
                                 }
                                 else if (ri.status.EndsWith("412 Precondition Failed"))
                                 {
-                                    errList.Add(WebUtility.UrlDecode(Path.GetFileName(ri.href)));
+                                    // The full path of the item, as the caller compares it: the href
+                                    // without its "/disk".
+                                    errList.Add(WebUtility.UrlDecode(ri.href).Substring(5));
                                 }
                                 else if (!ri.status.EndsWith("OK"))
                                 {
@@ -894,7 +899,7 @@ namespace WebDav
                     return new NetResultMove(string.Empty, false);
                 }
             }
-            catch (WebException)
+            catch (Exception)
             {
                 return new NetResultMove(string.Empty, false);
             }
@@ -1075,8 +1080,9 @@ namespace WebDav
         {
             if (_currentListClient != null)
             {
-                _currentListClient.Cancel(true);
+                // Set before Cancel, which may run the listing's continuation at once.
                 _isGetListAbort = true;
+                _currentListClient.Cancel(true);
                 _currentListClient = null;
             }
         }
@@ -1179,6 +1185,8 @@ namespace WebDav
                     await pm;
 
                     var resp = pm.Result;
+                    // The listing is no longer running, so there is nothing left to abort.
+                    _currentListClient = null;
 
                     if (resp.IsSuccessStatusCode)
                     {

@@ -118,11 +118,9 @@ namespace WebDav {
                 // If-Modified-Since is set to the current time on each request.
                 request.Headers[HttpRequestHeader.IfModifiedSince] = DateTime.UtcNow.ToString();
             try {
-                using (var response = await request.GetResponseAsync()) {
-                    // The stream is returned from inside the using block that disposes the
-                    // response.
-                    return response?.GetResponseStream();
-                }
+                // The response is closed with its stream, by the caller.
+                var response = await request.GetResponseAsync();
+                return response?.GetResponseStream();
             }
             catch (WebException exc) {
                 return null;

@@ -15,9 +15,12 @@ namespace WebDav
         
         public static string OAuth { get; set; }
 
+        /// <summary>
+        /// The "Server" setting, else the disk's own address.
+        /// </summary>
         public static string Server
         {
-            get { return "https://webdav.yandex.ru"; }
+            get { return ApplicationData.Current.LocalSettings.Values["Server"] as string ?? "https://webdav.yandex.ru"; }
         }
         public static string AuthServer
         {

@@ -1,5 +1,6 @@
-// Stand-in for Microsoft.Phone.Shell.PhoneApplicationService: the app's lifecycle. The phone (the host
-// or a test) raises Launching, Activated, Deactivated and Closing through the methods named after them.
+// Stand-in for Microsoft.Phone.Shell.PhoneApplicationService: the app's lifecycle and state. The phone
+// (the host or a test) raises Launching, Activated, Deactivated, Closing and ContractActivated through
+// the methods named after them.
 using System;
 using System.Collections.Generic;
 
@@ -14,11 +15,15 @@ namespace Microsoft.Phone.Shell
         /// <summary>The app's state kept while it is deactivated.</summary>
         public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
 
+        /// <summary>Raised when the phone brings the app back from a picker.</summary>
+        public event EventHandler<Windows.ApplicationModel.Activation.IActivatedEventArgs> ContractActivated;
+
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ClosingEventArgs> Closing;
         public event EventHandler<ActivatedEventArgs> Activated;
         public event EventHandler<DeactivatedEventArgs> Deactivated;
 
+        public void ActivateContract(Windows.ApplicationModel.Activation.IActivatedEventArgs args) { var h = ContractActivated; if (h != null) h(this, args); }
         public void Launch() { var h = Launching; if (h != null) h(this, new LaunchingEventArgs()); }
         public void Close() { var h = Closing; if (h != null) h(this, new ClosingEventArgs()); }
         public void Activate(bool isApplicationInstancePreserved) { var h = Activated; if (h != null) h(this, new ActivatedEventArgs { IsApplicationInstancePreserved = isApplicationInstancePreserved }); }

@@ -12,6 +12,7 @@ using Windows.Storage;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Models.Files;
 using Yandex.Disk.WP.Storage;
+using Yandex.Disk.WP.Utils;
 
 #endregion
 
@@ -186,7 +187,7 @@ namespace Yandex.Disk.WP.AlriRia
                         // The cache name joins hashes of the path and the ETag, so a new ETag
                         // gives a new name and an older cached copy is not picked up. The name has
                         // to match the one the file was saved under, or the item is skipped.
-                        var name = item.FullPath.GetHashCode() + "_" + item.Etag.GetHashCode();
+                        var name = item.FullPath.GetMd5Hash() + "_" + item.Etag.GetMd5Hash();
                         var filename = Path.Combine(Cache.Folder.Path, name);
                         // Completed downloads whose file is no longer in the cache are skipped,
                         // not finished.

@@ -10,6 +10,7 @@ using Windows.Storage.FileProperties;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Models.Files;
 using Yandex.Disk.WP.Storage;
+using Yandex.Disk.WP.Utils;
 
 namespace Yandex.Disk.WP.AlriRia
 {
@@ -100,7 +101,7 @@ namespace Yandex.Disk.WP.AlriRia
         {
             // The temp name pairs path and etag hashes, so a changed file on the server gets a new
             // temp name and an old partial file is not reused.
-            var tempFolderName = item.FullPath.GetHashCode() + "_" + item.Etag.GetHashCode();
+            var tempFolderName = item.FullPath.GetMd5Hash() + "_" + item.Etag.GetMd5Hash();
             var tempFilePath = Path.Combine(Yandex.Disk.WP.Storage.Cache.Folder.Path, tempFolderName);
             // Operations are matched to items through the stored download GUID compared as a
             // string.

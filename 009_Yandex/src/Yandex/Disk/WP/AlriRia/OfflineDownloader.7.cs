@@ -163,7 +163,7 @@ namespace Yandex.Disk.WP.AlriRia
 		{
 			// The cache name joins the path hash and the etag hash, so a changed file gets a new
 			// name while a repeated request replaces the same file.
-			var localFilename = file.FullPath.GetHashCode() + "_" + file.Etag.GetHashCode();
+			var localFilename = file.FullPath.GetMd5Hash() + "_" + file.Etag.GetMd5Hash();
 			// EscapeDataString turns the separators into %2F, so they are put back to keep the
 			// server path structure.
 			var uri = new Uri(WebDavData.Server + Uri.EscapeDataString(file.FullPath).Replace("%2F", "/"));

@@ -192,10 +192,9 @@ namespace Yandex.Disk.WP.Storage
             StorageFile file = await StorageFile.GetFileFromPathAsync(fromFullPath);
             var toFolderPath = PathHelpers.GetParentPath(toFullPath, "\\");
             var toFolder = await StorageFolder.GetFolderFromPathAsync(toFolderPath);
-            // Keeps the source file name. The name part of toFullPath is not used, and the default
-            // collision option throws if a file with that name already exists in the target
-            // folder.
-            await file.CopyAsync(toFolder);
+            // The copy takes the name part of toFullPath, and it throws if a file with that name
+            // already exists in the target folder.
+            await file.CopyAsync(toFolder, PathHelpers.GetName(toFullPath, "\\"), NameCollisionOption.FailIfExists);
         }
 
         /// <summary>

@@ -415,11 +415,8 @@ namespace Yandex.Disk.WP.Models.Files
         {
             using (Stream stream = File.Open(path, FileMode.Open, FileAccess.Read))
             {
-                // The name depends on string.GetHashCode, which is not guaranteed stable across
-                // runtimes or processes, so names built here only match names built by the same
-                // runtime; this overload also opens the file, so it throws when the path does not
-                // exist.
-                return path.GetHashCode() + "_" + stream.Length;
+                // This overload opens the file, so it throws when the path does not exist.
+                return path.GetMd5Hash() + "_" + stream.Length;
             }
         }
 
@@ -432,7 +429,7 @@ namespace Yandex.Disk.WP.Models.Files
             {
                 path = "/" + path;
             }
-            return path.GetHashCode() + "_";
+            return path.GetMd5Hash() + "_";
         }
 
 

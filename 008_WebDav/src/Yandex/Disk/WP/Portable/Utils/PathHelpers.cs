@@ -22,11 +22,12 @@ namespace Yandex.Disk.WP.Portable.Utils
         }
 
         /// <summary>
-        /// A name safe on the phone: characters a file name cannot hold become "_".
+        /// A name, or a relative path of names, safe on the phone: characters a file name cannot
+        /// hold become "_" ("/" separates the names), and "/a/b" gives "a/b".
         /// </summary>
         public static string Correct(this string name)
         {
-            return new string(name.Select(c => IncorrectChars.Contains(c) || char.IsControl(c) ? '_' : c).ToArray());
+            return new string(name.TrimStart('/').Select(c => c != '/' && IncorrectChars.Contains(c) || char.IsControl(c) ? '_' : c).ToArray());
         }
 
         /// <summary>
