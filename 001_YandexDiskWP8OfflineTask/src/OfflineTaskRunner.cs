@@ -4,7 +4,7 @@ using Windows.Storage;
 
 namespace Yandex.Disk.WP8.OfflineTask
 {
-    internal sealed class OfflineTaskRunner: IBackgroundTask
+    public sealed class OfflineTaskRunner: IBackgroundTask
     {
         /// <summary>
         /// The handler does nothing, so cancellation never stops the work.

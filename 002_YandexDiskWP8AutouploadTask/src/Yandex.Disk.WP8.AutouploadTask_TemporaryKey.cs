@@ -2,7 +2,7 @@ using Windows.ApplicationModel.Background;
 
 namespace Yandex.Disk.WP8.AutouploadTask
 {
-    sealed class BackgroundUploadTask : Windows.ApplicationModel.Background.IBackgroundTask
+    public sealed class BackgroundUploadTask : Windows.ApplicationModel.Background.IBackgroundTask
     {
         private Windows.ApplicationModel.Background.BackgroundTaskDeferral _deferral;
 
@@ -10,6 +10,10 @@ namespace Yandex.Disk.WP8.AutouploadTask
 
         public void Run(Windows.ApplicationModel.Background.IBackgroundTaskInstance taskInstance)
         {
+            _deferral = taskInstance.GetDeferral();
+            taskInstance.Canceled += OnCancel;
+            WebDav.AutoUploader.Stopped += AutoUploader_Stopped;
+            WebDav.AutoUploader.BackgroundInit();
         }
 
         private void AutoUploader_Stopped(string msg = "")

@@ -348,6 +348,7 @@ namespace Yandex.Disk
             AdPromoter.SetConfiguration(new Yandex.Promolib.Configuration(SysHelpers.UUID));
             Yandex.Disk.Utils.Statistic.Init();
             Yandex.Disk.WP.Storage.Cache.Init();
+            AutoUploader.Load();
         }
 
         private void LoadBaseSettings()

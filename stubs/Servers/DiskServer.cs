@@ -415,6 +415,9 @@ namespace Servers
                 Reply(context, 409);
                 return;
             }
+            // Photostream uploads make the camera folder as they need it.
+            if (request.Url.AbsolutePath.StartsWith("/photostream/"))
+                Directory.CreateDirectory(Path.GetDirectoryName(local));
             if (!Directory.Exists(Path.GetDirectoryName(local)))
             {
                 Reply(context, 409);

@@ -91,7 +91,7 @@ namespace WebDav
 		{
 			try
 			{
-				long startByte = await BWebDav.HeadFile(file.Name, path, md5, (long)fileLen, true, true);
+				long startByte = await BWebDav.HeadFile(await GetAutouploadName(file), path, md5, (long)fileLen, true, false);
 
 				var httpClient = BWebDav.CreateHttpClientE();
 

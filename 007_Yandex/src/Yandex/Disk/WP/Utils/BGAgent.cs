@@ -39,7 +39,7 @@ namespace Yandex.Disk.WP.Utils
 
 				if (requestStatus != BackgroundAccessStatus.Denied)
 				{
-					var task = new BackgroundTaskBuilder() {Name = "Yandex.Disk.AutouploadTask", TaskEntryPoint = "Yandex.Disk.WP8.AutouploadTask.Upload"};
+					var task = new BackgroundTaskBuilder() {Name = "Yandex.Disk.AutouploadTask", TaskEntryPoint = "Yandex.Disk.WP8.AutouploadTask.BackgroundUploadTask"};
 					task.AddCondition(new SystemCondition(SystemConditionType.InternetAvailable));
 					task.SetTrigger(new TimeTrigger(30, false));
 
@@ -59,7 +59,7 @@ namespace Yandex.Disk.WP.Utils
 
 				if (requestStatus != BackgroundAccessStatus.Denied)
 				{
-					var task = new BackgroundTaskBuilder() { Name = "Yandex.Disk.OfflineTask", TaskEntryPoint = "Yandex.Disk.WP8.OfflineTask.Update" };
+					var task = new BackgroundTaskBuilder() { Name = "Yandex.Disk.OfflineTask", TaskEntryPoint = "Yandex.Disk.WP8.OfflineTask.OfflineTaskRunner" };
 					task.AddCondition(new SystemCondition(SystemConditionType.InternetAvailable));
 					task.SetTrigger(new TimeTrigger(120, false));
 
