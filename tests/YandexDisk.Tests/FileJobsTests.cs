@@ -25,7 +25,7 @@ namespace YandexDisk.Tests
             _disk.Dispose();
         }
 
-        static async Task<NetFile> Item(string fullPath)
+        internal static async Task<NetFile> Item(string fullPath)
         {
             var parent = fullPath.Substring(0, fullPath.LastIndexOf('/'));
             var list = await AlriRia.GetSimpleList(new NetFile(parent.Length == 0 ? "/" : parent));

@@ -122,6 +122,7 @@ namespace Yandex.Disk.Elements
 			await LocalStorage.CreateFolderIfNotExists(Path.Combine(ApplicationData.Current.LocalFolder.Path, "Shared\\Transfers"));
 
 			OfflineStorage.Init();
+			OfflineDownloader.Init();
 			BGAgent.RegisterAll();
 		}
 

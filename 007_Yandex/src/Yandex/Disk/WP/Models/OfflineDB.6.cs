@@ -106,6 +106,8 @@ namespace Yandex.Disk.WP.Models
                 // folder.
                 await _dbAsync.ExecuteAsync("UPDATE NetFile SET FullPath = @newfullpath, OfflineFullPath=@newofffullpath where FullPath = @fullpath", 
                     newFullPath, newOfflineFullPath, item.FullPath);
+                // The names follow, as the Name setter keeps them.
+                await _dbAsync.ExecuteAsync("UPDATE NetFile SET Name = ?, DisplayName = ?, NameLocal = ? where FullPath = ?", newName, newName.Replace('\n', ' '), Yandex.Disk.WP.Portable.Utils.PathHelpers.Correct(newName), newFullPath);
                 return Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, newOfflineFullPath);
             }
             return String.Empty;

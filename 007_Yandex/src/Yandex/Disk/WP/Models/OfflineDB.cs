@@ -311,10 +311,12 @@ namespace Yandex.Disk.WP.Models
 
         public static Task<NetFile> GetItem(Guid guid)
         {
+            // The query compares text, so the guid is turned into text before it.
+            var id = guid.ToString();
             return
                 _dbAsync.Table<NetFile>().Where(e =>
                     e.DownloadGuid != null &&
-                    e.DownloadGuid.Equals(guid.ToString()))
+                    e.DownloadGuid.Equals(id))
                     .FirstOrDefaultAsync();
         }
 

@@ -121,13 +121,13 @@ namespace Yandex.Disk.WP.AlriRia
                     else
                     {
                         // A partial or mismatched temp file is not resumed here; the item is
-                        // queued again.
-                        await Add(item, informing: false);
+                        // downloaded again.
+                        await StartAddItem(item, true);
                     }
                 }
                 else
                 {
-                    await Add(item, informing: false);
+                    await StartAddItem(item, true);
                 }
             }
             else

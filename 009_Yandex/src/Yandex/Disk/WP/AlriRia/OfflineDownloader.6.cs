@@ -39,9 +39,9 @@ namespace Yandex.Disk.WP.AlriRia
                         // later pass sees the state Process left.
                         var netFiles = index.Items.Where(x => !x.IsExcepted).Select(x => x.File);
                         var folders = index.Folders.Where(x => !x.IsExcepted).Select(x => x.File);
-                        // Deepest folders come first, counted by '/' in the name, so a child is
+                        // Deepest folders come first, counted by '/' in the path, so a child is
                         // handled before its parent.
-                        var ordered = folders.OrderByDescending(x => x.Name.Count(c => c == '/'));
+                        var ordered = folders.OrderByDescending(x => x.FullPath.Count(c => c == '/'));
 
                         if (isRoot)
                         {
@@ -94,12 +94,11 @@ namespace Yandex.Disk.WP.AlriRia
                             {
                                 foreach (var fld in ordered)
                                 {
-                                    // The trailing "/" keeps a sibling such as "a/bc" from
-                                    // matching folder "a/b".
-                                    List<string> paths = netFiles.Where(x => x.FullPath.StartsWith(fld.FullPath + "/")).Select(x => x.Name).ToList();
-                                    // Contains, unlike the StartsWith test above, also matches a
-                                    // path that holds the folder path elsewhere, which keeps the
-                                    // folder queued.
+                                    // A folder waits for its own files: each is taken off its
+                                    // parent's list as it arrives (CheckFoldersForFinish).
+                                    List<string> paths = netFiles.Where(x => x.Path == fld.FullPath).Select(x => x.FullPath).ToList();
+                                    // Contains, unlike the test above, also matches files deeper
+                                    // down, which keeps the folder queued.
                                     if (!paths.Any() && !netFiles.Any(x => x.FullPath.Contains(fld.FullPath)))
                                     {
                                         fld.Status = OfflineStatus.Offline;
@@ -108,21 +107,21 @@ namespace Yandex.Disk.WP.AlriRia
                                     }
                                     else
                                     {
-                                        // A queued folder also waits for its subfolders, listed by
-                                        // the same Contains test.
-                                        paths.AddRange(ordered.Where(x => x.FullPath.Contains(fld.FullPath)).Select(x => x.Name));
-                                        // This records the names each subfolder still waits for;
+                                        // A queued folder also waits for its subfolders that have
+                                        // files to come.
+                                        paths.AddRange(ordered.Where(x => x.Path == fld.FullPath && netFiles.Any(f => f.FullPath.StartsWith(x.FullPath + "/"))).Select(x => x.FullPath));
+                                        // This records the paths each subfolder still waits for;
                                         // the folder stays Queued until they arrive.
                                         _syncFolders[fld] = paths;
                                         await OfflineDB.UpdateStatus(fld, OfflineStatus.Queued);
                                     }
                                 }
 
-                                List<string> syncpaths = netFiles.Where(x => x.FullPath.Contains(folder.FullPath)).Select(x => x.Name).ToList();
-                                syncpaths.AddRange(ordered.Where(x => x.FullPath.Contains(folder.FullPath)).Select(x => x.Name));
+                                List<string> syncpaths = netFiles.Where(x => x.Path == folder.FullPath).Select(x => x.FullPath).ToList();
+                                syncpaths.AddRange(ordered.Where(x => x.Path == folder.FullPath && netFiles.Any(f => f.FullPath.StartsWith(x.FullPath + "/"))).Select(x => x.FullPath));
                                 _syncFolders[folder] = syncpaths;
-                                // The root folder's entry lists every pending file and subfolder
-                                // under it.
+                                // The root folder's entry lists its pending files and the
+                                // subfolders with files to come.
                                 SetSyncingInfo(folder);
 
                                 await OfflineDB.Update(folder);

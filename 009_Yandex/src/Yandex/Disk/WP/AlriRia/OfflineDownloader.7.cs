@@ -153,7 +153,9 @@ namespace Yandex.Disk.WP.AlriRia
 			// reduced free space.
 			ReserveSpace(item.Size);
 
-			operation.StartAsync();
+			// The download is awaited to its end, when its completion moves the file into offline
+			// storage.
+			await HandleDownloadAsync(operation.StartAsync().AsTask());
 
 			return true;
 		}

@@ -186,7 +186,9 @@ namespace Yandex.Disk.WP.AlriRia
                     context.AttachAsync().Cancel();
                 }
 
-                await Task.WhenAll(list);
+                // The cancelled transfers end their attach tasks with an exception, which is not
+                // to keep the reset below from running.
+                try { await Task.WhenAll(list); } catch (Exception) { }
 
                 var pendingList = await OfflineDB.GetUpdaing();
                 foreach (var i in pendingList)
@@ -253,9 +255,8 @@ namespace Yandex.Disk.WP.AlriRia
 
         private static async Task ProcessWithFile(NetFile item, CancellationToken ct)
         {
-            // Dictionary.Add throws when the same full path is already being tracked, so adding
-            // one item twice while it is still in the map fails here.
-            _downloadingFolders.Add(item.FullPath, CancellationTokenSource.CreateLinkedTokenSource(ct));
+            // An item tracked already, as a file StartAddGroup registered, gets a fresh token.
+            _downloadingFolders[item.FullPath] = CancellationTokenSource.CreateLinkedTokenSource(ct);
 
             await Task.WhenAll(from i in await OfflineDB.GetPendingItems()
                                where i != null && i.Path != null && i.FullPath != null
@@ -295,7 +296,7 @@ namespace Yandex.Disk.WP.AlriRia
             foreach (var item in list)
             {
                 // Files are registered here; folders are registered inside ProcessWithFile, which
-                // also registers files, so a file reaches Add twice for the same path.
+                // registers files again.
                 if (!item.IsDirectory)
                 {
                     _downloadingFolders.Add(item.FullPath, CancellationTokenSource.CreateLinkedTokenSource(_cts.Token));
@@ -349,10 +350,13 @@ namespace Yandex.Disk.WP.AlriRia
                 
                 await OfflineDB.UpdateAndProceedIfNotExist(list.Select(p => p.Path.TrimDisk()).Distinct());
 
+                // The items download side by side, and the group ends when all have.
+                var downloads = new List<Task>();
                 foreach (var netFile in list)
                 {
-                    DownloadAll(netFile.FullPath, ects, netFile.IsDirectory, informingError:false);
+                    downloads.Add(DownloadAll(netFile.FullPath, ects, netFile.IsDirectory, informingError:false));
                 }
+                await Task.WhenAll(downloads);
             }, ects.Token);
         }
 
@@ -473,17 +477,17 @@ namespace Yandex.Disk.WP.AlriRia
         {
             return await Task.Run(() =>
             {
-                // The offset is the folder path length without its root prefix (5, or 6 at the
-                // disk root) plus the separator, so Substring yields the part below the folder.
-                var min = (!folder.Path.Equals("disk:")?folder.FullPath.Length-5 : folder.FullPath.Length-6) + "/".Length;
-                var tsa = itemsToDownload.Select(item => item.FullPath.Substring(min)).Distinct();
-                return tsa.Count() == 1 && tsa.First() != folder.FullPath.Substring(min);
+                // The offset is the folder path length plus the separator, so Substring yields the
+                // part below the folder; queuing goes on when some item lies below it.
+                var min = folder.FullPath.TrimEnd('/').Length + "/".Length;
+                var tsa = itemsToDownload.Where(item => item.FullPath.Length > min).Select(item => item.FullPath.Substring(min)).Distinct();
+                return tsa.Any();
             });
         }
 
         /// <summary>
-        /// The result is always false; the useful effect is marking a finished folder as Got and
-        /// cancelling the shared batch token.
+        /// False when the folder's files do not fit in the free space. A finished folder is also
+        /// marked as Got, and the shared batch token cancelled.
         /// </summary>
         private static async Task<bool> CanDownload(IndexFolder indexFolder, NetFile dbfolder)
         {
@@ -517,8 +521,9 @@ namespace Yandex.Disk.WP.AlriRia
                         }
                     }
                 }
+                return await CheckFolderSpace(indexFolder, dbfolder);
             }
-            return false;
+            return true;
         }
 
         private static bool ShowFolderSpaceError(NetFile folder, bool isFirst)
@@ -634,7 +639,10 @@ namespace Yandex.Disk.WP.AlriRia
         
         public static async Task AddItemToFoldeQueue(NetFile item, NetFile toFolder)
         {
-            // The indexer throws when the target folder is not a key in the map.
+            // The folder's entry is found by its path, and made when it has none.
+            toFolder = _syncFolders.Keys.FirstOrDefault(e => e.FullPath.Equals(toFolder.FullPath)) ?? toFolder;
+            if (!_syncFolders.ContainsKey(toFolder))
+                _syncFolders.Add(toFolder, new List<string>());
             if (!_syncFolders[toFolder].Contains(item.FullPath))
             {
                 _syncFolders[toFolder].Add(item.FullPath);
@@ -751,7 +759,7 @@ namespace Yandex.Disk.WP.AlriRia
                 context.AttachAsync().Cancel();
             }
 
-            await Task.WhenAll(list);
+            try { await Task.WhenAll(list); } catch (Exception) { }
 
             var pendingList = await OfflineDB.GetUpdaing();
             // Every pending item is reset to none with progress -3 together, and the database
@@ -766,18 +774,23 @@ namespace Yandex.Disk.WP.AlriRia
         }
 
         /// <summary>
-        /// Starts what the item at fullPath needs: a folder is indexed and its files queued, a file
-        /// is downloaded.
+        /// Starts what the item at fullPath needs: an item not stored yet is read from the server
+        /// and added, a folder is indexed and its files queued, a file is downloaded.
         /// </summary>
         private static async Task DownloadAll(string fullPath, CancellationTokenSource cts, bool isDir, bool informingError)
         {
             if (cts.IsCancellationRequested) return;
-            var item = await OfflineDB.GetItem(fullPath);
-            if (item == null) return;
+            var stored = await OfflineDB.GetItem(fullPath);
+            var item = stored ?? await WebDavUtils.GetNetFile(fullPath, null);
+            if (item == null || isDir && stored == null && !await StartAddFolder(item, informingError)) return;
             if (isDir)
+            {
+                // The group's token for the folder gives way to the folder's own scan.
+                _downloadingFolders.Remove(fullPath);
                 await AddAllFilesInFolder(item, item.FolderIndex != 0);
+            }
             else
-                await StartAddItem(item, true, informingError);
+                await StartAddItem(item, stored != null, informingError);
         }
 
         private static async Task Do(this Task<NetFile> item, Func<NetFile, Task> action)

@@ -315,7 +315,7 @@ namespace Yandex.Disk.WP.AlriRia
                                                         await OfflineDownloader.AddItemToFoldeQueue(item, folder);
                                                     }
                                                     item.Status = OfflineStatus.Waiting;
-                                                    await OfflineDownloader.Add(item, false, true);
+                                                    await OfflineDownloader.StartAddItem(item, true);
                                                 }
                                                 else
                                                 {
@@ -365,14 +365,14 @@ namespace Yandex.Disk.WP.AlriRia
                                                 {
                                                     cnt++;
                                                     item.Status = OfflineStatus.Waiting;
-                                                    await OfflineDownloader.Add(item, false, true);
+                                                    await OfflineDownloader.StartAddItem(item, true);
                                                 }
                                             }
                                             else
                                             {
-                                                // A saved folder always goes through StartAddFolder
-                                                // again, so its contents are compared as well.
-                                                await OfflineDownloader.StartAddFolder(offitem, true);
+                                                // A saved folder is indexed again, so its contents
+                                                // are compared as well.
+                                                await OfflineDownloader.AddAllFilesInFolder(offitem, true);
                                             }
                                             // The check time and public URL are stored for every
                                             // matched item in full-sync mode, whether or not it

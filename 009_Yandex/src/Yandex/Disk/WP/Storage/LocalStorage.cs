@@ -70,7 +70,10 @@ namespace Yandex.Disk.WP.Storage
         {
             if (!(await ExistsFolder(path)))
             {
-                await CreateFolder(path);
+                // Missing parents are made first; a folder made meanwhile by another caller is kept.
+                await CreateFolderIfNotExists(PathHelpers.GetParentPath(path, "\\"));
+                var parent = await StorageFolder.GetFolderFromPathAsync(PathHelpers.GetParentPath(path, "\\"));
+                await parent.CreateFolderAsync(PathHelpers.GetName(path, "\\"), CreationCollisionOption.OpenIfExists);
             }
         }
 
