@@ -349,6 +349,10 @@ namespace Yandex.Disk
             Yandex.Disk.Utils.Statistic.Init();
             Yandex.Disk.WP.Storage.Cache.Init();
             AutoUploader.Load();
+            Push = new PushService();
+            // A "diff" push tells that offline items changed on the server, so they are synced.
+            Push.NeedSyncOfflineEventHandler = () => OfflineUpdater.Sync();
+            ovm = new OfflineViewModel();
         }
 
         private void LoadBaseSettings()

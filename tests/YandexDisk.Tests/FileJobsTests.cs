@@ -277,6 +277,22 @@ namespace YandexDisk.Tests
         }
 
         [Fact]
+        public async Task SigningOutClearsTheUsersLocalFilesButNotTheAppsOwn()
+        {
+            var local = ApplicationData.Current.LocalFolder.Path;
+            File.WriteAllText(Path.Combine(local, "downloaded.txt"), "mine");
+            Directory.CreateDirectory(Path.Combine(local, "Folder"));
+            File.WriteAllText(Path.Combine(local, "Folder", "b.txt"), "mine");
+            File.WriteAllText(Path.Combine(local, "__ApplicationSettings"), "app");
+            Directory.CreateDirectory(Path.Combine(local, "off"));
+            await LocalStorage.Clear();
+            Assert.False(File.Exists(Path.Combine(local, "downloaded.txt")));
+            Assert.False(Directory.Exists(Path.Combine(local, "Folder")));
+            Assert.True(File.Exists(Path.Combine(local, "__ApplicationSettings")));
+            Assert.True(Directory.Exists(Path.Combine(local, "off")));
+        }
+
+        [Fact]
         public async Task ServerDownOrWrongTokenFailsTheCalls()
         {
             var space = new TaskCompletionSource<NetResult>();

@@ -238,5 +238,56 @@ namespace YandexDisk.Tests
             }
             Assert.False(File.Exists(Local("/o10/a.txt")));
         }
+    
+        [Fact]
+        public async Task PushCarriesTheOfflineIdsAndADiffSyncsTheCopies()
+        {
+            // As the app starts its services (App.InitServices).
+            var push = new PushService();
+            push.NeedSyncOfflineEventHandler = () => OfflineUpdater.Sync();
+            _disk.Put("/p1/a.txt", "a");
+            _disk.Put("/p1/b.txt", "b");
+            await ToOffline(await Item("/p1/a.txt"));
+            await Synced("/p1/a.txt");
+            Assert.True(await push.Unsubscribe());
+
+            Assert.True(await push.Update());
+            var subscribe = _disk.Server.Pushes.Last();
+            Assert.Equal("subscribe", subscribe.Action);
+            Assert.Contains((await OfflineDB.GetItem("/p1/a.txt")).MpfsId, subscribe.Ids.Split(','));
+            Assert.Contains(Windows.Networking.PushNotifications.PushNotificationChannel.Current.Uri, subscribe.Token);
+
+            await ToOffline(await Item("/p1/b.txt"));
+            await Synced("/p1/b.txt");
+            Assert.True(await push.Update());
+            var update = _disk.Server.Pushes.Last();
+            Assert.Equal("update", update.Action);
+            Assert.Contains((await OfflineDB.GetItem("/p1/b.txt")).MpfsId, update.Ids.Split(','));
+
+            // A change on the disk comes as a "diff" push.
+            _disk.Put("/p1/a.txt", "a changed");
+            Windows.Networking.PushNotifications.PushNotificationChannel.Current.Deliver("{\"t\":\"diff\"}");
+            await FileJobsTests.Until(() => File.ReadAllText(Local("/p1/a.txt")) == "a changed");
+
+            Assert.True(await push.Unsubscribe());
+            Assert.Equal("unsubscribe", _disk.Server.Pushes.Last().Action);
+            Assert.Null(Windows.Networking.PushNotifications.PushNotificationChannel.Current);
+        }
+
+        [Fact]
+        public async Task TheOfflinePageListsTheOfflineItems()
+        {
+            _disk.Put("/v1/a.txt", "a");
+            _disk.Put("/v2/b.txt", "b");
+            await ToOffline(await Item("/v1/a.txt"), await Item("/v2"));
+            await Synced("/v2/b.txt");
+            var page = new Yandex.Disk.ViewModels.OfflineViewModel();
+            page.Update(false);
+            await FileJobsTests.Until(() => page.Items.Any(e => e.FullPath == "/v2"));
+            Assert.Contains(page.Items, e => e.FullPath == "/v1/a.txt");
+            Assert.DoesNotContain(page.Items, e => e.FullPath == "/v2/b.txt");
+            page.Hide(await OfflineDB.GetItem("/v1/a.txt"));
+            Assert.DoesNotContain(page.Items, e => e.FullPath == "/v1/a.txt");
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.CompilerServices;
 
 namespace Yandex.Disk.Controls
@@ -10,6 +11,16 @@ namespace Yandex.Disk.Controls
     public enum CompressionType
     {
         Top, Bottom,
+    }
+
+    public class CompressionEventArgs : EventArgs
+    {
+        public CompressionType Type { get; protected set; }
+
+        public CompressionEventArgs(CompressionType type)
+        {
+            Type = type;
+        }
     }
 
 }

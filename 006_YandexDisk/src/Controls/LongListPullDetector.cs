@@ -125,16 +125,4 @@ namespace Yandex.Disk.Controls
 
         public event OnCompression Compression;
     }
-
-    public delegate void OnCompression(object sender, CompressionEventArgs e);
-
-    public class CompressionEventArgs : EventArgs
-    {
-        public CompressionType Type { get; protected set; }
-
-        public CompressionEventArgs(CompressionType type)
-        {
-            Type = type;
-        }
-    }
 }

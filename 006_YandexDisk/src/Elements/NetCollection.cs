@@ -882,6 +882,7 @@ namespace Yandex.Disk.Elements
 
 		public static void InitAutoupload()
 		{
+			if (AutoUploadProgress == null) AutoUploadProgress = new AutouploadProgressInfo();
 			WebDav.AutoUploader.Progress += AutoUploader_Progress;
 			WebDav.AutoUploader.Started += AutoUploader_Started;
 			WebDav.AutoUploader.Stopped += AutoUploader_Stopped;

@@ -8,7 +8,7 @@ using Yandex.Disk.WP.Models.Files;
 using Yandex.Disk.WP.Storage;
 using Yandex.Disk.WP.Elements;
 using Yandex.Disk.WP.Portable.Utils;
-using Yandex.Disk.WebDav;
+using WebDav;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Windows.System;
@@ -23,31 +23,12 @@ namespace Yandex.Disk.Utils
         /// <summary>
         /// These local file names are kept out of the app's local file listing.
         /// </summary>
-        public static string[] HiddenFiles =
-        {
-            "Yandex.Metrica.Config",
-            "Yandex.Metrica.Sessions",
-            "Yandex.Metrica.SessionIDsToRequestParameters",
-            "__ApplicationSettings",
-            "logFile.set",
-            "Campaigns",
-            "offline.sqlite",
-            "autoupload.sqlite",
-            "autoupload.sqlite-journal",
-            "offline.sqlite-journal"
-        };
+        public static string[] HiddenFiles = LocalStorage.HiddenFiles;
 
         /// <summary>
         /// These local folder names are kept out of the app's local file listing.
         /// </summary>
-        public static string[] HiddenFolders =
-        {
-            "Flurry",
-            "Shared",
-            "PlatformData",
-            "off",
-            "__ca_che__"
-        };
+        public static string[] HiddenFolders = LocalStorage.HiddenFolders;
 
 
         public static async Task<LocalFile> GetLocalFile(StorageFile item)

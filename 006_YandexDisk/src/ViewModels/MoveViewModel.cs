@@ -26,6 +26,7 @@ using Yandex.Disk.WP.Portable.Lang;
 using Yandex.Disk.WP.Portable.Types;
 using Yandex.Disk.WP.Storage;
 using Yandex.Disk.WP.AlriRia;
+using ActionCommand = Yandex.MVVM.RelayCommand;
 
 namespace Yandex.Disk.ViewModels
 {
@@ -228,7 +229,7 @@ namespace Yandex.Disk.ViewModels
                 {
                     Deployment.Current.Dispatcher.BeginInvoke( () =>
                     {
-                        Progress.StopProgress(receiveBack: true);
+                        Progress.StopProgress(anyway: true);
                     });
                     
                     _isLoading = false;
@@ -243,7 +244,7 @@ namespace Yandex.Disk.ViewModels
                     {
                         Deployment.Current.Dispatcher.BeginInvoke(() =>
                         {
-                            Progress.StopProgress(receiveBack: true);
+                            Progress.StopProgress(anyway: true);
                         });
                         return;
                     }

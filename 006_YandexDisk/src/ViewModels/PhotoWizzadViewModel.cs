@@ -5,7 +5,8 @@ using System.Windows.Media.Imaging;
 using Yandex.Disk.WP.Portable.Elements;
 using Yandex.Disk.WP.Portable.IO;
 using Yandex.Disk.WP.Portable.Lang;
-using Yandex.Disk.WebDav;
+using WebDav;
+using ActionCommand = Yandex.MVVM.RelayCommand;
 
 namespace Yandex.Disk.ViewModels
 {

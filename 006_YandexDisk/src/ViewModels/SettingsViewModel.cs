@@ -18,6 +18,7 @@ using Yandex.Disk.WP.Utils;
 using Yandex.Disk.WP.AlriRia;
 using Yandex.Metrica;
 using WebDav;
+using ActionCommand = Yandex.MVVM.RelayCommand;
 
 namespace Yandex.Disk.ViewModels
 {

@@ -50,12 +50,19 @@ namespace Yandex.Disk.WP.Models
         }
 
         /// <summary>
-        /// Frees the space of deleted rows.
+        /// Frees the space of deleted rows. While other statements run it can't, and a later call
+        /// does it.
         /// </summary>
         public async static Task Vacuum()
         {
-            if (_dbAsync != null)
-                await _dbAsync.ExecuteAsync("VACUUM");
+            try
+            {
+                if (_dbAsync != null)
+                    await _dbAsync.ExecuteAsync("VACUUM");
+            }
+            catch (SQLiteException)
+            {
+            }
         }
 
         /// <summary>

@@ -13,6 +13,50 @@ namespace Yandex.Disk.WP.Storage
 {
     public static class LocalStorage
     {
+        /// <summary>
+        /// These local file names are kept out of the app's local file listing.
+        /// </summary>
+        public static string[] HiddenFiles =
+        {
+            "Yandex.Metrica.Config",
+            "Yandex.Metrica.Sessions",
+            "Yandex.Metrica.SessionIDsToRequestParameters",
+            "__ApplicationSettings",
+            "logFile.set",
+            "Campaigns",
+            "offline.sqlite",
+            "autoupload.sqlite",
+            "autoupload.sqlite-journal",
+            "offline.sqlite-journal"
+        };
+
+        /// <summary>
+        /// These local folder names are kept out of the app's local file listing.
+        /// </summary>
+        public static string[] HiddenFolders =
+        {
+            "Flurry",
+            "Shared",
+            "PlatformData",
+            "off",
+            "__ca_che__"
+        };
+
+        /// <summary>
+        /// Deletes the user's files and folders from the local folder; the app's own ones, named
+        /// in HiddenFiles and HiddenFolders, stay.
+        /// </summary>
+        public static async Task Clear()
+        {
+            var folder = ApplicationData.Current.LocalFolder;
+            foreach (var file in await folder.GetFilesAsync())
+                if (!HiddenFiles.Contains(file.Name))
+                    await file.DeleteAsync();
+            foreach (var subfolder in await folder.GetFoldersAsync())
+                if (!HiddenFolders.Contains(subfolder.Name))
+                    await subfolder.DeleteAsync(StorageDeleteOption.PermanentDelete);
+        }
+
         public static long TotalFreeSpace
         {
             get
