@@ -216,7 +216,7 @@ namespace YandexDisk.Tests
             OfflineDownloader.SaveSettings(true, true);
             await Synced("/o9/a.txt");
             Assert.Equal("waits", File.ReadAllText(Local("/o9/a.txt")));
-            Assert.True((bool)settings["OfflineAnyNetwork"]);
+            await FileJobsTests.Until(() => (bool)settings["OfflineAnyNetwork"]);
         }
     
         [Fact]
