@@ -55,8 +55,18 @@ namespace YandexDisk.Tests
         public async Task TheTaskUploadsTheNewPhotosOnce()
         {
             Photos("WP_1.jpg", "WP_2.jpg");
+            // The phone ends the task's process once the uploader stops: each photo sent is recorded by then.
+            var recorded = new System.Collections.Generic.List<int>();
+            AutoUploader.AutouploadStoppedEventHandler stopped = msg =>
+            {
+                using (var db = new SQLite.SQLiteConnection(Path.Combine(ApplicationData.Current.LocalFolder.Path, "autoupload.sqlite")))
+                    recorded.Add(db.Table<Yandex.Disk.WP.Models.PhotostreamUploadedFile>().Count());
+            };
+            AutoUploader.Stopped += stopped;
             Assert.True(await RunTask());
+            AutoUploader.Stopped -= stopped;
             Assert.Equal(new[] { "2026-01-01 10-00-00.JPG: photo WP_1.jpg", "2026-01-01 10-00-01.JPG: photo WP_2.jpg" }, CameraFolder());
+            Assert.Equal(2, recorded[0]);
 
             _disk.Server.Log.Clear();
             Assert.True(await RunTask());

@@ -192,9 +192,7 @@ namespace WebDav
                             var uploadedFile = new PhotostreamUploadedFile(pic);
 
                             Uploaded.Add(uploadedFile);
-                            // The insert is not awaited. Uploaded already holds the file, so this
-                            // session will not pick it up again even if the row is written later.
-                            _dbAsync.InsertAsync(uploadedFile);
+                            _dbAsync.InsertAsync(uploadedFile).Wait();
 
                             // The file is popped only after a successful upload, so a failed file
                             // stays on top of the stack and is tried again on the next pass.
