@@ -106,28 +106,36 @@ namespace YandexDisk.Tests
         {
             _disk.Put("/o3/a.txt", "old a");
             _disk.Put("/o4/b.txt", "old b");
+            _disk.Put("/o4/sub/s.txt", "s");
             await ToOffline(await Item("/o3/a.txt"), await Item("/o4"));
             await Synced("/o3/a.txt");
             await Synced("/o4/b.txt");
+            await Synced("/o4/sub/s.txt");
 
             // The file list: a folder's items are compared with their offline copies when it is
             // listed, and the offline folder listed from there brings its files up to date too.
             _disk.Put("/o3/a.txt", "new a");
             _disk.Put("/o4/b.txt", "b of the list");
+            _disk.Put("/o4/listed.txt", "new in the list");
             var root = await List(new NetFile("/"));
             var o4 = root.SelectMany(g => g).Single(f => f.FullPath == "/o4");
             await List(await Item("/o3"));
             await List(o4);
             Assert.Equal("new a", File.ReadAllText(Local("/o3/a.txt")));
             Assert.Equal("b of the list", File.ReadAllText(Local("/o4/b.txt")));
+            await Synced("/o4/listed.txt");
+            Assert.Equal("new in the list", File.ReadAllText(Local("/o4/listed.txt")));
 
             _disk.Put("/o3/a.txt", "newer a");
             _disk.Put("/o4/b.txt", "new b");
             _disk.Put("/o4/c.txt", "new c");
+            _disk.Put("/o4/sub/new2.txt", "new 2");
             Assert.True(await RunTask());
             Assert.Equal("newer a", File.ReadAllText(Local("/o3/a.txt")));
             Assert.Equal("new b", File.ReadAllText(Local("/o4/b.txt")));
             Assert.Equal("new c", File.ReadAllText(Local("/o4/c.txt")));
+            Assert.Equal("new 2", File.ReadAllText(Local("/o4/sub/new2.txt")));
+            await Synced("/o4/sub");
         }
 
         [Fact]

@@ -120,6 +120,10 @@ namespace Yandex.Disk.WP.AlriRia
                                 List<string> syncpaths = netFiles.Where(x => x.Path == folder.FullPath).Select(x => x.FullPath).ToList();
                                 syncpaths.AddRange(ordered.Where(x => x.Path == folder.FullPath && netFiles.Any(f => f.FullPath.StartsWith(x.FullPath + "/"))).Select(x => x.FullPath));
                                 _syncFolders[folder] = syncpaths;
+                                // A file in a subfolder that is kept offline already, and so not
+                                // queued above, is tracked with that folder and the folder with its parent.
+                                foreach (var file in netFiles.Where(x => !_syncFolders.Keys.Any(e => e.FullPath.Equals(x.Path))).ToList())
+                                    await UpdateSyncFoldes(file);
                                 // The root folder's entry lists its pending files and the
                                 // subfolders with files to come.
                                 SetSyncingInfo(folder);

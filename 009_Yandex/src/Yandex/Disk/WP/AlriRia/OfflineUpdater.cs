@@ -406,7 +406,7 @@ namespace Yandex.Disk.WP.AlriRia
                                         }
                                         else
                                         {
-                                            await OfflineDownloader.Add(item, false, true);
+                                            await OfflineDownloader.StartAddItem(item, true);
                                         }
                                         cnt++;
                                     }
