@@ -22,6 +22,9 @@ namespace Yandex.Disk.WP8.OfflineTask
             OfflineDownloader.AnyNetwork = settings.OfflineAnyNetwork;
             if (OfflineDownloader.CanWork)
             {
+                // The downloads left when the app ended are finished or started again first.
+                await OfflineDownloader.FinishDownloads();
+                await OfflineDownloader.RestartOld(true);
                 await OfflineUpdater.Sync();
             }
         }

@@ -211,6 +211,15 @@ namespace YandexDisk.Tests
             AlriRia.RenameFile(await Item("/dest/a.txt"), "c.txt", nr => renamed.TrySetResult(nr));
             Assert.True((await renamed.Task).Succeeded);
             Assert.Equal("a", File.ReadAllText(_disk.Local("/dest/c.txt")));
+
+            // Leaving the app keeps the move page's folder lists with the settings, which the phone
+            // writes with DataContractSerializer.
+            var cache = new Dictionary<string, Yandex.Disk.Elements.FolderCacheItem> { { "/", new Yandex.Disk.Elements.FolderCacheItem(new NetFile("/"), new ObservableCollection<BaseFile>(await AlriRia.GetSimpleList(new NetFile("/")))) } };
+            var serializer = new System.Runtime.Serialization.DataContractSerializer(cache.GetType());
+            var stored = new MemoryStream();
+            serializer.WriteObject(stored, cache);
+            stored.Position = 0;
+            Assert.Contains(((Dictionary<string, Yandex.Disk.Elements.FolderCacheItem>)serializer.ReadObject(stored))["/"].Files, f => f.Name == "dest2");
         }
 
         [Fact]
@@ -277,19 +286,20 @@ namespace YandexDisk.Tests
         }
 
         [Fact]
-        public async Task SigningOutClearsTheUsersLocalFilesButNotTheAppsOwn()
+        public async Task SigningOutClearsTheUsersLocalFilesAndOfflineCopiesButNotTheAppsOwn()
         {
             var local = ApplicationData.Current.LocalFolder.Path;
             File.WriteAllText(Path.Combine(local, "downloaded.txt"), "mine");
             Directory.CreateDirectory(Path.Combine(local, "Folder"));
             File.WriteAllText(Path.Combine(local, "Folder", "b.txt"), "mine");
             File.WriteAllText(Path.Combine(local, "__ApplicationSettings"), "app");
-            Directory.CreateDirectory(Path.Combine(local, "off"));
+            Directory.CreateDirectory(Path.Combine(local, "off", "o"));
+            File.WriteAllText(Path.Combine(local, "off", "o", "c.txt"), "offline copy");
             await LocalStorage.Clear();
             Assert.False(File.Exists(Path.Combine(local, "downloaded.txt")));
             Assert.False(Directory.Exists(Path.Combine(local, "Folder")));
             Assert.True(File.Exists(Path.Combine(local, "__ApplicationSettings")));
-            Assert.True(Directory.Exists(Path.Combine(local, "off")));
+            Assert.False(Directory.Exists(Path.Combine(local, "off")));
         }
 
         [Fact]

@@ -248,6 +248,31 @@ namespace YandexDisk.Tests
         }
     
         [Fact]
+        public async Task ADownloadLeftWaitingWhenTheAppEndedIsFinishedByTheTask()
+        {
+            _disk.Put("/o11/a.txt", "left");
+            OfflineDownloader.SaveSettings(true, false);
+            Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.Connect(Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceSubType.Cellular_3G);
+            try
+            {
+                var adding = ToOffline(await Item("/o11/a.txt"));
+                await Synced("/o11/a.txt", OfflineStatus.Syncing);
+                // The app's process ends: its transfer is gone, its row stays.
+                foreach (var download in await Windows.Networking.BackgroundTransfer.BackgroundDownloader.GetCurrentDownloadsAsync())
+                    download.AttachAsync().Cancel();
+                await adding;
+            }
+            finally
+            {
+                Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.Connect(Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceSubType.WiFi);
+            }
+            Assert.True(await RunTask());
+            await Synced("/o11/a.txt");
+            Assert.Equal("left", File.ReadAllText(Local("/o11/a.txt")));
+            OfflineDownloader.SaveSettings(true, true);
+        }
+
+        [Fact]
         public async Task PushCarriesTheOfflineIdsAndADiffSyncsTheCopies()
         {
             // As the app starts its services (App.InitServices).

@@ -9,6 +9,7 @@ namespace Yandex.Disk.Elements
     /// ("FoldersCache15").
     /// </summary>
     [DataContract]
+    [KnownType(typeof(NetFile))]
     public class FolderCacheItem
     {
         public FolderCacheItem(NetFile folder, ObservableCollection<BaseFile> files)

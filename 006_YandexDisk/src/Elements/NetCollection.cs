@@ -119,11 +119,16 @@ namespace Yandex.Disk.Elements
 			OpenFileFromDisk = false;
 
 			await OfflineDB.InitOrCreate();
+			// The push channel opens once the offline database is open.
+			await App.Push.Update();
 			await LocalStorage.CreateFolderIfNotExists(Path.Combine(ApplicationData.Current.LocalFolder.Path, "Shared\\Transfers"));
 
 			OfflineStorage.Init();
 			OfflineDownloader.Init();
 			BGAgent.RegisterAll();
+			// The downloads left when the app ended are finished or started again.
+			await OfflineDownloader.FinishDownloads();
+			await OfflineDownloader.RestartOld(true);
 		}
 
 		private static void _contentList_Compression(object sender, CompressionEventArgs e)
@@ -375,7 +380,7 @@ namespace Yandex.Disk.Elements
 									}
 									App.ovm.Items = new ObservableCollection<NetFile>(checkedFolders);
 								});
-								OfflineDownloader.EndAddGroup(addedItems, _cts);
+								await OfflineDownloader.EndAddGroup(addedItems, _cts);
 								await App.Push.Update();
 								if (checkedFolders.Count > 0)
 								{

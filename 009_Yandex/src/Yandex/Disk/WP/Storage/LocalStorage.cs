@@ -44,7 +44,8 @@ namespace Yandex.Disk.WP.Storage
 
         /// <summary>
         /// Deletes the user's files and folders from the local folder; the app's own ones, named
-        /// in HiddenFiles and HiddenFolders, stay.
+        /// in HiddenFiles and HiddenFolders, stay. The offline copies ("off") go with their rows,
+        /// which the sign-out deletes.
         /// </summary>
         public static async Task Clear()
         {
@@ -53,7 +54,7 @@ namespace Yandex.Disk.WP.Storage
                 if (!HiddenFiles.Contains(file.Name))
                     await file.DeleteAsync();
             foreach (var subfolder in await folder.GetFoldersAsync())
-                if (!HiddenFolders.Contains(subfolder.Name))
+                if (!HiddenFolders.Contains(subfolder.Name) || subfolder.Name == "off")
                     await subfolder.DeleteAsync(StorageDeleteOption.PermanentDelete);
         }
 
