@@ -193,7 +193,7 @@ namespace Yandex.Disk
             }
             else
             {
-                Elements.Progress.QuickInformBack(WP.Portable.Lang.Lang.ErrShareLink);
+                Elements.Progress.QuickInformBack(WP.Portable.Lang.Lang.ErrLinkShare);
             }
             _progress.IsIndeterminate = false;
         }

@@ -174,7 +174,6 @@ namespace Yandex.Disk.ViewModels
             // any-network flag below is still false in that case, which matches the Wi-Fi setting.
             if (autouploadConnection == "off")
                 AutoUploadClient.SetAutouploadSettings("wifi");
-            AutoUploader.UpdateEnable(true, autouploadConnection == "any");
             // In this mode the second radio button means "new only". Existing photos are marked as
             // uploaded first, so only later photos are sent.
             if (rb2_checked)
@@ -191,6 +190,8 @@ namespace Yandex.Disk.ViewModels
                 AlriRia.CreateDefaultDirectory("photostream");
                 GoToDisk("&photo");
             }
+            // The uploader starts once the photos already taken are marked.
+            AutoUploader.UpdateEnable(true, autouploadConnection == "any");
         }
 
         public void  DisableutoUpload()
@@ -209,7 +210,6 @@ namespace Yandex.Disk.ViewModels
             // selection is the first button, which gives "wifi".
             String autouploadSettings = rb2_checked ? "any" : "wifi";
             AutoUploadClient.SetAutouploadSettings(autouploadSettings);
-            AutoUploader.AnyNetwork = rb2_checked;
             AutoUploader.UpdateEnable(true, rb2_checked);
             GoToDisk("&photo");
             

@@ -18,6 +18,7 @@ namespace Yandex.Disk.WP.Portable.Lang
         public static string Cancel { get { return "Cancel"; } }
         public static string ChAfterRestart { get { return "The change takes effect after the app restarts."; } }
         public static string ChacheClear { get { return "Clear cache"; } }
+        public static string Close { get { return "Close"; } }
         public static string DelFileConfirm { get { return "Delete this file?"; } }
         public static string DelFolderConfirm { get { return "Delete this folder and everything in it?"; } }
         public static string DelItemsConfirm { get { return "Delete the selected items?"; } }
@@ -72,6 +73,7 @@ namespace Yandex.Disk.WP.Portable.Lang
         public static string Ok { get { return "OK"; } }
         public static string PopupFinishingMessage { get { return "The folder is already being made available offline."; } }
         public static string SevenDays { get { return "Last 7 days"; } }
+        public static string Share { get { return "Share"; } }
         public static string ShutOff { get { return "Turn off"; } }
         public static string SuccDirCreate { get { return "The folder was created."; } }
         public static string SuccFilesDown { get { return "The files were downloaded."; } }
