@@ -369,7 +369,7 @@ namespace Yandex.Disk.Elements
 								var foldersWithoutOffline = App.ovm.Items.Where(e => e.IsDirectory && checkedFolders.Any(r => e.Path.Contains(r.FullPath)));
 
 								foreach (var folder in foldersWithoutOffline)
-									await OfflineDB.UpdateFolderToNotRoot(folder);
+									await OfflineDB.UpdateFolderIndex(folder);
 
 								Deployment.Current.Dispatcher.BeginInvoke(() =>
 								{

@@ -196,7 +196,8 @@ namespace WebDav
 
             CountOp++;
             // The temporary file name comes from hashes of the path and creation time, so the same
-            // remote file always maps to the same transfer file, e.g. "12345_-678".
+            // remote file always maps to the same transfer file: the path's MD5 in hex, "_", and
+            // the creation time's hash code.
             string uniqueIdString = file.FullPath.GetMd5Hash() + "_" + file.CreationTime.GetHashCode();
 
             // EscapeDataString also escapes "/", so "%2F" is turned back to keep the path

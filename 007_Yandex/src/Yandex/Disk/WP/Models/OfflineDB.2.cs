@@ -77,12 +77,21 @@ namespace Yandex.Disk.WP.Models
 
     public static async Task UpdateCheckTimeAndPubUrl(NetFile item)
     {
-      await UpdatePublicUrl(item);
+      await _dbAsync.ExecuteAsync(
+        "UPDATE Files SET LastCheckTime = ?, PublicUrl = ? WHERE FullPath = ?",
+          item.LastCheckTime,
+          item.PublicUrl,
+          item.FullPath
+        );
     }
 
     public static async Task UpdateThumbPath(string fullpath, string thumbpath)
     {
-      await UpdateThumbnailPath(fullpath, thumbpath);
+      await _dbAsync.ExecuteAsync(
+          "UPDATE Files SET ThumbPath = ? WHERE FullPath = ?",
+          thumbpath,
+          fullpath
+        );
     }
 
     public static async Task<string> UpdatePathForMove(NetFile item, string toFolderFullPath)
@@ -106,11 +115,14 @@ namespace Yandex.Disk.WP.Models
     }
 
     /// <summary>
-    /// The folder is no longer an offline root: its index is cleared.
+    /// This sets IsRoot to 1, which is the opposite of what the method name says.
     /// </summary>
     public static async Task UpdateFolderToNotRoot(NetFile item)
     {
-      await UpdateFolderIndex(item);
+      await _dbAsync.ExecuteAsync(
+        "UPDATE Files SET IsRoot = 1 WHERE FullPath = ?",
+            item.FullPath
+        );
     }
 
 	//**********************************************************
@@ -137,7 +149,7 @@ namespace Yandex.Disk.WP.Models
 
     public static async Task UpdatePubUrl(NetFile item)
     {
-      await SharedAsync(item);
+      await _dbAsync.ExecuteAsync("UPDATE Files SET PublicUrl = ? WHERE FullPath = ?", item.PublicUrl, item.FullPath);
     }
 
 	//**********************************************************

@@ -64,7 +64,7 @@ namespace Yandex.Disk.WP.Models
             var items = await _dbAsync.Table<NetFile>().Where(x => x.Status == OfflineStatus.Pending && x.IsDirectory == false)
                                       .ToArrayAsync();
 
-            // All pending files are loaded and ordered before Take, so a count of 0 yields an
+            // All pending files are loaded before Take, in no set order, so a count of 0 yields an
             // empty collection and a large count returns everything.
             return new ObservableCollection<NetFile>(items.Take(count));
         }

@@ -369,7 +369,7 @@ namespace Yandex.Disk.WP.Storage
                 {
                     string offlineThumbPath = NetFile.GetOfflineThumbPath(newFullPath, file.Size);
                     await LocalStorage.MoveFile(file.ThumbPath, offlineThumbPath);
-                    await OfflineDB.UpdateThumbPath(newFullPath, offlineThumbPath);
+                    await OfflineDB.UpdateThumbnailPath(newFullPath, offlineThumbPath);
                 }
             }
         }

@@ -379,7 +379,7 @@ namespace Yandex.Disk.WP.AlriRia
                                             // was queued.
                                             offitem.LastCheckTime = DateTime.Now;
                                             offitem.PublicUrl = item.PublicUrl;
-                                            await OfflineDB.UpdateCheckTimeAndPubUrl(offitem);
+                                            await OfflineDB.UpdatePublicUrl(offitem);
                                         }
                                         continue;
                                     }
