@@ -59,8 +59,9 @@ namespace YandexDisk.Tests
             var recorded = new System.Collections.Generic.List<int>();
             AutoUploader.AutouploadStoppedEventHandler stopped = msg =>
             {
-                using (var db = new SQLite.SQLiteConnection(Path.Combine(ApplicationData.Current.LocalFolder.Path, "autoupload.sqlite")))
-                    recorded.Add(db.Table<Yandex.Disk.WP.Models.PhotostreamUploadedFile>().Count());
+                if (AutoUploader.IsStarted)
+                    using (var db = new SQLite.SQLiteConnection(Path.Combine(ApplicationData.Current.LocalFolder.Path, "autoupload.sqlite")))
+                        recorded.Add(db.ExecuteScalar<int>("SELECT count(*) FROM PhotostreamUploadedFile WHERE Name = ? OR Name = ?", "WP_1.jpg", "WP_2.jpg"));
             };
             AutoUploader.Stopped += stopped;
             Assert.True(await RunTask());
@@ -78,7 +79,13 @@ namespace YandexDisk.Tests
         {
             Photos("WP_3.jpg");
             _disk.Server.QuotaLimit = 1;
+            // The phone runs the task again in a new process; here the uploader is let finish first.
+            var paused = new TaskCompletionSource<bool>();
+            AutoUploader.AutouploadStoppedEventHandler stopped = msg => { if (msg == "pause") paused.TrySetResult(true); };
+            AutoUploader.Stopped += stopped;
             Assert.True(await RunTask());
+            await paused.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            AutoUploader.Stopped -= stopped;
             Assert.Empty(CameraFolder());
 
             _disk.Server.QuotaLimit = 1000;

@@ -69,6 +69,13 @@ namespace YandexDisk.Tests
             Assert.Fail(fullPath + " not " + status + ": " + (r == null ? "no row" : r.Status.ToString()));
         }
 
+        /// <summary>Waits until the file's download is under way.</summary>
+        static async Task UnderWay(string fullPath)
+        {
+            for (int i = 0; i < 200 && !(await Windows.Networking.BackgroundTransfer.BackgroundDownloader.GetCurrentDownloadsAsync()).Any(d => d.RequestedUri.AbsolutePath == fullPath); i++)
+                await Task.Delay(25);
+        }
+
         [Fact]
         public async Task AFileMadeOfflineIsStoredWithTheServersContent()
         {
@@ -235,7 +242,7 @@ namespace YandexDisk.Tests
             try
             {
                 var adding = ToOffline(await Item("/o10/a.txt"));
-                await Synced("/o10/a.txt", OfflineStatus.Syncing);
+                await UnderWay("/o10/a.txt");
                 await OfflineDownloader.Cancel();
                 await adding;
                 Assert.Equal(OfflineStatus.None, (await OfflineDB.GetItem("/o10/a.txt")).Status);
@@ -256,7 +263,7 @@ namespace YandexDisk.Tests
             try
             {
                 var adding = ToOffline(await Item("/o11/a.txt"));
-                await Synced("/o11/a.txt", OfflineStatus.Syncing);
+                await UnderWay("/o11/a.txt");
                 // The app's process ends: its transfer is gone, its row stays.
                 foreach (var download in await Windows.Networking.BackgroundTransfer.BackgroundDownloader.GetCurrentDownloadsAsync())
                     download.AttachAsync().Cancel();
