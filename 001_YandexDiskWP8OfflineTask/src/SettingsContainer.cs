@@ -10,7 +10,6 @@ namespace Yandex.Disk.WP8.OfflineTask
     internal sealed class SettingsContainer
     {
         public string Token { get; private set; }
-        public string UserName { get; private set; }
         public bool OfflineIsEnabled { get; private set; }
         public bool OfflineAnyNetwork { get; private set; }
 
@@ -28,7 +27,6 @@ namespace Yandex.Disk.WP8.OfflineTask
             return Task.FromResult(new SettingsContainer
             {
                 Token = token,
-                UserName = values["username"] as string,
                 OfflineIsEnabled = !values.ContainsKey("OfflineIsEnabled") || (bool)values["OfflineIsEnabled"],
                 OfflineAnyNetwork = !values.ContainsKey("OfflineAnyNetwork") || (bool)values["OfflineAnyNetwork"]
             });

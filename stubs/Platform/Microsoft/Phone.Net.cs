@@ -59,8 +59,6 @@ namespace Microsoft.Phone.Net.NetworkInformation
 
         public static event EventHandler<NetworkNotificationEventArgs> NetworkAvailabilityChanged;
 
-        public static bool IsNetworkAvailable { get { return Connected.HasValue; } }
-
         /// <summary>The phone joins a network: WiFi, or a cellular one.</summary>
         public static void Connect(NetworkInterfaceSubType subtype)
         {

@@ -1,6 +1,4 @@
-// Stand-in for Microsoft.Phone.Shell.PhoneApplicationService: the app's lifecycle and state. The phone
-// (the host or a test) raises Launching, Activated, Deactivated, Closing and ContractActivated through
-// the methods named after them.
+// Stand-in for Microsoft.Phone.Shell.PhoneApplicationService: the app's lifecycle events and its state.
 using System;
 using System.Collections.Generic;
 
@@ -22,12 +20,6 @@ namespace Microsoft.Phone.Shell
         public event EventHandler<ClosingEventArgs> Closing;
         public event EventHandler<ActivatedEventArgs> Activated;
         public event EventHandler<DeactivatedEventArgs> Deactivated;
-
-        public void ActivateContract(Windows.ApplicationModel.Activation.IActivatedEventArgs args) { var h = ContractActivated; if (h != null) h(this, args); }
-        public void Launch() { var h = Launching; if (h != null) h(this, new LaunchingEventArgs()); }
-        public void Close() { var h = Closing; if (h != null) h(this, new ClosingEventArgs()); }
-        public void Activate(bool isApplicationInstancePreserved) { var h = Activated; if (h != null) h(this, new ActivatedEventArgs { IsApplicationInstancePreserved = isApplicationInstancePreserved }); }
-        public void Deactivate() { var h = Deactivated; if (h != null) h(this, new DeactivatedEventArgs()); }
     }
 
     public class LaunchingEventArgs : EventArgs { }

@@ -93,11 +93,6 @@ namespace System.Windows.Threading
             _thread.Start();
         }
 
-        public bool CheckAccess()
-        {
-            return Thread.CurrentThread == _thread;
-        }
-
         public void BeginInvoke(Action a)
         {
             _queue.Add(a);

@@ -422,16 +422,6 @@ namespace Windows.Storage
             });
         }
 
-        public IAsyncAction RenameAsync(string name)
-        {
-            return Op.Do(() =>
-            {
-                var path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), name);
-                File.Move(Path, path);
-                Path = path;
-            });
-        }
-
         public IAsyncAction DeleteAsync()
         {
             return DeleteAsync(StorageDeleteOption.Default);
@@ -466,12 +456,10 @@ namespace Windows.Storage.FileProperties
         {
             Size = size;
             ItemDate = itemDate;
-            DateModified = itemDate;
         }
 
         public ulong Size { get; private set; }
         public DateTimeOffset ItemDate { get; private set; }
-        public DateTimeOffset DateModified { get; private set; }
     }
 
     /// <summary>Properties of a folder; "System.FreeSpace" is the free space of its drive, in bytes.</summary>

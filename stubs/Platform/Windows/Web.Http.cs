@@ -40,7 +40,6 @@ namespace Windows.Web.Http
     public struct HttpProgress
     {
         public ulong BytesSent;
-        public ulong? TotalBytesToSend;
         public ulong BytesReceived;
     }
 
