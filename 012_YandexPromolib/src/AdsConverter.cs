@@ -18,11 +18,11 @@ namespace Yandex.Promolib
                 MaxExposures = campaign.max_exposures,
                 Priority = campaign.priority
             }).ToArray();
-            // Only the first host of each type counts. If a type is absent, its host is null in
-            // the result.
-            var bannerHost = ads.hosts.FirstOrDefault(host => host.type == "banner");
+            // Only the first host of each type counts. If a type, or the whole host list, is absent,
+            // its host is null in the result.
+            var bannerHost = ads.hosts == null ? null : ads.hosts.FirstOrDefault(host => host.type == "banner");
             var banner = bannerHost == null ? (null) : bannerHost.uri;
-            var reportHost = ads.hosts.FirstOrDefault(host => host.type == "report");
+            var reportHost = ads.hosts == null ? null : ads.hosts.FirstOrDefault(host => host.type == "report");
             var report = reportHost == null ? (null) : reportHost.uri;
             return new AdsResult()
             {

@@ -94,6 +94,34 @@ namespace YandexDisk.Tests
         }
 
         [Fact]
+        public async Task LosingTheNetworkMidwayReportsNoFinishAndTheRestGoesOnReconnecting()
+        {
+            Photos("WP_6.jpg", "WP_7.jpg");
+            var finished = false;
+            AutoUploader.Init(nr => finished = true);
+            // The phone leaves the network once the first photo is sent.
+            AutoUploader.AutouploadProgressEventHandler progress = (file, prevSucc) => { if (prevSucc) Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.Disconnect(); };
+            var paused = new TaskCompletionSource<bool>();
+            AutoUploader.AutouploadStoppedEventHandler stopped = msg => { if (msg == "pause") paused.TrySetResult(finished); };
+            AutoUploader.Progress += progress;
+            AutoUploader.Stopped += stopped;
+            try
+            {
+                Assert.True(await RunTask());
+                Assert.False(await paused.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+                Assert.Single(CameraFolder());
+            }
+            finally
+            {
+                AutoUploader.Progress -= progress;
+                AutoUploader.Stopped -= stopped;
+                AutoUploader.Init();
+                Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.Connect(Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceSubType.WiFi);
+            }
+            await FileJobsTests.Until(() => CameraFolder().Length == 2 && !AutoUploader.IsStarted);
+        }
+
+        [Fact]
         public async Task PhotosTakenBeforeSwitchingOnWithNewOnlyAreNotSent()
         {
             Photos("WP_5.jpg");

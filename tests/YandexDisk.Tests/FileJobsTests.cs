@@ -154,6 +154,14 @@ namespace YandexDisk.Tests
             }
             Assert.True(await AlriRia.Upload(c, "/up"));
             Assert.Equal("0123456789", File.ReadAllText(_disk.Local("/up/c.txt")));
+
+            // A disk with no room left: the batch ends with an error.
+            _disk.Server.QuotaLimit = 1;
+            File.WriteAllText(Path.Combine(picked, "d.txt"), "no room");
+            var failed = new TaskCompletionSource<NetResult>();
+            StorageItemsUploader.Init(nr => failed.TrySetResult(nr), new NetProgressInfo());
+            StorageItemsUploader.Upload(new List<IStorageItem> { await StorageFile.GetFileFromPathAsync(Path.Combine(picked, "d.txt")) }, await Item("/up"));
+            Assert.False((await failed.Task).Succeeded);
         }
 
         [Fact]
@@ -231,6 +239,7 @@ namespace YandexDisk.Tests
             pic.RefreshImageFile();
             await Until(() => pic.ImageFile != null && File.Exists(pic.ThumbPath));
             Assert.Equal("png bytes", File.ReadAllText(pic.ThumbPath));
+            Assert.Equal("icon_pict", pic.IconData);
             Assert.Equal(pic.ThumbPreviewPath, await AlriRia.SaveThumb(pic));
             using (var stream = await BWebDav.GetPreviewStream(pic))
                 Assert.Equal("png bytes", new StreamReader(stream).ReadToEnd());
@@ -316,6 +325,10 @@ namespace YandexDisk.Tests
             Assert.False(list.Result.Succeeded);
             Assert.Null(await AlriRia.GetSimpleList(docs));
             Assert.False((await AlriRia.Move(docs, "/x")).Succeeded);
+            Assert.Null(await Yandex.Disk.WP.AlriRia.WebDavUtils.GetNetFile("/x", null));
+            Assert.Null(await Yandex.Disk.WP.AlriRia.WebDavUtils.GetGroupListOfItems(new[] { docs }, new System.Threading.CancellationTokenSource()));
+            Assert.Null(await new Yandex.Disk.WP.AlriRia.IndexParser().GetIndex("/"));
+            Assert.Null(await new Yandex.Disk.WP.AlriRia.IndexParser().GetIndexETag());
         }
     }
 }

@@ -92,6 +92,8 @@ namespace YandexDisk.Tests
             _disk.Put("/o2/sub/b.txt", "folder b");
             _disk.Put("/o2/sub/deep/c.txt", "folder c");
             Directory.CreateDirectory(_disk.Local("/o2/empty"));
+            // An empty folder whose name begins the name of its sibling "sub".
+            Directory.CreateDirectory(_disk.Local("/o2/su"));
             await ToOffline(await Item("/o2"));
             await Synced("/o2/a.txt");
             await Synced("/o2/sub/b.txt");
@@ -99,6 +101,13 @@ namespace YandexDisk.Tests
             Assert.Equal("folder a", File.ReadAllText(Local("/o2/a.txt")));
             Assert.Equal("folder b", File.ReadAllText(Local("/o2/sub/b.txt")));
             await Synced("/o2");
+            await Synced("/o2/su");
+
+            // A folder queued before it has a row of its own.
+            _disk.Put("/o12/a.txt", "no row yet");
+            Assert.True(await OfflineDownloader.AddAllFilesInFolder(await Item("/o12"), true));
+            await Synced("/o12/a.txt");
+            await Synced("/o12");
         }
     
         static Task<bool> RunTask()
@@ -143,6 +152,27 @@ namespace YandexDisk.Tests
             Assert.Equal("new c", File.ReadAllText(Local("/o4/c.txt")));
             Assert.Equal("new 2", File.ReadAllText(Local("/o4/sub/new2.txt")));
             await Synced("/o4/sub");
+        }
+
+        [Fact]
+        public async Task AFileUploadedIntoAnOfflineFolderIsKeptOfflineWithItsNewSize()
+        {
+            _disk.Put("/o14/a.txt", "old");
+            await ToOffline(await Item("/o14"));
+            await Synced("/o14/a.txt");
+            var picked = Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "picked-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(picked);
+            File.WriteAllText(Path.Combine(picked, "a.txt"), "new content");
+            // The app's start makes the push service, which the upload then updates.
+            Yandex.Disk.App.Push = new PushService();
+            var uploaded = new TaskCompletionSource<NetResult>();
+            WebDav.StorageItemsUploader.Init(nr => uploaded.TrySetResult(nr), new NetProgressInfo());
+            WebDav.StorageItemsUploader.Upload(new List<Windows.Storage.IStorageItem> { await Windows.Storage.StorageFile.GetFileFromPathAsync(Path.Combine(picked, "a.txt")) }, await OfflineDB.GetItem("/o14"));
+            Assert.True((await uploaded.Task).Succeeded);
+            Assert.Equal("new content", File.ReadAllText(Local("/o14/a.txt")));
+            var row = await OfflineDB.GetItem("/o14/a.txt");
+            Assert.Equal(11, row.Size);
+            Assert.Equal("/o14", row.Path);
         }
 
         [Fact]

@@ -169,6 +169,8 @@ namespace Yandex.Disk.Elements
 			catch (Exception ex)
 			{
 				YandexMetrica.ReportError("_contentList_Compression ", ex);
+				Deployment.Current.Dispatcher.BeginInvoke(() => Progress.StopProgress(true));
+				_IsLoading = false;
 			}
 		}
 
@@ -220,7 +222,8 @@ namespace Yandex.Disk.Elements
 
 			// While auto-upload runs in the root camera folder, the next page can repeat items
 			// already shown, so names that are already present in a group with the same key are
-			// dropped from the incoming page.
+			// dropped from the incoming page. They still count towards the page size below.
+			int removedCount = 0;
 			if (WebDav.AutoUploader.IsStarted && Folder.IsRootPhotoCamera && Files.Count > 0)
 			{
 				for (int i = 0; i < Files.Count; i++)
@@ -234,6 +237,7 @@ namespace Yandex.Disk.Elements
 								if (el != null)
 								{
 									list[j].Remove(el);
+									removedCount++;
 								}
 							}
 						}
@@ -290,7 +294,7 @@ namespace Yandex.Disk.Elements
 				}
 				// A page that came back with fewer than App.CountOfLoadingItems items is taken as
 				// the end of the folder, so IsUpdateBlocked stops LoadNextItems from asking again.
-				if (addedCount < App.CountOfLoadingItems) IsUpdateBlocked = true;
+				if (addedCount + removedCount < App.CountOfLoadingItems) IsUpdateBlocked = true;
 				Progress.StopProgress(true);
 				_IsLoading = false;
 			});
@@ -473,6 +477,10 @@ namespace Yandex.Disk.Elements
 				if (netFile != null)
 					list.Remove(netFile);
 			}
+			// The flat list gives the paging offset, so it and the image list are built again
+			// without the item.
+			_listOfFiles = null;
+			SharedData.NetListOfImages = null;
 		}
 
 		public static async void Delete(NetFile item, WebDav.Callback delCallback)
@@ -489,6 +497,8 @@ namespace Yandex.Disk.Elements
 				{
 					list.Remove(item);
 				}
+				_listOfFiles = null;
+				SharedData.NetListOfImages = null;
 				Folder.FolderHash = -1;
 				if (item.IsOffline)
 				{

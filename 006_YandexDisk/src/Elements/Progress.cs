@@ -70,11 +70,13 @@ namespace Yandex.Disk.Elements
         }
 
         /// <summary>
-        /// Saves the current text so the qdt tick can put it back after 1 second.
+        /// Saves the current text so the qdt tick can put it back after 1 second; a quick message
+        /// still shown is not saved, so the text before it comes back.
         /// </summary>
         public static void QuickInform(string text)
         {
-            OldIndicatorText = Indicator.Text;
+            if (Indicator.Text != _quickInformText)
+                OldIndicatorText = Indicator.Text;
             _quickInformText = text;
             Indicator.Text = _quickInformText;
             qdt.Start();

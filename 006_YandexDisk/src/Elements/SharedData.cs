@@ -21,11 +21,13 @@ namespace Yandex.Disk.Elements
         {
             get
             {
+                // Before any folder list is loaded there are no images.
+                if (NetCollection.Files == null)
+                    return new List<NetFile>();
 
                 if (NetCollection.ListOfFiles != null && _netListOfImages != null && NetCollection.ListOfFiles.Count > 0)
                     return _netListOfImages;
 
-                // Throws if NetCollection.ListOfFiles is null.
                 _netListOfImages = NetCollection.ListOfFiles.Where(x => x.IsImage).ToList();
                 return _netListOfImages;
             }

@@ -23,7 +23,7 @@ namespace Yandex.Disk.Types
         public string CombinePath()
         {
             if (LocalFile.IsDirectory)
-                return PathHelpers.CorrectPath(Path + LocalFile.Path.Remove(0, LocalFile.Path.Length));
+                return PathHelpers.CorrectPath(Path + LocalFile.FullPath.Remove(0, LocalFile.Path.Length));
             return Path;
         }
     }

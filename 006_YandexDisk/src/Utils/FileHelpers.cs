@@ -251,8 +251,9 @@ namespace Yandex.Disk.Utils
             {
                 if (!offline)
                 {
-                    // For example, a FullPath of /a/b.jpg gives "/ImgViewer.xaml?dsk=/a/b.jpg".
-                    query += "?dsk=" + item.FullPath;
+                    // The path is escaped for the query: a FullPath of /a/b&c.jpg gives
+                    // "/ImgViewer.xaml?dsk=%2Fa%2Fb%26c.jpg".
+                    query += "?dsk=" + Uri.EscapeDataString(item.FullPath);
                 }
                 else
                 {

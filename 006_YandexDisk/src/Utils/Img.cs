@@ -24,7 +24,7 @@ namespace Yandex.Disk.Utils
     {
         /// <summary>
         /// Each read builds a new MediaLibrary and matches the album by the literal name "Camera
-        /// Roll", taking the first match.
+        /// Roll", taking the first match; null when no album has that name.
         /// </summary>
         public static PictureCollection CameraRollRootImages
         {
@@ -35,19 +35,19 @@ namespace Yandex.Disk.Utils
                 var d = root.Albums;
                 var cr = from c in d where c.Name == "Camera Roll" select c;
                 var root2 = cr.FirstOrDefault();
-                return root2.Pictures;
+                return root2 == null ? null : root2.Pictures;
             }
         }
 
         /// <summary>
-        /// Reads CameraRollRootImages twice, so the album lookup runs twice; returns null only for
-        /// an empty collection.
+        /// Returns null for an empty or missing camera roll.
         /// </summary>
         public static Picture LastCameraRollPicture
         {
             get
             {
-                if (CameraRollRootImages.Count > 0) return CameraRollRootImages[0]; else return null;
+                var images = CameraRollRootImages;
+                if (images != null && images.Count > 0) return images[0]; else return null;
             }
         }
 
@@ -71,6 +71,7 @@ namespace Yandex.Disk.Utils
                             using (MemoryStream thumbStream = new MemoryStream())
                             {
                                 thumbStream.Write(info.ThumbnailData, 0, info.ThumbnailSize);
+                                thumbStream.Position = 0;
                                 ret = PictureDecoder.DecodeJpeg(thumbStream);
                             }
                         }

@@ -246,6 +246,7 @@ namespace Yandex.Disk.ViewModels
                         {
                             Progress.StopProgress(anyway: true);
                         });
+                        _isLoading = false;
                         return;
                     }
                 }
@@ -256,7 +257,8 @@ namespace Yandex.Disk.ViewModels
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
                     _list.UpdateLayout();
-                    if (isUpdate)
+                    // An update replaces the shown items only with a listing of the current folder.
+                    if (isUpdate && (list.Count == 0 || _folder.FullPath.Equals(list[0].Path)))
                         Folders.Clear();
 
                     // The first entry of the response is compared with the current folder. If the
@@ -504,11 +506,11 @@ namespace Yandex.Disk.ViewModels
                 {
                     
                     // A cancelled request is treated as the move continuing on the server. The
-                    // message stays visible for 2.5 seconds before leaving the page.
+                    // message stays visible for 2.5 seconds before leaving the page; the UI thread
+                    // is not held meanwhile.
                     Progress.SetOpResultText(Lang.MoveBackgroundInfo);
                     Statistic.SendEvent("move_completed");
-                    Thread.Sleep(2500);
-                    BackAfterNetMove();
+                    Task.Delay(2500).ContinueWith(t => Deployment.Current.Dispatcher.BeginInvoke(BackAfterNetMove));
                 }
                                 
             }

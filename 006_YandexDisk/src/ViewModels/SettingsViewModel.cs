@@ -48,6 +48,7 @@ namespace Yandex.Disk.ViewModels
         private bool _buttonClearOfflineIsEnabled;
         private bool _toggleSwitchAutoLock;
         private bool _toggleSwitchAutoUpNetwork;
+        private bool _toggleSwitchAutoUpNetworkIsEnabled;
         public bool IsWorking = false;
         private bool _toggleSwitchOffline;
         private bool _toggleSwitchOfflineNetwork;
@@ -71,13 +72,14 @@ namespace Yandex.Disk.ViewModels
             // If the key was never written, the switch stays off.
             if (ApplicationData.Current.LocalSettings.Values.ContainsKey("LockScreenCanWorking"))
                 toggleSwitchLockScreen = (bool) ApplicationData.Current.LocalSettings.Values["LockScreenCanWorking"];
-            // The network option is only disabled here when the uploader is off. Setting the
-            // switch to true does nothing else yet, because _loaded is still false.
+            // The network option is enabled only while the uploader is on. Setting the switch to
+            // true does nothing else yet, because _loaded is still false.
             if (AutoUploader.IsEnabled)
             {
                 bool value = true;
                 AutoUploader.IsEnabled = value;
                 toggleSwitchAutoUploader = value;
+                toggleSwitchAutoUpNetworkIsEnabled = true;
             }
             else
                 toggleSwitchAutoUpNetworkIsEnabled = false;
@@ -183,7 +185,15 @@ namespace Yandex.Disk.ViewModels
             }
         }
 
-        public bool toggleSwitchAutoUpNetworkIsEnabled { get; set; }
+        public bool toggleSwitchAutoUpNetworkIsEnabled
+        {
+            get { return _toggleSwitchAutoUpNetworkIsEnabled; }
+            set
+            {
+                _toggleSwitchAutoUpNetworkIsEnabled = value;
+                NotifyPropertyChanged("toggleSwitchAutoUpNetworkIsEnabled");
+            }
+        }
         public bool toggleSwitchAutoUploader
         {
             get { return _toggleSwitchAutoUploader; }

@@ -219,7 +219,8 @@ namespace WebDav
                 {
                     Exep();
                 }
-                _currentTask = null;
+                // Upload has already stored the next file's task, which Resume must still find.
+                if (_currentTask == op) _currentTask = null;
             }
         }
 
@@ -275,7 +276,7 @@ namespace WebDav
                 _Files.Clear();
                 _current = null;
                 _currentTask = null;
-                _callback.Invoke(new NetResult(Lang.ErrFilesUpload, true));
+                _callback.Invoke(new NetResult(Lang.ErrFilesUpload, false));
                 WebDavData.Abort = true;
                 AutoUploader.Start();
                 SaveToOffline = false;
@@ -379,7 +380,8 @@ namespace WebDav
 
         private static void DeviceNetworkInformation_NetworkAvailabilityChanged(object sender, NetworkNotificationEventArgs e)
         {
-            if (e.NotificationType == NetworkNotificationType.InterfaceConnected)
+            // A connection while a batch is running leaves it as it is; only a stopped one goes on.
+            if (e.NotificationType == NetworkNotificationType.InterfaceConnected && Abort)
             {
                 if (ReuploadLast()) return;
                 else

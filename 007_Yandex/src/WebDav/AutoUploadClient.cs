@@ -122,7 +122,8 @@ namespace WebDav
 			}
 			catch (OperationCanceledException)
 			{
-				return true;
+				// A cancelled or timed-out send is tried again.
+				return false;
 			}
 			catch (Exception)
 			{

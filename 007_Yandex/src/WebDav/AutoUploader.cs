@@ -282,9 +282,10 @@ namespace WebDav
                 _tmp.errCount = 0;
                 await Task.Run(new Action(_tmp.Run));
 
-                // The finish callback runs only when the worker ended without cancellation. A
-                // Pause cancels _cts, so a paused run never reports completion.
-                if ((_finishCallback != null) && (_cts != null && !_cts.IsCancellationRequested))
+                // The finish callback runs only when the worker ended without cancellation and
+                // sent every file. A Pause cancels _cts, and a Wait or a lost network leaves files
+                // on the stack, so neither reports completion.
+                if ((_finishCallback != null) && (_cts != null && !_cts.IsCancellationRequested) && autoUpStack.Count == 0)
                 {
                     await Task.Delay(550);
                     _finishCallback(new NetResult(string.Empty, true));
@@ -557,7 +558,10 @@ namespace WebDav
                     }
                     break;
                 case NetworkNotificationType.InterfaceDisconnected:
-                    Wait();
+                    // Another interface going away leaves the upload running while a fitting one
+                    // is still connected.
+                    if (!NetHelpers.IsConnected(AnyNetwork))
+                        Wait();
                     break;
             }
         }

@@ -35,11 +35,11 @@ namespace Yandex.Disk.WP.Models
             {
                 if (_isWaiting != value)
                 {
-                    // The field is set inside the dispatched action, so the getter returns the old
-                    // value until the UI thread runs it.
+                    // The field changes at once, so a second change before the UI thread runs is
+                    // compared with it; only the notifications are posted to the dispatcher.
+                    _isWaiting = value;
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
-                        _isWaiting = value;
                         NotifyPropertyChanged("IsWaiting");
                         // Waiting and needing space exclude each other; turning one on clears the
                         // other, and that setter then raises IsProcessing.
@@ -214,11 +214,9 @@ namespace Yandex.Disk.WP.Models
             {
                 item = new ProgressFile(file);
                 commandText = command;
-                // Step for SetProgressWithCheck, falling as the size grows: below 10 MB the log
-                // term is 0 or negative, from 10 MB it gives 8, from 100 MB it gives 6. Under 1 MB
-                // the integer division gives 0, so Log10 is negative infinity and the cast result
-                // is not defined.
-                k = 10 - ((int)Math.Log10(item.Size / (1024 * 1024)) + 1) * 2;
+                // Step for SetProgressWithCheck, falling as the size grows: below 10 MB (sizes
+                // under 1 MB count as 1 MB) it is 8, from 10 MB 6, from 100 MB 4.
+                k = 10 - ((int)Math.Log10(Math.Max(1, item.Size / (1024 * 1024))) + 1) * 2;
                 Init();
             });
         }
@@ -270,13 +268,13 @@ namespace Yandex.Disk.WP.Models
         }
 
         /// <summary>
-        /// Runs on the caller's thread, not through the dispatcher. count is cleared only once the
-        /// whole batch has been reached.
+        /// The item is cleared before IsVisible is raised through the dispatcher. count is cleared
+        /// only once the whole batch has been reached.
         /// </summary>
         public void Stop()
         {
-            NotifyPropertyChanged("IsVisible");
             item = null;
+            NotifyPropertyUpdated("IsVisible");
             if (totalCount == count)
                 count = 0;
         }

@@ -48,7 +48,8 @@ namespace Yandex.Disk.WP.Models.Files
                         ImageFile.SetSource(stream);
                     }
                 }
-                catch { }
+                // Without a thumbnail the icon shows, as in InitImage.
+                catch { ImageFile = null; }
         }
         public ProgressFile(StorageFile item)
         {
@@ -111,7 +112,8 @@ namespace Yandex.Disk.WP.Models.Files
                         ImageFile.SetSource(stream);
                     }
                 }
-                catch { }
+                // Without a thumbnail the icon shows, as in InitImage.
+                catch { ImageFile = null; }
         }
 
     }

@@ -86,15 +86,13 @@ namespace Yandex.Disk.WP.AlriRia
                 if (IsClosed)
                     return false;
 
-                // The hash is stored before the request, so a failed post with the same ids is not
-                // retried until the list changes or Unsubscribe runs.
+                // The hash is stored once the server has taken the ids, so a failed post with the
+                // same ids is sent again.
                 var hash = data.GetMd5Hash();
                 // An identical set of ids was already sent, so the request is skipped and counted
                 // as success; Unsubscribe clears this hash so the next Subscribe always posts.
                 if (_lastUpdatedDataHash == hash)
                     return true;
-
-                _lastUpdatedDataHash = hash;
 
                 var client = BWebDav.CreateHttpClientE();
                 // The subscription token is a JSON object carrying the package SID, the device
@@ -107,7 +105,11 @@ namespace Yandex.Disk.WP.AlriRia
 
                 var httpContent = new HttpStringContent(data);
                 using (var response = await client.PostAsync(requestUri, httpContent))
+                {
+                    if (response != null && response.IsSuccessStatusCode)
+                        _lastUpdatedDataHash = hash;
                     return response != null && response.IsSuccessStatusCode;
+                }
             }
             catch (WebException)
             {

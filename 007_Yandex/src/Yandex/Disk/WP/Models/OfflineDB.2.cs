@@ -59,8 +59,8 @@ namespace Yandex.Disk.WP.Models
         return await _dbAsync.InsertAsync(item);
       }
 
-      await UpdateStatus(file, item.Status);
-      return 1;
+      // The stored row takes all of the item's values, its local paths among them.
+      return await _dbAsync.UpdateAsync(item);
     }
 
     //----------
@@ -114,13 +114,10 @@ namespace Yandex.Disk.WP.Models
         await MoveItemAsync(item);
     }
 
-    /// <summary>
-    /// This sets IsRoot to 1, which is the opposite of what the method name says.
-    /// </summary>
     public static async Task UpdateFolderToNotRoot(NetFile item)
     {
       await _dbAsync.ExecuteAsync(
-        "UPDATE Files SET IsRoot = 1 WHERE FullPath = ?",
+        "UPDATE Files SET IsRoot = 0 WHERE FullPath = ?",
             item.FullPath
         );
     }
@@ -165,10 +162,9 @@ namespace Yandex.Disk.WP.Models
     public static async Task<int> Delete(string fullPath)
     {
       var nres1 = await _dbAsync.ExecuteAsync("DELETE FROM NetFile WHERE FullPath = ?", fullPath);
-      // Removes descendants by the "/" prefix. The LIKE pattern also treats '%' and '_' inside
-      // fullPath as wildcards, so a path holding them can match other rows. The result is the
-      // total rows removed by both statements.
-      var nres2 = await _dbAsync.ExecuteAsync("DELETE FROM NetFile WHERE FullPath like ?", fullPath + "/%");
+      // Removes descendants by the "/" prefix, matched exactly as text: '%' and '_' in the path
+      // are no wildcards. The result is the total rows removed by both statements.
+      var nres2 = await _dbAsync.ExecuteAsync("DELETE FROM NetFile WHERE instr(FullPath, ?) = 1", fullPath + "/");
       return nres1 + nres2;
     }
 

@@ -72,7 +72,7 @@ namespace Yandex.Disk.WP.Models
 
         public static async Task<ObservableCollection<NetFile>> GetOfflineDeletedFiles()
         {
-            List<NetFile> list1 = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory && (int)e.Status == 2 && e.FolderIndex != 0).ToListAsync();
+            List<NetFile> list1 = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory == false && (int)e.Status == 2).ToListAsync();
             return new ObservableCollection<NetFile>(list1);
         }
     }

@@ -36,14 +36,14 @@ namespace Yandex.Disk.WP.Models
 						)
 						.ToListAsync();
 
-			// Unlike the slash-guarded prefix above, this raw prefix also matches siblings sharing
-			// the leading text, so "/a/b" picks up files under "/a/bc".
+			// The prefix ends with a slash, so "/a/b" does not pick up files under its sibling "/a/bc".
+			var pathPart = folderPath.TrimEnd('/') + "/";
 			var files = (await _dbAsync.Table<NetFile>().Where(e =>
 							e.IsDirectory == false && e.Status != OfflineStatus.Pending
-							&& e.Path.StartsWith(folderPath)
+							&& (e.Path == folderPath || e.Path.StartsWith(pathPart))
 						)
 						.ToListAsync())
-						.Where(e => !folders.Any(r => e.Path.StartsWith(r.FullPath)));
+						.Where(e => !folders.Any(r => e.Path == r.FullPath || e.Path.StartsWith(r.FullPath + "/")));
 
 			folders.AddRange(files);
 

@@ -133,6 +133,8 @@ namespace Yandex.Disk.WP.Models
 
             // The row is looked up first because DeleteAsync works from the object's primary key.
             NetFile i = await GetItem(fullPath);
+            if (i == null)
+                return 0;
 
             return await _dbAsync.DeleteAsync(i);
           
@@ -140,12 +142,13 @@ namespace Yandex.Disk.WP.Models
 		}
 
 		/// <summary>
-		/// Drops the table, closes the connection, nulls both handles, then deletes the file. Later
+		/// Drops the table, closes both connections, nulls both handles, then deletes the file. Later
 		/// guarded calls become no-ops; unguarded ones need the store reopened.
 		/// </summary>
 		public async static Task DropTable()
 		{
 			await _dbAsync.DropTableAsync<NetFile>();
+            await _dbAsync.CloseAsync();
             _db.Close();
             _dbAsync = null;
             _db = null;

@@ -78,11 +78,10 @@ namespace Yandex.Disk.WP.Models
                                             .ToListAsync();
 
             // Each distinct parent folder of a failed file becomes one entry, unless it is an
-            // offline root; Result blocks until that folder's query finishes, one folder at a time.
-            var failedFolders = failedFiles.Select(netFile => netFile.Path)
+            // offline root; the folders' queries are awaited, never blocked on.
+            var failedFolders = (await Task.WhenAll(failedFiles.Select(netFile => netFile.Path)
                                            .Distinct()
-                                           .Select(x => OfflineDB.GetItem(x))
-                                           .Select(x => x.Result)
+                                           .Select(x => OfflineDB.GetItem(x))))
                                            .Where(r => r != null && r.FolderIndex == 0)
                                            .ToArray();
             return failedFolders;

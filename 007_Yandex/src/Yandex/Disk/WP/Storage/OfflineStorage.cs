@@ -395,8 +395,7 @@ namespace Yandex.Disk.WP.Storage
                         {
                             StorageFile previewSf = await StorageFile.GetFileFromPathAsync(path);
                             StorageFolder folder = await Cache.Folder.GetFolderAsync(CacheFolders.LocalThumbs);
-                            StorageFile sf = await StorageFile.GetFileFromPathAsync(offlineItem.ThumbOfflinePath);
-                            await previewSf.CopyAsync(folder, sf.Name, NameCollisionOption.ReplaceExisting);
+                            StorageFile sf = await previewSf.CopyAsync(folder, Path.GetFileName(offlineItem.ThumbOfflinePath), NameCollisionOption.ReplaceExisting);
                             offlineItem.ThumbPath = sf.Path;
                         }
                     }

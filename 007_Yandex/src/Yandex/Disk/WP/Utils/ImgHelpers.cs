@@ -109,9 +109,9 @@ namespace Yandex.Disk.WP.Utils
         }
 
         /// <summary>
-        /// Returns the factor that shrinks the rotated rectangle's extent back to the original box,
-        /// which is at most 1. Example: a square at 45 degrees has corners at radius*sqrt(2) of the
-        /// half-side, so the scale is about 0.707. At 0 degrees it returns 1.
+        /// Returns the factor that grows the rotated rectangle until it covers the original box,
+        /// which is at least 1. Example: a square at 45 degrees needs its half-side to reach the
+        /// box's corner at half-side*sqrt(2), so the scale is about 1.414. At 0 degrees it returns 1.
         /// </summary>
         public static double CalculateConstraintScale(double rotation, int pixelWidth, int pixelHeight)
         {
@@ -156,12 +156,12 @@ namespace Yandex.Disk.WP.Utils
             //the same applies to height if the heightDiff is greater
             if (widthDiff > heightDiff)
             {
-                // The dimension that overflows more decides the scale, so both fit.
-                scale = halfWidth / tlXLength;
+                // The dimension that overflows more decides the scale, so both are covered.
+                scale = tlXLength / halfWidth;
             }
             else
             {
-                scale = halfHeight / tlYLength;
+                scale = tlYLength / halfHeight;
             }
 
             return scale;

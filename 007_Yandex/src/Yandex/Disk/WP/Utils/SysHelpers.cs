@@ -102,7 +102,7 @@ namespace Yandex.Disk.WP.Utils
             if (isDir)
                  return dict["icon_folder"];
             if (isImage)
-                 return dict["icon_app"];
+                 return dict["icon_pict"];
 
              switch (type)
              {

@@ -35,7 +35,7 @@ namespace Yandex.Disk.WP.AlriRia
                         }
                     }
                 }
-                catch (WebException)
+                catch (Exception)
                 {
                     return null;
                 }
@@ -88,7 +88,7 @@ namespace Yandex.Disk.WP.AlriRia
                             }
                         }
                     }
-                    catch (WebException)
+                    catch (Exception)
                     {
                         return null;
                     }

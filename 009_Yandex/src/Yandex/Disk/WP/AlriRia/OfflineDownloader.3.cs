@@ -27,6 +27,9 @@ namespace Yandex.Disk.WP.AlriRia
             if (_restarting == false || _cts.IsCancellationRequested)
             {
                 _cts = new CancellationTokenSource();
+                // This pass keeps its own token, so a later pass's new source does not hide a
+                // cancellation of this one.
+                var token = _cts.Token;
                 await Task.Run(async () =>
                 {
                     if (_restarting || _bd == null)
@@ -38,7 +41,7 @@ namespace Yandex.Disk.WP.AlriRia
                     {
                         _restarting = true;
                         await ReinitSyncList();
-                        await ResumeFolders(_cts.Token);
+                        await ResumeFolders(token);
                         var currentDownloads = await BackgroundDownloader.GetCurrentDownloadsAsync("offline");
                         var itemsToDownload = await OfflineDB.GetItemsForDownload();
                         foreach (var item in itemsToDownload)
@@ -46,7 +49,7 @@ namespace Yandex.Disk.WP.AlriRia
 
                             // Cancellation is checked per item so a pause or restart stops the
                             // loop between files.
-                            _cts.Token.ThrowIfCancellationRequested();
+                            token.ThrowIfCancellationRequested();
                             await Update(currentDownloads, item, attach);
                         }
 
@@ -65,7 +68,7 @@ namespace Yandex.Disk.WP.AlriRia
                         // calls.
                         _restarting = false;
                     }
-                }, _cts.Token);
+                }, token);
             }
         }
 

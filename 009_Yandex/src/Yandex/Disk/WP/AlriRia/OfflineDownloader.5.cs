@@ -54,10 +54,10 @@ namespace Yandex.Disk.WP.AlriRia
         public async static Task<bool> UpdateInDbForDownload(IEnumerable<NetFile> itemsToDownload)
         {
             var longPathFiles = itemsToDownload.Where(e => e.IsHasTooLongLocalPath);
-            if (longPathFiles.Count() > 0) itemsToDownload.Except(longPathFiles);
+            if (longPathFiles.Count() > 0) itemsToDownload = itemsToDownload.Except(longPathFiles).ToList();
 
-            // Only items whose local path is too long are written here.
-            foreach (var indexItem in longPathFiles)
+            // Items whose local path is too long are left out.
+            foreach (var indexItem in itemsToDownload)
             {
                 await UpdateInDbForDownload(indexItem);
             }

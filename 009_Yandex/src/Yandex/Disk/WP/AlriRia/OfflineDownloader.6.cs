@@ -24,11 +24,12 @@ namespace Yandex.Disk.WP.AlriRia
                 var index = await IndexFolder.Create(folder, cts.Token);
                 if (index != null)
                 {
+                    // A folder with no database entry yet is queued as well.
                     var existedFolder = await OfflineDB.GetItem(folder.FullPath);
-                    if (existedFolder.Status != OfflineStatus.Deleting)
+                    if (existedFolder == null || existedFolder.Status != OfflineStatus.Deleting)
                     {
                         folder.MpfsId = index.MpfsId;
-                        if (await FolderIsFinished(existedFolder, index))
+                        if (existedFolder != null && await FolderIsFinished(existedFolder, index))
                             return true;
 
                         var items = await OfflineDB.GetAllItems(index.FullPath);
@@ -97,9 +98,9 @@ namespace Yandex.Disk.WP.AlriRia
                                     // A folder waits for its own files: each is taken off its
                                     // parent's list as it arrives (CheckFoldersForFinish).
                                     List<string> paths = netFiles.Where(x => x.Path == fld.FullPath).Select(x => x.FullPath).ToList();
-                                    // Contains, unlike the test above, also matches files deeper
-                                    // down, which keeps the folder queued.
-                                    if (!paths.Any() && !netFiles.Any(x => x.FullPath.Contains(fld.FullPath)))
+                                    // Files deeper down keep the folder queued too; a sibling
+                                    // whose name starts with this one's does not.
+                                    if (!paths.Any() && !netFiles.Any(x => x.FullPath.StartsWith(fld.FullPath + "/")))
                                     {
                                         fld.Status = OfflineStatus.Offline;
                                         await OfflineDB.UpdateStatus(fld);

@@ -32,8 +32,9 @@ namespace Yandex.Disk.WP.AlriRia
             foreach (var e in downloads)
             {
                 // Reattaches every download still running in the "offline" group, so that
-                // downloads left running in the background report to this process again.
-                e.AttachAsync();
+                // downloads left running in the background report to this process again and are
+                // finished by it.
+                _ = HandleDownloadAsync(e.AttachAsync().AsTask());
             }
         }
 

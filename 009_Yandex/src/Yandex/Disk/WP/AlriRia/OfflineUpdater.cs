@@ -202,6 +202,8 @@ namespace Yandex.Disk.WP.AlriRia
         public static Task Update(ObservableCollection<GroupedOC> list, NetFile folder)
         {
             bool byPath = folder != null;
+            // Set once this run holds the folder's path, which only the holder releases.
+            bool holdsPath = false;
 
             var _cts = new CancellationTokenSource();
 
@@ -225,14 +227,15 @@ namespace Yandex.Disk.WP.AlriRia
                         if (byPath)
                         {
                             // Only one folder-view update runs per path. A second call for the
-                            // same path returns at once, and the path is taken off the list in
-                            // finally.
+                            // same path returns at once, and the run holding the path takes it off
+                            // the list in finally.
                             if (Updating.Contains(folder.FullPath))
                             {
                                 return;
                             }
 
                             Updating.Add(folder.FullPath);
+                            holdsPath = true;
                             bool isDeleting = await OfflineDB.IsDeleting(folder.FullPath);
                             if (isDeleting)
                             {
@@ -438,7 +441,7 @@ namespace Yandex.Disk.WP.AlriRia
                 }
                 finally
                 {
-                    if (byPath)
+                    if (holdsPath)
                     {
                         Updating.Remove(folder.FullPath);
                     }

@@ -24,7 +24,7 @@ namespace Yandex.Disk.WP.AlriRia
 
         /// <summary>
         /// Sends one PROPFIND for all items plus the disk root and returns grouped results, or null
-        /// on a non-success status or WebException; cancelling the token aborts the send.
+        /// on a non-success status or a failed send; cancelling the token aborts the send.
         /// </summary>
         public static async Task<ObservableCollection<GroupedOC>> GetGroupListOfItems(IEnumerable<NetFile> items, CancellationTokenSource cts)
         {
@@ -63,7 +63,7 @@ namespace Yandex.Disk.WP.AlriRia
                         return null;
                 }
             }
-            catch (WebException)
+            catch (Exception)
             {
                 return null;
             }
@@ -140,7 +140,7 @@ namespace Yandex.Disk.WP.AlriRia
                         return null;
                 }
             }
-            catch (WebException)
+            catch (Exception)
             {
                 return null;
             }

@@ -62,8 +62,9 @@ namespace Yandex.Disk.WP.Storage
         {
             get
             {
-               // Blocks on the async query. The value is in bytes.
-               return (long)GetFreeSpace(ApplicationData.Current.LocalFolder).Result;
+               // Blocks on the async query, run on the thread pool so that it never needs the
+               // caller's thread to finish. The value is in bytes.
+               return (long)Task.Run(() => GetFreeSpace(ApplicationData.Current.LocalFolder)).Result;
             }
         }
 

@@ -359,7 +359,7 @@ namespace Yandex.Disk.WP.Models.Files
             // location.
             if (IsFile)
             {
-                MoveFileThumbs(this, thisPath);
+                await MoveFileThumbs(this, thisPath);
 
                 await LocalStorage.MoveFile(FullPath, thisPath);
             }
@@ -367,14 +367,14 @@ namespace Yandex.Disk.WP.Models.Files
             {
                 // Thumbnails for every item inside the folder are moved first, for the same
                 // reason: their names depend on the old paths.
-                MoveThumbsForDirectoryItems(FullPath, thisPath);
+                await MoveThumbsForDirectoryItems(FullPath, thisPath);
                 await LocalStorage.MoveFolder(FullPath, thisPath);
             }
         }
 
         //Потенциальная проблема - прерывания процесса упаковки и прочего в процессе перемещения файла и создание неконсистентности
 
-        public static async void MoveFileThumbs(LocalFile item, string newFullPath)
+        public static async Task MoveFileThumbs(LocalFile item, string newFullPath)
         {
             if (item.IsImage)
             {
@@ -387,10 +387,9 @@ namespace Yandex.Disk.WP.Models.Files
 
 
         /// <summary>
-        /// Recurses into each subfolder; nested calls are async void too, so the whole walk is not
-        /// awaited by Move.
+        /// Recurses into each subfolder, and the whole walk is awaited by Move.
         /// </summary>
-        public static async void MoveThumbsForDirectoryItems(string FullPath, string newFullPath)
+        public static async Task MoveThumbsForDirectoryItems(string FullPath, string newFullPath)
         {
             IReadOnlyList<StorageFile> files;
             IReadOnlyList<StorageFolder> folders;
@@ -402,12 +401,12 @@ namespace Yandex.Disk.WP.Models.Files
             foreach (var file in files)
             {
                 var item = new LocalFile(false, FullPath, file.Name);
-                LocalFile.MoveFileThumbs(item, System.IO.Path.Combine(newFullPath, item.Name));
+                await LocalFile.MoveFileThumbs(item, System.IO.Path.Combine(newFullPath, item.Name));
             }
 
             foreach (var subfolder in folders)
             {
-                LocalFile.MoveThumbsForDirectoryItems(System.IO.Path.Combine(FullPath, subfolder.Name), System.IO.Path.Combine(newFullPath, subfolder.Name));
+                await LocalFile.MoveThumbsForDirectoryItems(System.IO.Path.Combine(FullPath, subfolder.Name), System.IO.Path.Combine(newFullPath, subfolder.Name));
             }
         }
 
