@@ -39,6 +39,15 @@ namespace YandexDisk.Tests
             return done.Task;
         }
 
+        /// <summary>Files picked on the phone uploaded into a folder, as the file list does.</summary>
+        internal static Task<NetResult> Upload(List<IStorageItem> files, NetFile folder)
+        {
+            var uploaded = new TaskCompletionSource<NetResult>();
+            StorageItemsUploader.Init(nr => uploaded.TrySetResult(nr), new NetProgressInfo());
+            StorageItemsUploader.Upload(files, folder);
+            return uploaded.Task;
+        }
+
         /// <summary>Waits for work the code does without a way to await it.</summary>
         internal static async Task Until(Func<bool> done)
         {
@@ -125,10 +134,7 @@ namespace YandexDisk.Tests
             foreach (var name in new[] { "a.txt", "b.txt" })
                 files.Add(await StorageFile.GetFileFromPathAsync(Path.Combine(picked, name)));
 
-            var uploaded = new TaskCompletionSource<NetResult>();
-            StorageItemsUploader.Init(nr => uploaded.TrySetResult(nr), new NetProgressInfo());
-            StorageItemsUploader.Upload(files, await Item("/up"));
-            Assert.True((await uploaded.Task).Succeeded);
+            Assert.True((await Upload(files, await Item("/up"))).Succeeded);
             Assert.Equal("first file", File.ReadAllText(_disk.Local("/up/a.txt")));
             Assert.Equal("second file", File.ReadAllText(_disk.Local("/up/b.txt")));
 
@@ -158,10 +164,7 @@ namespace YandexDisk.Tests
             // A disk with no room left: the batch ends with an error.
             _disk.Server.QuotaLimit = 1;
             File.WriteAllText(Path.Combine(picked, "d.txt"), "no room");
-            var failed = new TaskCompletionSource<NetResult>();
-            StorageItemsUploader.Init(nr => failed.TrySetResult(nr), new NetProgressInfo());
-            StorageItemsUploader.Upload(new List<IStorageItem> { await StorageFile.GetFileFromPathAsync(Path.Combine(picked, "d.txt")) }, await Item("/up"));
-            Assert.False((await failed.Task).Succeeded);
+            Assert.False((await Upload(new List<IStorageItem> { await StorageFile.GetFileFromPathAsync(Path.Combine(picked, "d.txt")) }, await Item("/up"))).Succeeded);
         }
 
         [Fact]

@@ -165,10 +165,8 @@ namespace YandexDisk.Tests
             File.WriteAllText(Path.Combine(picked, "a.txt"), "new content");
             // The app's start makes the push service, which the upload then updates.
             Yandex.Disk.App.Push = new PushService();
-            var uploaded = new TaskCompletionSource<NetResult>();
-            WebDav.StorageItemsUploader.Init(nr => uploaded.TrySetResult(nr), new NetProgressInfo());
-            WebDav.StorageItemsUploader.Upload(new List<Windows.Storage.IStorageItem> { await Windows.Storage.StorageFile.GetFileFromPathAsync(Path.Combine(picked, "a.txt")) }, await OfflineDB.GetItem("/o14"));
-            Assert.True((await uploaded.Task).Succeeded);
+            var picks = new List<Windows.Storage.IStorageItem> { await Windows.Storage.StorageFile.GetFileFromPathAsync(Path.Combine(picked, "a.txt")) };
+            Assert.True((await FileJobsTests.Upload(picks, await OfflineDB.GetItem("/o14"))).Succeeded);
             Assert.Equal("new content", File.ReadAllText(Local("/o14/a.txt")));
             var row = await OfflineDB.GetItem("/o14/a.txt");
             Assert.Equal(11, row.Size);
