@@ -2,13 +2,13 @@ using Windows.ApplicationModel.Background;
 
 namespace Yandex.Disk.WP8.AutouploadTask
 {
-    public sealed class BackgroundUploadTask : Windows.ApplicationModel.Background.IBackgroundTask
+    public sealed class BackgroundUploadTask : IBackgroundTask
     {
-        private Windows.ApplicationModel.Background.BackgroundTaskDeferral _deferral;
+        private BackgroundTaskDeferral _deferral;
 
         private bool completed;
 
-        public void Run(Windows.ApplicationModel.Background.IBackgroundTaskInstance taskInstance)
+        public void Run(IBackgroundTaskInstance taskInstance)
         {
             _deferral = taskInstance.GetDeferral();
             taskInstance.Canceled += OnCancel;
@@ -31,7 +31,7 @@ namespace Yandex.Disk.WP8.AutouploadTask
         /// <summary>
         /// Cancellation ends the job through the same path as a normal stop.
         /// </summary>
-        private void OnCancel(Windows.ApplicationModel.Background.IBackgroundTaskInstance s, Windows.ApplicationModel.Background.BackgroundTaskCancellationReason e)
+        private void OnCancel(IBackgroundTaskInstance s, BackgroundTaskCancellationReason e)
         {
             AutoUploader_Stopped("");
         }
