@@ -12,25 +12,25 @@ namespace Yandex.App
     public abstract class ApplicationIdentity : IApplicationIdentity
     {
         [NotNull]
-        private readonly string _assemblyFullName;
+        private readonly string _assemblyName;
         public Version ApplicationVersion { get; private set; }
 
-        private readonly Regex _myRegex = new Regex(@"^[^,]*");
+        private readonly Regex _simpleNameRegex = new Regex(@"^[^,]*");
         protected ApplicationIdentity([NotNull] Assembly assembly)
         {
             if (assembly == null) throw new ArgumentNullException("assembly");
 
             ApplicationVersion = assembly.GetVersion();
             var fullName = assembly.FullName;
-            var m = _myRegex.Match(fullName);
-            _assemblyFullName = m.Success ? m.Groups[0].Value : fullName;
+            var m = _simpleNameRegex.Match(fullName);
+            _assemblyName = m.Success ? m.Groups[0].Value : fullName;
         }
 
         public abstract string Platform { get; }
         /// <summary>
         /// By default the simple assembly name, which subclasses may override.
         /// </summary>
-        public virtual string UserAgentApplicationName { get { return _assemblyFullName; } }
+        public virtual string UserAgentApplicationName { get { return _assemblyName; } }
     }
 
 }
