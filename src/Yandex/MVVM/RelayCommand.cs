@@ -12,7 +12,7 @@ namespace Yandex.MVVM
     {
         private readonly Func<bool> _canExecute;
         private readonly Action _handler;
-        private EventHandler Event_CanExecuteChanged;
+        private EventHandler _canExecuteChanged;
 
         public RelayCommand(Action handler)
         {
@@ -42,13 +42,13 @@ namespace Yandex.MVVM
             add
             {
                 EventHandler handler;
-                EventHandler oldValue = Event_CanExecuteChanged;
+                EventHandler oldValue = _canExecuteChanged;
                 do
                 {
                     handler = oldValue;
                     // Lock-free update: retry until no other thread replaced the delegate between
                     // the read and the exchange; removal works the same way.
-                    oldValue = Interlocked.CompareExchange(ref Event_CanExecuteChanged, (EventHandler)Delegate.Combine(handler, value), handler);
+                    oldValue = Interlocked.CompareExchange(ref _canExecuteChanged, (EventHandler)Delegate.Combine(handler, value), handler);
                 }
                 while (oldValue != handler);
             }
@@ -56,11 +56,11 @@ namespace Yandex.MVVM
             remove
             {
                 EventHandler handler;
-                EventHandler oldValue = Event_CanExecuteChanged;
+                EventHandler oldValue = _canExecuteChanged;
                 do
                 {
                     handler = oldValue;
-                    oldValue = Interlocked.CompareExchange(ref Event_CanExecuteChanged, (EventHandler)Delegate.Remove(handler, value), handler);
+                    oldValue = Interlocked.CompareExchange(ref _canExecuteChanged, (EventHandler)Delegate.Remove(handler, value), handler);
                 }
                 while (oldValue != handler);
             }
@@ -74,7 +74,7 @@ namespace Yandex.MVVM
         {
             // Local copy so a concurrent unsubscribe cannot null the field between the check and
             // the call.
-            var handler = Event_CanExecuteChanged;
+            var handler = _canExecuteChanged;
 
             if (handler != null)
                 handler(this, e);
@@ -90,7 +90,7 @@ namespace Yandex.MVVM
     {
         private readonly Action<T> _execute;
         private readonly Func<T, bool> _canExecute;
-        private EventHandler Event_CanExecuteChanged;
+        private EventHandler _canExecuteChanged;
 
         public RelayCommand(Action<T> execute, Func<T, bool> canExecute)
         {
@@ -129,11 +129,11 @@ namespace Yandex.MVVM
             add
             {
                 EventHandler handler;
-                EventHandler oldValue = Event_CanExecuteChanged;
+                EventHandler oldValue = _canExecuteChanged;
                 do
                 {
                     handler = oldValue;
-                    oldValue = Interlocked.CompareExchange(ref Event_CanExecuteChanged, (EventHandler)Delegate.Combine(handler, value), handler);
+                    oldValue = Interlocked.CompareExchange(ref _canExecuteChanged, (EventHandler)Delegate.Combine(handler, value), handler);
                 }
                 while (oldValue != handler);
             }
@@ -141,11 +141,11 @@ namespace Yandex.MVVM
             remove
             {
                 EventHandler handler;
-                EventHandler oldValue = Event_CanExecuteChanged;
+                EventHandler oldValue = _canExecuteChanged;
                 do
                 {
                     handler = oldValue;
-                    oldValue = Interlocked.CompareExchange(ref Event_CanExecuteChanged, (EventHandler)Delegate.Remove(handler, value), handler);
+                    oldValue = Interlocked.CompareExchange(ref _canExecuteChanged, (EventHandler)Delegate.Remove(handler, value), handler);
                 }
                 while (oldValue != handler);
             }
