@@ -12,7 +12,7 @@ namespace Yandex.Promolib
         {
             // A missing campaign list gives an empty array, and null entries are skipped. The ids,
             // limits and priorities are copied unchanged.
-            var adCampaigns = ads.campaigns == null ? new AdCampaign[0] : ads.campaigns.Where(campaign => (campaign != null)).Select(campaign => new AdCampaign
+            var adCampaigns = ads.campaigns == null ? new AdCampaign[0] : ads.campaigns.Where(campaign => campaign != null).Select(campaign => new AdCampaign
             {
                 Id = campaign.id,
                 MaxExposures = campaign.max_exposures,
@@ -21,9 +21,9 @@ namespace Yandex.Promolib
             // Only the first host of each type counts. If a type, or the whole host list, is absent,
             // its host is null in the result.
             var bannerHost = ads.hosts == null ? null : ads.hosts.FirstOrDefault(host => host.type == "banner");
-            var banner = bannerHost == null ? (null) : bannerHost.uri;
+            var banner = bannerHost == null ? null : bannerHost.uri;
             var reportHost = ads.hosts == null ? null : ads.hosts.FirstOrDefault(host => host.type == "report");
-            var report = reportHost == null ? (null) : reportHost.uri;
+            var report = reportHost == null ? null : reportHost.uri;
             return new AdsResult()
             {
                 Campaigns = adCampaigns,
