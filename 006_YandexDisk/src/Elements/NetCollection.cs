@@ -351,8 +351,8 @@ namespace Yandex.Disk.Elements
 				{
 					try
 					{
-						var checkedFiles = list.Where(e => e.Status == OfflineStatus.NotOffline && e.IsFile).ToList();
-						var checkedFolders = list.Where(e => e.Status == OfflineStatus.NotOffline && e.IsDirectory).ToList();
+						var checkedFiles = list.Where(e => e.Status == OfflineStatus.None && e.IsFile).ToList();
+						var checkedFolders = list.Where(e => e.Status == OfflineStatus.None && e.IsDirectory).ToList();
 						var checkedNetItems = checkedFiles.Concat(checkedFolders).ToList();
 						var addedItems = await OfflineDownloader.StartAddGroup(checkedNetItems)
 							.WithCancellation(_cts.Token);

@@ -202,7 +202,7 @@ namespace WebDav
                                     await OfflineStorage.CacheImagePreview(net_file);
                                     net_file.OfflineFullPath = OfflineStorage.GetOfflineFullPath(net_file);
                                     net_file.OfflinePath = OfflineStorage.GetOfflinePath(net_file);
-                                    net_file.Status = OfflineStatus.Succ;
+                                    net_file.Status = OfflineStatus.Synced;
                                     net_file.IsOpeningLocal = TypeHelpers.CanOpenLocal(PathHelpers.GetExtension(net_file.Name, "/").ToLower());
                                     await OfflineDB.AddOrUpdate(net_file);
                                 }

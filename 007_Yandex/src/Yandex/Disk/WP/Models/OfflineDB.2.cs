@@ -131,7 +131,7 @@ namespace Yandex.Disk.WP.Models
     public static async Task<bool> IsDeleting(string fullPath)
     {
       var item = await _dbAsync.Table<NetFile>()
-        .Where(e => e.FullPath == fullPath && (e.Status == OfflineStatus.DeletedLocal || e.Status == OfflineStatus.DeletedLocalSynced))
+        .Where(e => e.FullPath == fullPath && e.Status == OfflineStatus.Deleting)
         .FirstOrDefaultAsync();
 
       return item != null;

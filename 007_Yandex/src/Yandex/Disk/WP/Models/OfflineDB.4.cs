@@ -15,7 +15,7 @@ namespace Yandex.Disk.WP.Models
         {
             // Exact Path match returns only direct children, not deeper descendants.
             var ls = await _dbAsync.Table<NetFile>()
-                .Where(e => e.Status == OfflineStatus.Offline && e.Path.Equals(folderPath)).ToListAsync();
+                .Where(e => e.Status == OfflineStatus.Synced && e.Path.Equals(folderPath)).ToListAsync();
      
             var paths = ls.Select(e => e.FullPath).ToList();
             return paths;
@@ -28,7 +28,7 @@ namespace Yandex.Disk.WP.Models
             // "/a" itself.
             var child =
                 await
-                    _dbAsync.Table<NetFile>().Where(e =>(e.Status == OfflineStatus.Offline ) && e.Path.StartsWith(folderPath)).FirstOrDefaultAsync();
+                    _dbAsync.Table<NetFile>().Where(e =>(e.Status == OfflineStatus.Synced ) && e.Path.StartsWith(folderPath)).FirstOrDefaultAsync();
 
             return child != null;
         }
@@ -42,7 +42,7 @@ namespace Yandex.Disk.WP.Models
                        _dbAsync.Table<NetFile>()
                            .Where(
                                e =>
-                                   ((e.Status == OfflineStatus.Offline ||
+                                   ((e.Status == OfflineStatus.Synced ||
                                      e.Status == OfflineStatus.Waiting) && e.Path.StartsWith(folderPath)) &&
                                   (e.IsDirectory == false)).FirstOrDefaultAsync();
 

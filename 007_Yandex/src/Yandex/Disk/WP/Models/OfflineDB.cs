@@ -110,7 +110,7 @@ namespace Yandex.Disk.WP.Models
         public static Task<List<NetFile>> GetUnknownFolders()
         {
             return _dbAsync.Table<NetFile>()
-                           .Where(e => e.IsDirectory && e.Status == OfflineStatus.Unknown)
+                           .Where(e => e.IsDirectory && e.Status == OfflineStatus.Cancel)
                            .ToListAsync();
         }
 
@@ -272,7 +272,7 @@ namespace Yandex.Disk.WP.Models
         {
             var items =
                 await
-                    _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.Unknown).Where(x => x.FolderIndex == 0).ToArrayAsync();
+                    _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.Cancel).Where(x => x.FolderIndex == 0).ToArrayAsync();
             return items.Where(e => e.FullPath.StartsWith(folderPath)).ToList();
         }
 
@@ -293,8 +293,8 @@ namespace Yandex.Disk.WP.Models
         public static async Task<ObservableCollection<NetFile>> GetItemsForUpdate()
         {
             // The offline root folders, and the offline files outside them.
-            var itemsToFolders = await _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.None && x.Status != OfflineStatus.Unknown && x.IsDirectory == true && x.FolderIndex != 0).OrderBy(e => e.Path).ToArrayAsync();
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.None && x.Status != OfflineStatus.Unknown && x.IsDirectory == false).ToArrayAsync();
+            var itemsToFolders = await _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.None && x.Status != OfflineStatus.Cancel && x.IsDirectory == true && x.FolderIndex != 0).OrderBy(e => e.Path).ToArrayAsync();
+            var items = await _dbAsync.Table<NetFile>().Where(x => x.Status != OfflineStatus.None && x.Status != OfflineStatus.Cancel && x.IsDirectory == false).ToArrayAsync();
             var result = items
                 .Where(item => !itemsToFolders.Any(itemFolder => item.Path == itemFolder.FullPath || item.Path.StartsWith(itemFolder.FullPath + "/")))
                 .ToArray();

@@ -138,7 +138,7 @@ namespace Yandex.Disk.WP.Storage
                 }
                 else
                 {
-                    if (item.Status == OfflineStatus.Offline || item.Status == OfflineStatus.InProgress)
+                    if (item.Status == OfflineStatus.Synced || item.Status == OfflineStatus.Syncing)
                         await LocalStorage.DeleteFileIfExists(GetOfflineExtFullPath(item));
                 }
                 if (!string.IsNullOrEmpty(item.ThumbPath) && item.IsImage)

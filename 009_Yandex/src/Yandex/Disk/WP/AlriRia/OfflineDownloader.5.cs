@@ -31,13 +31,13 @@ namespace Yandex.Disk.WP.AlriRia
         public static async Task<bool> IsAlreadyDownloaded(NetFile dbfolder, IndexFolder indexFolder)
         {
             // Returns false only when the index differs and the folder is not in Sync.
-            if (dbfolder.FolderIndex != indexFolder.Index && dbfolder.Status != OfflineStatus.Sync)
+            if (dbfolder.FolderIndex != indexFolder.Index && dbfolder.Status != OfflineStatus.Synced)
             {
                 return false;
             }
             // A synced folder with no sync or pending files left has its sync subfolders and
             // itself reset to Pending, and still counts as downloaded.
-            if (dbfolder.Status == OfflineStatus.Sync && !await OfflineDB.IsHasSyncOrPendingFiles(dbfolder.FullPath))
+            if (dbfolder.Status == OfflineStatus.Synced && !await OfflineDB.IsHasSyncOrPendingFiles(dbfolder.FullPath))
             {
                 var syncFolders = await OfflineDB.GetSyncFolders(dbfolder.FullPath);
                 foreach (var item in syncFolders)

@@ -51,10 +51,10 @@ namespace Yandex.Disk.WP.AlriRia
 
                         // All returns true when items is empty, so a folder with no database
                         // entries counts as fully offline.
-                        var allOffline = items.All(x => x.Status == OfflineStatus.Offline);
+                        var allOffline = items.All(x => x.Status == OfflineStatus.Synced);
                         if (!netFiles.Any() && !ordered.Any() && allOffline)
                         {
-                            folder.Status = OfflineStatus.Offline;
+                            folder.Status = OfflineStatus.Synced;
                             await OfflineDB.Update(folder);
 
                             await LocalStorage.CreateFolderIfNotExists(OfflineStorage.GetOfflineExtFullPath(folder));
@@ -82,12 +82,12 @@ namespace Yandex.Disk.WP.AlriRia
 
                             if (!netFiles.Any() && existedFolder != null && allOffline)
                             {
-                                folder.Status = OfflineStatus.Offline;
+                                folder.Status = OfflineStatus.Synced;
                                 await OfflineDB.Update(folder);
 
                                 foreach (var fld in ordered)
                                 {
-                                    await OfflineDB.UpdateStatus(fld, OfflineStatus.Offline);
+                                    await OfflineDB.UpdateStatus(fld, OfflineStatus.Synced);
                                     await LocalStorage.CreateFolderIfNotExists(OfflineStorage.GetOfflineExtFullPath(fld));
                                 }
                             }
@@ -102,7 +102,7 @@ namespace Yandex.Disk.WP.AlriRia
                                     // whose name starts with this one's does not.
                                     if (!paths.Any() && !netFiles.Any(x => x.FullPath.StartsWith(fld.FullPath + "/")))
                                     {
-                                        fld.Status = OfflineStatus.Offline;
+                                        fld.Status = OfflineStatus.Synced;
                                         await OfflineDB.UpdateStatus(fld);
                                         await LocalStorage.CreateFolderIfNotExists(OfflineStorage.GetOfflineExtFullPath(fld));
                                     }

@@ -408,7 +408,7 @@ namespace Yandex.Disk.WP.AlriRia
 
                 // A parent that is not fully downloaded offline gives 0, so the item is added
                 // without the index checks.
-                if (!parentFolder.IsOffline || parentFolder.Status != OfflineStatus.Got)
+                if (!parentFolder.IsOffline || parentFolder.Status != OfflineStatus.Synced)
                 {
                     return 0;
                 }
@@ -507,7 +507,7 @@ namespace Yandex.Disk.WP.AlriRia
                     // A finished folder is marked Got only when no other item is still syncing.
                     if (!list.Any(f => dbfolder.IsOffline && !f.FullPath.Equals(dbfolder.FullPath) && f.Status == OfflineStatus.Syncing))
                     {
-                        dbfolder.Status = OfflineStatus.Got;
+                        dbfolder.Status = OfflineStatus.Synced;
                         await OfflineDB.Update(dbfolder);
                         await LocalStorage.CreateFolderIfNotExists(OfflineStorage.GetOfflineExtFullPath(dbfolder));
                         if (_cts != null && !_cts.IsCancellationRequested)

@@ -97,7 +97,7 @@ namespace Yandex.Disk.WP.Models.Files
                 // Only marks the item as public; the real link is not in the record.
                 netFile.PublicUrl = "Unknown";
             }
-            netFile.Status = OfflineStatus.Online;
+            netFile.Status = OfflineStatus.None;
             // The media block is present only with this flag, and all four values must be consumed
             // even though only the second is kept.
             if (isMaskSet(flags, FLAG_HAS_MEDIA_EXT))
