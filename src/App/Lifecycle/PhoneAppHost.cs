@@ -8,13 +8,13 @@ using Tracking;
 namespace App.Lifecycle
 {
     /// <summary>
-    /// Turns phone lifecycle events into Connected, Disconnected, Updated and Closed. While
-    /// IsOnline is true, it also forwards unhandled and unobserved task exceptions as
-    /// UnhandledError.
+    /// Raises the phone's lifecycle events: Launching, Closing, Activated and Deactivated. While
+    /// ExceptionInterceptionEnabled is true, it also forwards unhandled and unobserved task
+    /// exceptions as UnhandledError.
     /// </summary>
     internal class PhoneAppHost : IApplicationLifetimeSource
     {
-        bool exceptionInterseptionEnabled = true;
+        bool exceptionInterceptionEnabled = true;
 
         public PhoneAppHost()
         {
@@ -29,20 +29,20 @@ namespace App.Lifecycle
             }
             // The field starts true, so the setter would skip this as unchanged. The handlers must
             // be hooked here explicitly.
-            UpdateExceptionInterceptionLogic(IsOnline);
+            UpdateExceptionInterceptionLogic(ExceptionInterceptionEnabled);
         }
 
-        public bool IsOnline
+        public bool ExceptionInterceptionEnabled
         {
-            get { return exceptionInterseptionEnabled; }
+            get { return exceptionInterceptionEnabled; }
             set
             {
                 // Only a real change re-hooks the handlers.
-                if (exceptionInterseptionEnabled == value)
+                if (exceptionInterceptionEnabled == value)
                 {
                     return;
                 }
-                exceptionInterseptionEnabled = value;
+                exceptionInterceptionEnabled = value;
                 UpdateExceptionInterceptionLogic(value);
             }
         }
@@ -50,7 +50,8 @@ namespace App.Lifecycle
         private void UpdateExceptionInterceptionLogic(bool isEnabled)
         {
             var app = Application.Current;
-            // Nothing is hooked without an application; a later change of IsOnline tries again.
+            // Nothing is hooked without an application; a later change of
+            // ExceptionInterceptionEnabled tries again.
             if (null == app)
             {
                 return;
@@ -80,46 +81,46 @@ namespace App.Lifecycle
             OnUnhandledError(new ErrorEventArgs(e.ExceptionObject));
         }
 
-        public event EventHandler Connected;
+        public event EventHandler Launching;
 
         protected virtual void OnLaunching()
         {
             // A local copy keeps a concurrent unsubscribe from nulling the handler between the
             // check and the call.
-            var handler = Connected;
+            var handler = Launching;
             if (null != handler)
             {
                 handler(this, EventArgs.Empty);
             }
         }
 
-        public event EventHandler Disconnected;
+        public event EventHandler Closing;
 
         protected virtual void OnClosing()
         {
-            var handler = Disconnected;
+            var handler = Closing;
             if (null != handler)
             {
                 handler(this, EventArgs.Empty);
             }
         }
 
-        public event EventHandler Updated;
+        public event EventHandler Activated;
 
         protected virtual void OnActivated()
         {
-            var handler = Updated;
+            var handler = Activated;
             if (null != handler)
             {
                 handler(this, EventArgs.Empty);
             }
         }
 
-        public event EventHandler Closed;
+        public event EventHandler Deactivated;
 
         protected virtual void OnDeactivated()
         {
-            var handler = Closed;
+            var handler = Deactivated;
             if (null != handler)
             {
                 handler(this, EventArgs.Empty);

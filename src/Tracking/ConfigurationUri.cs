@@ -21,8 +21,8 @@ namespace Tracking
 
         System.Threading.Tasks.Task<System.Collections.Generic.IList<Recording.Sample>> ListItems();
 
-        System.Threading.Tasks.Task Refresh();
-
         System.Threading.Tasks.Task Clear();
+
+        System.Threading.Tasks.Task Save();
     }
 }

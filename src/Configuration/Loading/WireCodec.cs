@@ -5,21 +5,20 @@ using System.Text;
 namespace Configuration.Loading
 {
     /// <summary>
-    /// Wire types of a field key's low three bits: A varint, a fixed 8 bytes, B length-prefixed,
-    /// b and C group start and end, c fixed 4 bytes.
+    /// Wire types of a field key's low three bits.
     /// </summary>
     internal enum WireType
     {
-        A = 0,
-        a = 1,
-        B = 2,
-        b = 3,
-        C = 4,
-        c = 5,
+        Varint = 0,
+        Fixed64 = 1,
+        LengthDelimited = 2,
+        StartGroup = 3,
+        EndGroup = 4,
+        Fixed32 = 5,
     }
 
     /// <summary>
-    /// A decoded field key: A() is the field number (0 is not a valid one), a() the wire type.
+    /// A decoded field key: the field number (0 is not a valid one) and the wire type.
     /// </summary>
     internal struct WireField
     {
@@ -30,12 +29,12 @@ namespace Configuration.Loading
             this.key = key;
         }
 
-        public uint A()
+        public uint FieldNumber()
         {
             return key >> 3;
         }
 
-        public WireType a()
+        public WireType Type()
         {
             return (WireType)(key & 7);
         }
@@ -50,7 +49,7 @@ namespace Configuration.Loading
         /// <summary>
         /// Reads the rest of a key whose first byte was already read.
         /// </summary>
-        public static WireField A(byte firstKeyByte, Stream stream)
+        public static WireField ReadKey(byte firstKeyByte, Stream stream)
         {
             ulong key = firstKeyByte & 0x7FUL;
             int shift = 7;
@@ -67,24 +66,24 @@ namespace Configuration.Loading
         /// <summary>
         /// Skips the value of a field by its wire type.
         /// </summary>
-        public static void a(Stream stream, WireField field)
+        public static void SkipField(Stream stream, WireField field)
         {
-            switch (field.a())
+            switch (field.Type())
             {
-                case WireType.A:
-                    f(stream);
+                case WireType.Varint:
+                    ReadUInt64(stream);
                     return;
-                case WireType.a:
+                case WireType.Fixed64:
                     Skip(stream, 8);
                     return;
-                case WireType.B:
-                    Skip(stream, E(stream));
+                case WireType.LengthDelimited:
+                    Skip(stream, ReadUInt32(stream));
                     return;
-                case WireType.c:
+                case WireType.Fixed32:
                     Skip(stream, 4);
                     return;
                 default:
-                    throw new InvalidDataException(field.a().ToString());
+                    throw new InvalidDataException(field.Type().ToString());
             }
         }
 
@@ -104,12 +103,12 @@ namespace Configuration.Loading
             return b;
         }
 
-        public static uint E(Stream stream)
+        public static uint ReadUInt32(Stream stream)
         {
-            return (uint)f(stream);
+            return (uint)ReadUInt64(stream);
         }
 
-        public static ulong f(Stream stream)
+        public static ulong ReadUInt64(Stream stream)
         {
             ulong value = 0;
             for (int shift = 0; shift < 64; shift += 7)
@@ -122,19 +121,19 @@ namespace Configuration.Loading
             throw new InvalidDataException();
         }
 
-        public static int d(Stream stream)
+        public static int ReadInt32(Stream stream)
         {
-            return (int)f(stream);
+            return (int)ReadUInt64(stream);
         }
 
-        public static bool G(Stream stream)
+        public static bool ReadBool(Stream stream)
         {
-            return f(stream) != 0;
+            return ReadUInt64(stream) != 0;
         }
 
-        public static string A(Stream stream)
+        public static string ReadString(Stream stream)
         {
-            byte[] bytes = new byte[E(stream)];
+            byte[] bytes = new byte[ReadUInt32(stream)];
             int read = 0;
             while (read < bytes.Length)
             {
@@ -146,7 +145,7 @@ namespace Configuration.Loading
             return Encoding.UTF8.GetString(bytes);
         }
 
-        public static void A(Stream stream, ulong value)
+        public static void WriteUInt64(Stream stream, ulong value)
         {
             while (value > 0x7F)
             {
@@ -156,28 +155,28 @@ namespace Configuration.Loading
             stream.WriteByte((byte)value);
         }
 
-        public static void A(Stream stream, uint value)
+        public static void WriteUInt32(Stream stream, uint value)
         {
-            A(stream, (ulong)value);
+            WriteUInt64(stream, (ulong)value);
         }
 
-        public static void A(Stream stream, byte[] bytes)
+        public static void WriteBytes(Stream stream, byte[] bytes)
         {
-            A(stream, (uint)bytes.Length);
+            WriteUInt32(stream, (uint)bytes.Length);
             stream.Write(bytes, 0, bytes.Length);
         }
 
-        public static void A(Stream stream, bool value)
+        public static void WriteBool(Stream stream, bool value)
         {
-            A(stream, value ? 1U : 0U);
+            WriteUInt32(stream, value ? 1U : 0U);
         }
 
         /// <summary>
-        /// A negative value is sign-extended, so it takes ten bytes; d reads it back.
+        /// A negative value is sign-extended, so it takes ten bytes; ReadInt32 reads it back.
         /// </summary>
-        public static void a(Stream stream, int value)
+        public static void WriteInt32(Stream stream, int value)
         {
-            A(stream, (ulong)(long)value);
+            WriteUInt64(stream, (ulong)(long)value);
         }
     }
 }

@@ -1,15 +1,16 @@
 using System.IO;
+using JetBrains.Annotations;
 
 namespace Configuration.Loading
 {
     /// <summary>
     /// Write puts a T0 onto a stream, and Read takes one back from a stream.
     /// </summary>
-    internal interface IStreamCodec<T0>
+    internal interface IStreamCodec<T>
     {
-        void Write(Stream stream, T0 value);
+        void Write(Stream stream, T value);
 
-        [WireCodec]
-        T0 Read(Stream stream);
+        [CanBeNull]
+        T Read(Stream stream);
     }
 }

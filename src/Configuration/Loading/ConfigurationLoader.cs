@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Tracking;
+using JetBrains.Annotations;
 
 namespace Configuration.Loading
 {
@@ -16,10 +17,10 @@ namespace Configuration.Loading
         private AppConfig _cache;
 
         public ConfigurationLoader(
-            [Config] IConfigStorage<AppConfig> storage,
-            [Config] IApiKeyProvider apiKeyProvider,
-            [Config] ILocationProvider locationProvider,
-            [Config] IApplicationLifetimeSource applicationLifetimeEventSource
+            [NotNull] IConfigStorage<AppConfig> storage,
+            [NotNull] IApiKeyProvider apiKeyProvider,
+            [NotNull] ILocationProvider locationProvider,
+            [NotNull] IApplicationLifetimeSource applicationLifetimeEventSource
         )
         {
             // All four dependencies are required; any null fails construction.
@@ -58,7 +59,7 @@ namespace Configuration.Loading
             }
 
             // Callers get a copy, so editing it leaves the cache untouched until saved.
-            return _cache.A();
+            return _cache.Copy();
         }
 
         private async Task<AppConfig> GetConfigurationFromStorage()
@@ -78,12 +79,12 @@ namespace Configuration.Loading
 
             // The cache keeps its own copy, so later changes to the caller's object cannot alter
             // it.
-            _cache = configuration.A();
+            _cache = configuration.Copy();
             // Providers are updated before the write, so they already see the new values while
             // storage is awaited.
-            _apiKeyProvider.A(configuration.d());
-            _locationProvider.IsEnabled = configuration.F();
-            _applicationLifetimeEventSource.IsOnline = configuration.f();
+            _apiKeyProvider.SetReportsEnabled(configuration.ReportsEnabled());
+            _locationProvider.IsEnabled = configuration.LocationEnabled();
+            _applicationLifetimeEventSource.ExceptionInterceptionEnabled = configuration.CrashesEnabled();
 
             await _storage.Put(Strings.ErrorMessages.StringAt21(), configuration);
         }

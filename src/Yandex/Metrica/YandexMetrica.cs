@@ -127,7 +127,7 @@ namespace Yandex.Metrica
 
             public bool ReportsEnabled { get; private set; }
 
-            public void A(bool reportsEnabled)
+            public void SetReportsEnabled(bool reportsEnabled)
             {
                 ReportsEnabled = reportsEnabled;
             }
@@ -203,8 +203,8 @@ namespace Yandex.Metrica
             {
                 foreach (var pair in value)
                 {
-                    WireCodec.A(stream, pair.Key);
-                    WireCodec.A(stream, System.Text.Encoding.UTF8.GetBytes(pair.Value));
+                    WireCodec.WriteUInt64(stream, pair.Key);
+                    WireCodec.WriteBytes(stream, System.Text.Encoding.UTF8.GetBytes(pair.Value));
                 }
             }
 
@@ -212,7 +212,7 @@ namespace Yandex.Metrica
             {
                 var value = new Dictionary<ulong, string>();
                 while (stream.Position < stream.Length)
-                    value[WireCodec.f(stream)] = WireCodec.A(stream);
+                    value[WireCodec.ReadUInt64(stream)] = WireCodec.ReadString(stream);
                 return value;
             }
         }

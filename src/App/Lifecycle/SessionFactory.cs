@@ -15,7 +15,7 @@ namespace App.Lifecycle
     {
         private readonly ISnapshotSource snapshotSource;
         private readonly IRemoteConfig remoteConfig;
-        public SessionFactory([Config] ISnapshotSource networkInfoProvider, [Config] IRemoteConfig configRepository)
+        public SessionFactory([NotNull] ISnapshotSource networkInfoProvider, [NotNull] IRemoteConfig configRepository)
         {
             if (networkInfoProvider == null)
             {
@@ -32,15 +32,15 @@ namespace App.Lifecycle
         {
             // The session Time and its stamp use the same timestamp, so they always agree.
             DateTimeOffset now = DateTimeOffset.Now;
-            ulong num = TimeConverter.ToTimestamp(now.UtcDateTime);
+            ulong sessionTime = TimeConverter.ToTimestamp(now.UtcDateTime);
             Sample session = new Sample();
-            session.Time(num);
+            session.Time(sessionTime);
             Sample.Location location = new Sample.Location();
             // The label comes from the UI culture, not the formatting culture.
             location.Label(LocaleFormatter.Format(CultureInfo.CurrentUICulture));
             location.Reading(snapshotSource.TakeSnapshot());
             TimeStamp timestamp = new TimeStamp();
-            timestamp.Timestamp = num;
+            timestamp.Timestamp = sessionTime;
             // The offset is in whole seconds, e.g. UTC+03:00 gives 10800.
             timestamp.UtcOffset = (int)now.Offset.TotalSeconds;
             location.Stamp(timestamp);

@@ -1,6 +1,6 @@
 using System;
-using Configuration.Loading;
 using Strings;
+using JetBrains.Annotations;
 
 namespace App.Lifecycle
 {
@@ -10,7 +10,7 @@ namespace App.Lifecycle
     internal class ErrorEventArgs : EventArgs
     {
         private Exception error;
-        public ErrorEventArgs([Config] Exception exception)
+        public ErrorEventArgs([NotNull] Exception exception)
         {
             if (exception == null)
             {

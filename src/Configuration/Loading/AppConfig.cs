@@ -4,7 +4,7 @@ namespace Configuration.Loading
 {
     /// <summary>
     /// The analytics settings and the state of the current session, kept in one stored file. Two
-    /// configs with the same values are equal; A() gives a copy.
+    /// configs with the same values are equal; Copy() gives a copy.
     /// </summary>
     internal class AppConfig
     {
@@ -21,25 +21,25 @@ namespace Configuration.Loading
         private bool locationEnabled = true;
         private bool crashesEnabled = true;
 
-        public AppConfig A()
+        public AppConfig Copy()
         {
             return (AppConfig)MemberwiseClone();
         }
 
         /// <summary>Whether events are reported.</summary>
-        public bool d()
+        public bool ReportsEnabled()
         {
             return reportsEnabled;
         }
 
         /// <summary>Whether the location is tracked.</summary>
-        public bool F()
+        public bool LocationEnabled()
         {
             return locationEnabled;
         }
 
         /// <summary>Whether unhandled exceptions are captured.</summary>
-        public bool f()
+        public bool CrashesEnabled()
         {
             return crashesEnabled;
         }
@@ -79,26 +79,26 @@ namespace Configuration.Loading
         {
             public void Write(Stream stream, AppConfig value)
             {
-                WireCodec.A(stream, value.sessionId);
-                WireCodec.A(stream, value.eventNumber);
-                WireCodec.A(stream, value.backgroundEventNumber);
-                WireCodec.A(stream, value.lastActivityTime);
-                WireCodec.A(stream, value.reportsEnabled);
-                WireCodec.A(stream, value.locationEnabled);
-                WireCodec.A(stream, value.crashesEnabled);
+                WireCodec.WriteUInt64(stream, value.sessionId);
+                WireCodec.WriteUInt64(stream, value.eventNumber);
+                WireCodec.WriteUInt64(stream, value.backgroundEventNumber);
+                WireCodec.WriteUInt64(stream, value.lastActivityTime);
+                WireCodec.WriteBool(stream, value.reportsEnabled);
+                WireCodec.WriteBool(stream, value.locationEnabled);
+                WireCodec.WriteBool(stream, value.crashesEnabled);
             }
 
             public AppConfig Read(Stream stream)
             {
                 return new AppConfig
                 {
-                    sessionId = WireCodec.f(stream),
-                    eventNumber = WireCodec.f(stream),
-                    backgroundEventNumber = WireCodec.f(stream),
-                    lastActivityTime = WireCodec.f(stream),
-                    reportsEnabled = WireCodec.G(stream),
-                    locationEnabled = WireCodec.G(stream),
-                    crashesEnabled = WireCodec.G(stream)
+                    sessionId = WireCodec.ReadUInt64(stream),
+                    eventNumber = WireCodec.ReadUInt64(stream),
+                    backgroundEventNumber = WireCodec.ReadUInt64(stream),
+                    lastActivityTime = WireCodec.ReadUInt64(stream),
+                    reportsEnabled = WireCodec.ReadBool(stream),
+                    locationEnabled = WireCodec.ReadBool(stream),
+                    crashesEnabled = WireCodec.ReadBool(stream)
                 };
             }
         }
@@ -109,24 +109,9 @@ namespace Configuration.Loading
     /// </summary>
     internal interface IApiKeyProvider
     {
-        void A(bool reportsEnabled);
+        void SetReportsEnabled(bool reportsEnabled);
     }
 
-    /// <summary>
-    /// Marks a required parameter or result.
-    /// </summary>
-    [System.AttributeUsage(System.AttributeTargets.All)]
-    internal class ConfigAttribute : System.Attribute
-    {
-    }
-
-    /// <summary>
-    /// Marks a value read from the wire that may be null.
-    /// </summary>
-    [System.AttributeUsage(System.AttributeTargets.All)]
-    internal class WireCodecAttribute : System.Attribute
-    {
-    }
 }
 
 namespace B

@@ -22,19 +22,19 @@ namespace Configuration.Loading
         /// <summary>
         /// Reads a length-prefixed TimeStamp.
         /// </summary>
-        public static TimeStamp a(Stream stream)
+        public static TimeStamp ParseDelimited(Stream stream)
         {
             TimeStamp instance = new TimeStamp();
-            a(stream, instance);
+            MergeDelimitedFrom(stream, instance);
             return instance;
         }
 
         /// <summary>
         /// Merges a length-prefixed TimeStamp into the instance.
         /// </summary>
-        public static TimeStamp a(Stream stream, TimeStamp instance)
+        public static TimeStamp MergeDelimitedFrom(Stream stream, TimeStamp instance)
         {
-            long limit = WireCodec.E(stream);
+            long limit = WireCodec.ReadUInt32(stream);
             limit += stream.Position;
             while (stream.Position < limit)
             {
@@ -44,13 +44,13 @@ namespace Configuration.Loading
                     case -1:
                         throw new EndOfStreamException();
                     case 8:
-                        instance.Timestamp = WireCodec.f(stream);
+                        instance.Timestamp = WireCodec.ReadUInt64(stream);
                         continue;
                     case 16:
-                        instance.UtcOffset = WireCodec.d(stream);
+                        instance.UtcOffset = WireCodec.ReadInt32(stream);
                         continue;
                     default:
-                        WireCodec.a(stream, WireCodec.A((byte)keyByte, stream));
+                        WireCodec.SkipField(stream, WireCodec.ReadKey((byte)keyByte, stream));
                         continue;
                 }
             }
@@ -62,12 +62,12 @@ namespace Configuration.Loading
         /// <summary>
         /// Writes the fields without a length prefix; the caller adds it.
         /// </summary>
-        public static void B(Stream stream, TimeStamp instance)
+        public static void WriteTo(Stream stream, TimeStamp instance)
         {
             stream.WriteByte(8);
-            WireCodec.A(stream, instance.Timestamp);
+            WireCodec.WriteUInt64(stream, instance.Timestamp);
             stream.WriteByte(16);
-            WireCodec.a(stream, instance.UtcOffset);
+            WireCodec.WriteInt32(stream, instance.UtcOffset);
         }
     }
 

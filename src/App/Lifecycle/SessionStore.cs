@@ -11,7 +11,7 @@ using Sample = Tracking.Recording.Sample;
 namespace App.Lifecycle
 {
     /// <summary>
-    /// Keeps sessions in memory after the first load. Changes reach storage only when Clear writes
+    /// Keeps sessions in memory after the first load. Changes reach storage only when Save writes
     /// them back.
     /// </summary>
     internal class SessionStore : IItemRepository
@@ -19,7 +19,7 @@ namespace App.Lifecycle
         private const string SessionsKey = "Yandex.Metrica.Sessions";
         private readonly IConfigStorage<List<Sample>> storage;
         [CanBeNull] private List<Sample> sessions;
-        public SessionStore([Config] IConfigStorage<List<Sample>> storage)
+        public SessionStore([NotNull] IConfigStorage<List<Sample>> storage)
         {
             if (storage == null)
             {
@@ -32,16 +32,16 @@ namespace App.Lifecycle
         /// </summary>
         public async Task AddItem(Sample session)
         {
-            IList<Sample> d = await ListItems();
-            d.Add(session);
+            IList<Sample> list = await ListItems();
+            list.Add(session);
         }
         /// <summary>
         /// Matches on Time, the creation timestamp. Returns null when no session matches.
         /// </summary>
         public async Task<Sample> FindItem(ulong sessionId)
         {
-            IList<Sample> d = await ListItems();
-            return d.FirstOrDefault((Sample c) => c.Time() == sessionId);
+            IList<Sample> list = await ListItems();
+            return list.FirstOrDefault((Sample c) => c.Time() == sessionId);
         }
         public async Task<IList<Sample>> ListItems()
         {
@@ -49,12 +49,12 @@ namespace App.Lifecycle
             {
                 return sessions;
             }
-            List<Sample> d = await storage.Get(ErrorMessages.StringAt55());
+            List<Sample> list = await storage.Get(ErrorMessages.StringAt55());
             // A missing stored list becomes an empty one, so callers never get null.
-            sessions = d ?? new List<Sample>();
+            sessions = list ?? new List<Sample>();
             return sessions;
         }
-        public async Task Refresh()
+        public async Task Clear()
         {
             await storage.Remove(ErrorMessages.StringAt55());
             sessions = new List<Sample>();
@@ -62,7 +62,7 @@ namespace App.Lifecycle
         /// <summary>
         /// Writes the cached list to storage. Does nothing if the list was never loaded.
         /// </summary>
-        public async Task Clear()
+        public async Task Save()
         {
             if (sessions != null)
             {

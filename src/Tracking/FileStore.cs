@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Windows.Storage;
 using Configuration.Loading;
 using Strings;
+using JetBrains.Annotations;
 
 namespace Tracking
 {
@@ -15,7 +16,7 @@ namespace Tracking
     {
         private readonly IStreamCodec<T> serializer;
 
-        public FileStore([ConfigAttribute] IStreamCodec<T> serializer)
+        public FileStore([NotNull] IStreamCodec<T> serializer)
         {
             if (serializer == null)
             {

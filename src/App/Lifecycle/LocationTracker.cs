@@ -42,14 +42,13 @@ namespace App.Lifecycle
 		private void Start()
 		{
 			geolocator = new Geolocator();
-			geolocator.DesiredAccuracyInMeters = 1000u;
+			geolocator.DesiredAccuracyInMeters = DesiredAccuracy;
 			// Position events fire only after moving about 1000 m.
 			geolocator.MovementThreshold = 1000.0;
 			// Blocks the caller, including the IsEnabled setter, until the first request finishes
 			// or times out. Events are subscribed only after that.
-			Task.Run(new Func<Task>(RunUpdate)).Wait();
-			Geolocator locator = geolocator;
-			locator.PositionChanged += OnPositionChanged;
+			Task.Run(RunUpdate).Wait();
+			geolocator.PositionChanged += OnPositionChanged;
 		}
 		
 		private async Task UpdateLastPositionAsync()

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Configuration.Loading;
+using JetBrains.Annotations;
 
 namespace Tracking
 {
@@ -21,7 +22,7 @@ namespace Tracking
 
     internal interface IEndpointProvider
     {
-        [Config]
+        [NotNull]
         Uri GetEndpoint();
     }
 

@@ -3,7 +3,7 @@ namespace Tracking
     /// <summary>
     /// Base key-value storage.
     /// </summary>
-    internal interface IConfigStorage<T0>
+    internal interface IConfigStorage<T>
     {
         /// <summary>
         /// Save value by key.
@@ -11,14 +11,14 @@ namespace Tracking
         /// <param name="key">Key.</param>
         /// <param name="value">Value.</param>
         /// <returns>Task.</returns>
-        System.Threading.Tasks.Task Put(string key, T0 value);
+        System.Threading.Tasks.Task Put(string key, T value);
 
         /// <summary>
         /// Retreive value by key.
         /// </summary>
         /// <param name="key">Key.</param>
         /// <returns>Value by key.</returns>
-        System.Threading.Tasks.Task<T0> Get(string key);
+        System.Threading.Tasks.Task<T> Get(string key);
 
         /// <summary>
         /// Remove value by key.

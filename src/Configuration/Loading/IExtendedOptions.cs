@@ -1,10 +1,11 @@
 using Tracking;
+using JetBrains.Annotations;
 
 namespace Configuration.Loading
 {
     internal interface IExtendedOptions : IConnectionOptions
     {
-        void Subscribe([Config] Recording.Sample.Annotation value);
+        void Subscribe([NotNull] Recording.Sample.Annotation value);
 
         /// <summary>
         /// eventValue defaults to null, so a caller may pass only an event name.

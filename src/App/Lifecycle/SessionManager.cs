@@ -9,6 +9,7 @@ namespace App.Lifecycle
 	using Tracking;
 	using Sample = Tracking.Recording.Sample;
 	using Annotation = Tracking.Recording.Sample.Annotation;
+	using JetBrains.Annotations;
 
 	internal class SessionManager : IBatchProcessor
 	{
@@ -28,7 +29,7 @@ namespace App.Lifecycle
 			set { this.currentSize = value; }
 		}
 
-		public SessionManager([ConfigAttribute] IItemStore sessionBuilder, [ConfigAttribute] IRemoteConfig configRepository, [ConfigAttribute] IItemRepository sessionRepository, [ConfigAttribute] IRemoteClient sessionsRequestParametersController)
+		public SessionManager([NotNull] IItemStore sessionBuilder, [NotNull] IRemoteConfig configRepository, [NotNull] IItemRepository sessionRepository, [NotNull] IRemoteClient sessionsRequestParametersController)
 		{
 			if (sessionBuilder == null)
 			{
@@ -60,12 +61,12 @@ namespace App.Lifecycle
 				return await this.LoadSessionAsync(sessionParameters);
 			}
 			ulong sessionId = sessionParameters.GetSessionId();
-			ulong sessionOptions = sessionParameters.GetLastActivityTime();
-			DateTime start = TimeConverter.ToDateTime(sessionOptions);
+			ulong lastActivityTime = sessionParameters.GetLastActivityTime();
+			DateTime start = TimeConverter.ToDateTime(lastActivityTime);
 			Sample session = null;
 			// A session times out only when a last-activity time has been recorded and more than
 			// ten minutes have passed since it. A zero value never triggers a timeout.
-			bool shouldStartNewSession = (sessionOptions != 0uL) && (((DateTime.UtcNow - start) > this.sessionTimeout));
+			bool shouldStartNewSession = (lastActivityTime != 0uL) && (((DateTime.UtcNow - start) > this.sessionTimeout));
 			if (shouldStartNewSession)
 			{
 				// A timeout while in the background reuses or creates the background session. In
@@ -173,8 +174,7 @@ namespace App.Lifecycle
 
 		public async Task<Dictionary<ulong, string>> GetStatuses()
 		{
-			var d = await this.requestController.GetHeaders();
-			return d;
+			return await this.requestController.GetHeaders();
 		}
 
 		private async Task TrimAsync(int size = 0)
@@ -262,7 +262,7 @@ namespace App.Lifecycle
 
 		private async Task SaveSessionsAsync(List<Sample> sessions)
 		{
-			await this.sessionRepository.Refresh();
+			await this.sessionRepository.Clear();
 			await this.ProcessSessionsAsync(sessions);
 		}
 
@@ -284,14 +284,14 @@ namespace App.Lifecycle
 					newSession.Time(),
 					session.Time()
 				};
-				var flag = await this.TryDropOldestAsync(sessions, sessionId, sessionIdPair);
-				if (flag)
+				var found = await this.TryDropOldestAsync(sessions, sessionId, sessionIdPair);
+				if (found)
 				{
-					Sample h = sessions[0];
-					this.RemoveAnnotationsUntil(h, eventNumber);
-					if (((h.Annotations().Count == 0) && !sessionIdPair.Contains(h.Time())))
+					Sample oldest = sessions[0];
+					this.RemoveAnnotationsUntil(oldest, eventNumber);
+					if (((oldest.Annotations().Count == 0) && !sessionIdPair.Contains(oldest.Time())))
 					{
-						await this.requestController.Deliver(h);
+						await this.requestController.Deliver(oldest);
 						sessions.RemoveAt(0);
 					}
 					this.AddCleared(sessions, newSession);
@@ -304,17 +304,17 @@ namespace App.Lifecycle
 		private async Task<bool> TryDropOldestAsync(List<Sample> sessions, ulong sessionId, List<ulong> keptIds)
 		{
 			int i = 0;
-			foreach (Sample lh in sessions)
+			foreach (Sample item in sessions)
 			{
-				if (lh.Time() == sessionId)
+				if (item.Time() == sessionId)
 				{
 					break;
 				}
 				i++;
 			}
 			// When no session matches, i equals Count and nothing is removed.
-			bool flag = i < sessions.Count;
-			if (flag)
+			bool found = i < sessions.Count;
+			if (found)
 			{
 				for (int j = 0; j != i; j++)
 				{
@@ -325,7 +325,7 @@ namespace App.Lifecycle
 				}
 				sessions.RemoveRange(0, i);
 			}
-			return flag;
+			return found;
 		}
 
 		/// <summary>
@@ -335,9 +335,9 @@ namespace App.Lifecycle
 		private void RemoveAnnotationsUntil(Sample session, ulong eventNumber)
 		{
 			int i = 0;
-			foreach (Annotation lk in session.Annotations())
+			foreach (Annotation annotation in session.Annotations())
 			{
-				if (lk.Start() == eventNumber)
+				if (annotation.Start() == eventNumber)
 				{
 					break;
 				}
@@ -390,7 +390,7 @@ namespace App.Lifecycle
 		public Task Flush()
 		{
 			this.requestController.Ping();
-			return this.sessionRepository.Clear();
+			return this.sessionRepository.Save();
 		}
 	}
 }

@@ -153,15 +153,15 @@ namespace Tracking
           case 10:
             // A repeated StartTime entry merges into the existing object instead of replacing it.
             if (instance.StartTime() == null)
-              instance.StartTime(TimeStamp.a(stream));
+              instance.StartTime(TimeStamp.ParseDelimited(stream));
             else
-              TimeStamp.a(stream, instance.StartTime());
+              TimeStamp.MergeDelimitedFrom(stream, instance.StartTime());
             continue;
           case 18:
             if (instance.EndTime() == null)
-              instance.EndTime(TimeStamp.a(stream));
+              instance.EndTime(TimeStamp.ParseDelimited(stream));
             else
-              TimeStamp.a(stream, instance.EndTime());
+              TimeStamp.MergeDelimitedFrom(stream, instance.EndTime());
             continue;
           case 26:
             // Each key-26 entry is one more sample, always appended and never merged.
@@ -182,13 +182,13 @@ namespace Tracking
               Recording.DeviceInfo.MergeDelimitedFrom(stream, instance.Source());
             continue;
           default:
-            // Any other key byte is passed to WireCodec.A. A result whose A() is 0 is rejected,
-            // and anything else is handed to WireCodec.a and the loop continues. Keys of 128 or
+            // Any other key byte is passed to WireCodec.ReadKey. A field number of 0 is rejected,
+            // and anything else is handed to WireCodec.SkipField and the loop continues. Keys of 128 or
             // more land here too.
-            WireField field = WireCodec.A((byte) keyByte, stream);
-            if (field.A() == 0U)
+            WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+            if (field.FieldNumber() == 0U)
               throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-            WireCodec.a(stream, field);
+            WireCodec.SkipField(stream, field);
             continue;
         }
       }
@@ -206,7 +206,7 @@ namespace Tracking
         instance.Samples(new List<Recording.Sample>());
       // Counts from the position just after the length prefix. For example, with the prefix in
       // bytes 0 and 1 and a length of 300, the limit is 2 + 300 = 302.
-      long length = WireCodec.E(stream);
+      long length = WireCodec.ReadUInt32(stream);
       long limit = stream.Position + length;
       while (true)
       {
@@ -227,15 +227,15 @@ namespace Tracking
         {
           case 10:
             if (instance.StartTime() == null)
-              instance.StartTime(TimeStamp.a(stream));
+              instance.StartTime(TimeStamp.ParseDelimited(stream));
             else
-              TimeStamp.a(stream, instance.StartTime());
+              TimeStamp.MergeDelimitedFrom(stream, instance.StartTime());
             continue;
           case 18:
             if (instance.EndTime() == null)
-              instance.EndTime(TimeStamp.a(stream));
+              instance.EndTime(TimeStamp.ParseDelimited(stream));
             else
-              TimeStamp.a(stream, instance.EndTime());
+              TimeStamp.MergeDelimitedFrom(stream, instance.EndTime());
             continue;
           case 26:
             instance.Samples().Add(Recording.Sample.ParseDelimited(stream));
@@ -253,10 +253,10 @@ namespace Tracking
               Recording.DeviceInfo.MergeDelimitedFrom(stream, instance.Source());
             continue;
           default:
-            WireField field = WireCodec.A((byte) keyByte, stream);
-            if (field.A() == 0U)
+            WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+            if (field.FieldNumber() == 0U)
               throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-            WireCodec.a(stream, field);
+            WireCodec.SkipField(stream, field);
             continue;
         }
       }
@@ -288,15 +288,15 @@ namespace Tracking
         {
           case 10:
             if (instance.StartTime() == null)
-              instance.StartTime(TimeStamp.a(stream));
+              instance.StartTime(TimeStamp.ParseDelimited(stream));
             else
-              TimeStamp.a(stream, instance.StartTime());
+              TimeStamp.MergeDelimitedFrom(stream, instance.StartTime());
             continue;
           case 18:
             if (instance.EndTime() == null)
-              instance.EndTime(TimeStamp.a(stream));
+              instance.EndTime(TimeStamp.ParseDelimited(stream));
             else
-              TimeStamp.a(stream, instance.EndTime());
+              TimeStamp.MergeDelimitedFrom(stream, instance.EndTime());
             continue;
           case 26:
             instance.Samples().Add(Recording.Sample.ParseDelimited(stream));
@@ -314,10 +314,10 @@ namespace Tracking
               Recording.DeviceInfo.MergeDelimitedFrom(stream, instance.Source());
             continue;
           default:
-            WireField field = WireCodec.A((byte) keyByte, stream);
-            if (field.A() == 0U)
+            WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+            if (field.FieldNumber() == 0U)
               throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-            WireCodec.a(stream, field);
+            WireCodec.SkipField(stream, field);
             continue;
         }
       }
@@ -339,11 +339,11 @@ namespace Tracking
       stream.WriteByte((byte) 10);
       using (MemoryStream ms = new MemoryStream())
       {
-        TimeStamp.B(ms, instance.StartTime());
+        TimeStamp.WriteTo(ms, instance.StartTime());
         // The uint cast limits a nested entry to what fits in the length prefix. ms.Length is a
         // long.
         uint length = (uint) ms.Length;
-        WireCodec.A(stream, length);
+        WireCodec.WriteUInt32(stream, length);
         // GetBuffer returns the whole internal array, which is usually larger than the data. The
         // count must stay the measured length, not the buffer length.
         stream.Write(ms.GetBuffer(), 0, (int) length);
@@ -353,9 +353,9 @@ namespace Tracking
         stream.WriteByte((byte) 18);
         using (MemoryStream ms = new MemoryStream())
         {
-          TimeStamp.B(ms, instance.EndTime());
+          TimeStamp.WriteTo(ms, instance.EndTime());
           uint length = (uint) ms.Length;
-          WireCodec.A(stream, length);
+          WireCodec.WriteUInt32(stream, length);
           stream.Write(ms.GetBuffer(), 0, (int) length);
         }
       }
@@ -370,7 +370,7 @@ namespace Tracking
           {
             Recording.Sample.WriteTo(ms, sample);
             uint length = (uint) ms.Length;
-            WireCodec.A(stream, length);
+            WireCodec.WriteUInt32(stream, length);
             stream.Write(ms.GetBuffer(), 0, (int) length);
           }
         }
@@ -382,7 +382,7 @@ namespace Tracking
         {
           Recording.DeviceInfo.WriteTo(ms, instance.Device());
           uint length = (uint) ms.Length;
-          WireCodec.A(stream, length);
+          WireCodec.WriteUInt32(stream, length);
           stream.Write(ms.GetBuffer(), 0, (int) length);
         }
       }
@@ -394,7 +394,7 @@ namespace Tracking
       {
         Recording.DeviceInfo.WriteTo(ms, instance.Source());
         uint length = (uint) ms.Length;
-        WireCodec.A(stream, length);
+        WireCodec.WriteUInt32(stream, length);
         stream.Write(ms.GetBuffer(), 0, (int) length);
       }
     }
@@ -418,7 +418,7 @@ namespace Tracking
     public static void WriteDelimitedTo(Stream stream, Recording instance)
     {
       byte[] data = Recording.ToByteArray(instance);
-      WireCodec.A(stream, (uint) data.Length);
+      WireCodec.WriteUInt32(stream, (uint) data.Length);
       stream.Write(data, 0, data.Length);
     }
 
@@ -607,27 +607,27 @@ namespace Tracking
               instance.Longitude(reader.ReadDouble());
               continue;
             case 24:
-              instance.Timestamp(WireCodec.f(stream));
+              instance.Timestamp(WireCodec.ReadUInt64(stream));
               continue;
             case 32:
-              instance.Accuracy(WireCodec.E(stream));
+              instance.Accuracy(WireCodec.ReadUInt32(stream));
               continue;
             case 40:
-              instance.Heading(WireCodec.E(stream));
+              instance.Heading(WireCodec.ReadUInt32(stream));
               continue;
             case 48:
-              instance.Speed(WireCodec.E(stream));
+              instance.Speed(WireCodec.ReadUInt32(stream));
               continue;
             case 56:
               // The (int) cast keeps the low 32 bits of the 64-bit value, which restores a
               // negative altitude that WriteTo sign-extended.
-              instance.Altitude((int) WireCodec.f(stream));
+              instance.Altitude((int) WireCodec.ReadUInt64(stream));
               continue;
             default:
-              WireField field = WireCodec.A((byte) keyByte, stream);
-              if (field.A() == 0U)
+              WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+              if (field.FieldNumber() == 0U)
                 throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-              WireCodec.a(stream, field);
+              WireCodec.SkipField(stream, field);
               continue;
           }
         }
@@ -638,7 +638,7 @@ namespace Tracking
       {
         BinaryReader reader = new BinaryReader(stream);
         // Requires a seekable stream, because Position is read to compute the limit.
-        long length = WireCodec.E(stream);
+        long length = WireCodec.ReadUInt32(stream);
         long limit = stream.Position + length;
         while (true)
         {
@@ -660,27 +660,27 @@ namespace Tracking
               instance.Longitude(reader.ReadDouble());
               continue;
             case 24:
-              instance.Timestamp(WireCodec.f(stream));
+              instance.Timestamp(WireCodec.ReadUInt64(stream));
               continue;
             case 32:
-              instance.Accuracy(WireCodec.E(stream));
+              instance.Accuracy(WireCodec.ReadUInt32(stream));
               continue;
             case 40:
-              instance.Heading(WireCodec.E(stream));
+              instance.Heading(WireCodec.ReadUInt32(stream));
               continue;
             case 48:
-              instance.Speed(WireCodec.E(stream));
+              instance.Speed(WireCodec.ReadUInt32(stream));
               continue;
             case 56:
               // The (int) cast keeps the low 32 bits of the 64-bit value, which restores a
               // negative altitude that WriteTo sign-extended.
-              instance.Altitude((int) WireCodec.f(stream));
+              instance.Altitude((int) WireCodec.ReadUInt64(stream));
               continue;
             default:
-              WireField field = WireCodec.A((byte) keyByte, stream);
-              if (field.A() == 0U)
+              WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+              if (field.FieldNumber() == 0U)
                 throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-              WireCodec.a(stream, field);
+              WireCodec.SkipField(stream, field);
               continue;
           }
         }
@@ -711,27 +711,27 @@ namespace Tracking
               instance.Longitude(reader.ReadDouble());
               continue;
             case 24:
-              instance.Timestamp(WireCodec.f(stream));
+              instance.Timestamp(WireCodec.ReadUInt64(stream));
               continue;
             case 32:
-              instance.Accuracy(WireCodec.E(stream));
+              instance.Accuracy(WireCodec.ReadUInt32(stream));
               continue;
             case 40:
-              instance.Heading(WireCodec.E(stream));
+              instance.Heading(WireCodec.ReadUInt32(stream));
               continue;
             case 48:
-              instance.Speed(WireCodec.E(stream));
+              instance.Speed(WireCodec.ReadUInt32(stream));
               continue;
             case 56:
-              instance.Altitude((int) WireCodec.f(stream));
+              instance.Altitude((int) WireCodec.ReadUInt64(stream));
               // The (int) cast keeps the low 32 bits of the 64-bit value, which restores a
               // negative altitude that WriteTo sign-extended.
               continue;
             default:
-              WireField field = WireCodec.A((byte) keyByte, stream);
-              if (field.A() == 0U)
+              WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+              if (field.FieldNumber() == 0U)
                 throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-              WireCodec.a(stream, field);
+              WireCodec.SkipField(stream, field);
               continue;
           }
         }
@@ -751,18 +751,18 @@ namespace Tracking
         stream.WriteByte((byte) 17);
         writer.Write(instance.Longitude());
         stream.WriteByte((byte) 24);
-        WireCodec.A(stream, instance.Timestamp());
+        WireCodec.WriteUInt64(stream, instance.Timestamp());
         stream.WriteByte((byte) 32);
-        WireCodec.A(stream, instance.Accuracy());
+        WireCodec.WriteUInt32(stream, instance.Accuracy());
         stream.WriteByte((byte) 40);
-        WireCodec.A(stream, instance.Heading());
+        WireCodec.WriteUInt32(stream, instance.Heading());
         stream.WriteByte((byte) 48);
-        WireCodec.A(stream, instance.Speed());
+        WireCodec.WriteUInt32(stream, instance.Speed());
         stream.WriteByte((byte) 56);
         // Altitude is widened to ulong, so a negative value is sign-extended to 64 bits and takes
         // the full varint length. For example, -5 becomes 0xFFFFFFFFFFFFFFFB. The (int) cast on
         // read keeps the low 32 bits, which gives back -5.
-        WireCodec.A(stream, (ulong) instance.Altitude());
+        WireCodec.WriteUInt64(stream, (ulong) instance.Altitude());
       }
 
       public static byte[] ToByteArray(Recording.Coordinate instance)
@@ -777,7 +777,7 @@ namespace Tracking
       public static void WriteDelimitedTo(Stream stream, Recording.Coordinate instance)
       {
         byte[] data = Recording.Coordinate.ToByteArray(instance);
-        WireCodec.A(stream, (uint) data.Length);
+        WireCodec.WriteUInt32(stream, (uint) data.Length);
         stream.Write(data, 0, data.Length);
       }
 
@@ -902,7 +902,7 @@ namespace Tracking
           switch (keyByte)
           {
             case 8:
-              instance.Time(WireCodec.f(stream));
+              instance.Time(WireCodec.ReadUInt64(stream));
               continue;
             case 18:
               if (instance.Fix() == null)
@@ -914,10 +914,10 @@ namespace Tracking
               instance.Annotations().Add(Recording.Sample.Annotation.ParseDelimited(stream));
               continue;
             default:
-              WireField field = WireCodec.A((byte) keyByte, stream);
-              if (field.A() == 0U)
+              WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+              if (field.FieldNumber() == 0U)
                 throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-              WireCodec.a(stream, field);
+              WireCodec.SkipField(stream, field);
               continue;
           }
         }
@@ -929,7 +929,7 @@ namespace Tracking
         if (instance.Annotations() == null)
           instance.Annotations(new List<Recording.Sample.Annotation>());
         // Requires a seekable stream, because Position is read to compute the limit.
-        long length = WireCodec.E(stream);
+        long length = WireCodec.ReadUInt32(stream);
         long limit = stream.Position + length;
         while (true)
         {
@@ -945,7 +945,7 @@ namespace Tracking
           switch (keyByte)
           {
             case 8:
-              instance.Time(WireCodec.f(stream));
+              instance.Time(WireCodec.ReadUInt64(stream));
               continue;
             case 18:
               if (instance.Fix() == null)
@@ -957,10 +957,10 @@ namespace Tracking
               instance.Annotations().Add(Recording.Sample.Annotation.ParseDelimited(stream));
               continue;
             default:
-              WireField field = WireCodec.A((byte) keyByte, stream);
-              if (field.A() == 0U)
+              WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+              if (field.FieldNumber() == 0U)
                 throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-              WireCodec.a(stream, field);
+              WireCodec.SkipField(stream, field);
               continue;
           }
         }
@@ -986,7 +986,7 @@ namespace Tracking
           switch (keyByte)
           {
             case 8:
-              instance.Time(WireCodec.f(stream));
+              instance.Time(WireCodec.ReadUInt64(stream));
               continue;
             case 18:
               if (instance.Fix() == null)
@@ -998,10 +998,10 @@ namespace Tracking
               instance.Annotations().Add(Recording.Sample.Annotation.ParseDelimited(stream));
               continue;
             default:
-              WireField field = WireCodec.A((byte) keyByte, stream);
-              if (field.A() == 0U)
+              WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+              if (field.FieldNumber() == 0U)
                 throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-              WireCodec.a(stream, field);
+              WireCodec.SkipField(stream, field);
               continue;
           }
         }
@@ -1016,7 +1016,7 @@ namespace Tracking
       public static void WriteTo(Stream stream, Recording.Sample instance)
       {
         stream.WriteByte((byte) 8);
-        WireCodec.A(stream, instance.Time());
+        WireCodec.WriteUInt64(stream, instance.Time());
         if (instance.Fix() == null)
           throw new ArgumentNullException(Strings.ErrorMessages.StringAt33(), Strings.ErrorMessages.StringAt32());
         stream.WriteByte((byte) 18);
@@ -1024,7 +1024,7 @@ namespace Tracking
         {
           Recording.Sample.Location.WriteTo(ms, instance.Fix());
           uint length = (uint) ms.Length;
-          WireCodec.A(stream, length);
+          WireCodec.WriteUInt32(stream, length);
           // GetBuffer can be larger than the data, so only length bytes are copied.
           stream.Write(ms.GetBuffer(), 0, (int) length);
         }
@@ -1038,7 +1038,7 @@ namespace Tracking
           {
             Recording.Sample.Annotation.WriteTo(ms, annotation);
             uint length = (uint) ms.Length;
-            WireCodec.A(stream, length);
+            WireCodec.WriteUInt32(stream, length);
             stream.Write(ms.GetBuffer(), 0, (int) length);
           }
         }
@@ -1056,7 +1056,7 @@ namespace Tracking
       public static void WriteDelimitedTo(Stream stream, Recording.Sample instance)
       {
         byte[] data = Recording.Sample.ToByteArray(instance);
-        WireCodec.A(stream, (uint) data.Length);
+        WireCodec.WriteUInt32(stream, (uint) data.Length);
         // The length prefix counts the full encoded sample, including its nested Fix and
         // annotations.
         stream.Write(data, 0, data.Length);
@@ -1176,14 +1176,14 @@ namespace Tracking
             {
               case 10:
                 if (instance.Stamp() == null)
-                  instance.Stamp(TimeStamp.a(stream));
+                  instance.Stamp(TimeStamp.ParseDelimited(stream));
                 else
-                  TimeStamp.a(stream, instance.Stamp());
+                  TimeStamp.MergeDelimitedFrom(stream, instance.Stamp());
                 continue;
               case 18:
                 // The label is read as a length-prefixed string, and a later key-18 entry
                 // overwrites it.
-                instance.Label(WireCodec.A(stream));
+                instance.Label(WireCodec.ReadString(stream));
                 continue;
               case 26:
                 if (instance.Position() == null)
@@ -1198,10 +1198,10 @@ namespace Tracking
                   Recording.Sample.Location.Reading2.MergeDelimitedFrom(stream, instance.Reading());
                 continue;
               default:
-                WireField field = WireCodec.A((byte) keyByte, stream);
-                if (field.A() == 0U)
+                WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                if (field.FieldNumber() == 0U)
                   throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                WireCodec.a(stream, field);
+                WireCodec.SkipField(stream, field);
                 continue;
             }
           }
@@ -1216,7 +1216,7 @@ namespace Tracking
         {
           // If this length points past the data, EndOfStreamException or the overrun check stops
           // the parse.
-          long length = WireCodec.E(stream);
+          long length = WireCodec.ReadUInt32(stream);
           long limit = stream.Position + length;
           while (true)
           {
@@ -1233,12 +1233,12 @@ namespace Tracking
             {
               case 10:
                 if (instance.Stamp() == null)
-                  instance.Stamp(TimeStamp.a(stream));
+                  instance.Stamp(TimeStamp.ParseDelimited(stream));
                 else
-                  TimeStamp.a(stream, instance.Stamp());
+                  TimeStamp.MergeDelimitedFrom(stream, instance.Stamp());
                 continue;
               case 18:
-                instance.Label(WireCodec.A(stream));
+                instance.Label(WireCodec.ReadString(stream));
                 continue;
               case 26:
                 if (instance.Position() == null)
@@ -1253,10 +1253,10 @@ namespace Tracking
                   Recording.Sample.Location.Reading2.MergeDelimitedFrom(stream, instance.Reading());
                 continue;
               default:
-                WireField field = WireCodec.A((byte) keyByte, stream);
-                if (field.A() == 0U)
+                WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                if (field.FieldNumber() == 0U)
                   throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                WireCodec.a(stream, field);
+                WireCodec.SkipField(stream, field);
                 continue;
             }
           }
@@ -1282,12 +1282,12 @@ namespace Tracking
             {
               case 10:
                 if (instance.Stamp() == null)
-                  instance.Stamp(TimeStamp.a(stream));
+                  instance.Stamp(TimeStamp.ParseDelimited(stream));
                 else
-                  TimeStamp.a(stream, instance.Stamp());
+                  TimeStamp.MergeDelimitedFrom(stream, instance.Stamp());
                 continue;
               case 18:
-                instance.Label(WireCodec.A(stream));
+                instance.Label(WireCodec.ReadString(stream));
                 continue;
               case 26:
                 if (instance.Position() == null)
@@ -1302,10 +1302,10 @@ namespace Tracking
                   Recording.Sample.Location.Reading2.MergeDelimitedFrom(stream, instance.Reading());
                 continue;
               default:
-                WireField field = WireCodec.A((byte) keyByte, stream);
-                if (field.A() == 0U)
+                WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                if (field.FieldNumber() == 0U)
                   throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                WireCodec.a(stream, field);
+                WireCodec.SkipField(stream, field);
                 continue;
             }
           }
@@ -1324,9 +1324,9 @@ namespace Tracking
           stream.WriteByte((byte) 10);
           using (MemoryStream ms = new MemoryStream())
           {
-            TimeStamp.B(ms, instance.Stamp());
+            TimeStamp.WriteTo(ms, instance.Stamp());
             uint length = (uint) ms.Length;
-            WireCodec.A(stream, length);
+            WireCodec.WriteUInt32(stream, length);
             stream.Write(ms.GetBuffer(), 0, (int) length);
           }
           if (instance.Label() == null)
@@ -1334,7 +1334,7 @@ namespace Tracking
           stream.WriteByte((byte) 18);
           // The string goes out as UTF-8, so its length prefix counts bytes, not characters. For
           // example, "é" is 2 bytes.
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Label()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Label()));
           if (instance.Position() != null)
           {
             stream.WriteByte((byte) 26);
@@ -1342,7 +1342,7 @@ namespace Tracking
             {
               Recording.Coordinate.WriteTo(ms, instance.Position());
               uint length = (uint) ms.Length;
-              WireCodec.A(stream, length);
+              WireCodec.WriteUInt32(stream, length);
               stream.Write(ms.GetBuffer(), 0, (int) length);
             }
           }
@@ -1353,7 +1353,7 @@ namespace Tracking
           {
             Recording.Sample.Location.Reading2.WriteTo(ms, instance.Reading());
             uint length = (uint) ms.Length;
-            WireCodec.A(stream, length);
+            WireCodec.WriteUInt32(stream, length);
             // Only the measured length is copied from GetBuffer.
             stream.Write(ms.GetBuffer(), 0, (int) length);
           }
@@ -1371,7 +1371,7 @@ namespace Tracking
         public static void WriteDelimitedTo(Stream stream, Recording.Sample.Location instance)
         {
           byte[] data = Recording.Sample.Location.ToByteArray(instance);
-          WireCodec.A(stream, (uint) data.Length);
+          WireCodec.WriteUInt32(stream, (uint) data.Length);
           stream.Write(data, 0, data.Length);
         }
 
@@ -1473,7 +1473,7 @@ namespace Tracking
                 case 8:
                   // The varint is cast straight to the enum, so values outside 0 and 1 are kept as
                   // unnamed enum values and not rejected.
-                  instance.Category((Reading2.ReadingKind) WireCodec.f(stream));
+                  instance.Category((Reading2.ReadingKind) WireCodec.ReadUInt64(stream));
                   continue;
                 case 18:
                   if (instance.Detail() == null)
@@ -1485,10 +1485,10 @@ namespace Tracking
                   instance.Notes().Add(Reading2.Note.ParseDelimited(stream));
                   continue;
                 default:
-                  WireField field = WireCodec.A((byte) keyByte, stream);
-                  if (field.A() == 0U)
+                  WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                  if (field.FieldNumber() == 0U)
                     throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                  WireCodec.a(stream, field);
+                  WireCodec.SkipField(stream, field);
                   continue;
               }
             }
@@ -1500,7 +1500,7 @@ namespace Tracking
             if (instance.Notes() == null)
               instance.Notes(new List<Reading2.Note>());
             // Requires a seekable stream, because Position is read to compute the limit.
-            long length = WireCodec.E(stream);
+            long length = WireCodec.ReadUInt32(stream);
             long limit = stream.Position + length;
             while (true)
             {
@@ -1516,7 +1516,7 @@ namespace Tracking
               switch (keyByte)
               {
                 case 8:
-                  instance.Category((Reading2.ReadingKind) WireCodec.f(stream));
+                  instance.Category((Reading2.ReadingKind) WireCodec.ReadUInt64(stream));
                   continue;
                 case 18:
                   if (instance.Detail() == null)
@@ -1528,10 +1528,10 @@ namespace Tracking
                   instance.Notes().Add(Reading2.Note.ParseDelimited(stream));
                   continue;
                 default:
-                  WireField field = WireCodec.A((byte) keyByte, stream);
-                  if (field.A() == 0U)
+                  WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                  if (field.FieldNumber() == 0U)
                     throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                  WireCodec.a(stream, field);
+                  WireCodec.SkipField(stream, field);
                   continue;
               }
             }
@@ -1557,7 +1557,7 @@ namespace Tracking
               switch (keyByte)
               {
                 case 8:
-                  instance.Category((Reading2.ReadingKind) WireCodec.f(stream));
+                  instance.Category((Reading2.ReadingKind) WireCodec.ReadUInt64(stream));
                   continue;
                 case 18:
                   if (instance.Detail() == null)
@@ -1569,10 +1569,10 @@ namespace Tracking
                   instance.Notes().Add(Reading2.Note.ParseDelimited(stream));
                   continue;
                 default:
-                  WireField field = WireCodec.A((byte) keyByte, stream);
-                  if (field.A() == 0U)
+                  WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                  if (field.FieldNumber() == 0U)
                     throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                  WireCodec.a(stream, field);
+                  WireCodec.SkipField(stream, field);
                   continue;
               }
             }
@@ -1586,7 +1586,7 @@ namespace Tracking
           {
             stream.WriteByte((byte) 8);
             // Written as the numeric enum value, so renumbering ReadingKind changes stored data.
-            WireCodec.A(stream, (ulong) instance.Category());
+            WireCodec.WriteUInt64(stream, (ulong) instance.Category());
             if (instance.Detail() != null)
             {
               stream.WriteByte((byte) 18);
@@ -1594,7 +1594,7 @@ namespace Tracking
               {
                 Reading2.Detail2.WriteTo(ms, instance.Detail());
                 uint length = (uint) ms.Length;
-                WireCodec.A(stream, length);
+                WireCodec.WriteUInt32(stream, length);
                 stream.Write(ms.GetBuffer(), 0, (int) length);
               }
             }
@@ -1607,7 +1607,7 @@ namespace Tracking
               {
                 Reading2.Note.WriteTo(ms, note);
                 uint length = (uint) ms.Length;
-                WireCodec.A(stream, length);
+                WireCodec.WriteUInt32(stream, length);
                 // One prefix per note, and each note is encoded separately in its own scratch
                 // stream.
                 stream.Write(ms.GetBuffer(), 0, (int) length);
@@ -1627,7 +1627,7 @@ namespace Tracking
           public static void WriteDelimitedTo(Stream stream, Recording.Sample.Location.Reading2 instance)
           {
             byte[] data = Recording.Sample.Location.Reading2.ToByteArray(instance);
-            WireCodec.A(stream, (uint) data.Length);
+            WireCodec.WriteUInt32(stream, (uint) data.Length);
             stream.Write(data, 0, data.Length);
           }
 
@@ -1778,34 +1778,34 @@ namespace Tracking
                 switch (keyByte)
                 {
                   case 10:
-                    instance.Name(WireCodec.A(stream));
+                    instance.Name(WireCodec.ReadString(stream));
                     continue;
                   case 16:
-                    instance.Precision(WireCodec.E(stream));
+                    instance.Precision(WireCodec.ReadUInt32(stream));
                     continue;
                   case 24:
-                    instance.Resolution(WireCodec.E(stream));
+                    instance.Resolution(WireCodec.ReadUInt32(stream));
                     continue;
                   case 32:
-                    instance.Interval(WireCodec.E(stream));
+                    instance.Interval(WireCodec.ReadUInt32(stream));
                     continue;
                   case 40:
-                    instance.Delay(WireCodec.E(stream));
+                    instance.Delay(WireCodec.ReadUInt32(stream));
                     continue;
                   case 48:
                     // Sequence is read through a different helper than the unsigned fields, and
-                    // WriteTo writes it through the matching WireCodec.a overload. Keep both sides
+                    // WriteTo writes it through the matching WireCodec.WriteInt32. Keep both sides
                     // in step.
-                    instance.Sequence(WireCodec.d(stream));
+                    instance.Sequence(WireCodec.ReadInt32(stream));
                     continue;
                   case 58:
-                    instance.Comment(WireCodec.A(stream));
+                    instance.Comment(WireCodec.ReadString(stream));
                     continue;
                   default:
-                    WireField field = WireCodec.A((byte) keyByte, stream);
-                    if (field.A() == 0U)
+                    WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                    if (field.FieldNumber() == 0U)
                       throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                    WireCodec.a(stream, field);
+                    WireCodec.SkipField(stream, field);
                     continue;
                 }
               }
@@ -1815,7 +1815,7 @@ namespace Tracking
             public static Reading2.Detail2 MergeDelimitedFrom(Stream stream, Reading2.Detail2 instance)
             {
               // Requires a seekable stream, because Position is read to compute the limit.
-              long length = WireCodec.E(stream);
+              long length = WireCodec.ReadUInt32(stream);
               long limit = stream.Position + length;
               while (true)
               {
@@ -1831,31 +1831,31 @@ namespace Tracking
                 switch (keyByte)
                 {
                   case 10:
-                    instance.Name(WireCodec.A(stream));
+                    instance.Name(WireCodec.ReadString(stream));
                     continue;
                   case 16:
-                    instance.Precision(WireCodec.E(stream));
+                    instance.Precision(WireCodec.ReadUInt32(stream));
                     continue;
                   case 24:
-                    instance.Resolution(WireCodec.E(stream));
+                    instance.Resolution(WireCodec.ReadUInt32(stream));
                     continue;
                   case 32:
-                    instance.Interval(WireCodec.E(stream));
+                    instance.Interval(WireCodec.ReadUInt32(stream));
                     continue;
                   case 40:
-                    instance.Delay(WireCodec.E(stream));
+                    instance.Delay(WireCodec.ReadUInt32(stream));
                     continue;
                   case 48:
-                    instance.Sequence(WireCodec.d(stream));
+                    instance.Sequence(WireCodec.ReadInt32(stream));
                     continue;
                   case 58:
-                    instance.Comment(WireCodec.A(stream));
+                    instance.Comment(WireCodec.ReadString(stream));
                     continue;
                   default:
-                    WireField field = WireCodec.A((byte) keyByte, stream);
-                    if (field.A() == 0U)
+                    WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                    if (field.FieldNumber() == 0U)
                       throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                    WireCodec.a(stream, field);
+                    WireCodec.SkipField(stream, field);
                     continue;
                 }
               }
@@ -1879,31 +1879,31 @@ namespace Tracking
                 switch (keyByte)
                 {
                   case 10:
-                    instance.Name(WireCodec.A(stream));
+                    instance.Name(WireCodec.ReadString(stream));
                     continue;
                   case 16:
-                    instance.Precision(WireCodec.E(stream));
+                    instance.Precision(WireCodec.ReadUInt32(stream));
                     continue;
                   case 24:
-                    instance.Resolution(WireCodec.E(stream));
+                    instance.Resolution(WireCodec.ReadUInt32(stream));
                     continue;
                   case 32:
-                    instance.Interval(WireCodec.E(stream));
+                    instance.Interval(WireCodec.ReadUInt32(stream));
                     continue;
                   case 40:
-                    instance.Delay(WireCodec.E(stream));
+                    instance.Delay(WireCodec.ReadUInt32(stream));
                     continue;
                   case 48:
-                    instance.Sequence(WireCodec.d(stream));
+                    instance.Sequence(WireCodec.ReadInt32(stream));
                     continue;
                   case 58:
-                    instance.Comment(WireCodec.A(stream));
+                    instance.Comment(WireCodec.ReadString(stream));
                     continue;
                   default:
-                    WireField field = WireCodec.A((byte) keyByte, stream);
-                    if (field.A() == 0U)
+                    WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                    if (field.FieldNumber() == 0U)
                       throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                    WireCodec.a(stream, field);
+                    WireCodec.SkipField(stream, field);
                     continue;
                 }
               }
@@ -1918,24 +1918,24 @@ namespace Tracking
               if (instance.Name() != null)
               {
                 stream.WriteByte((byte) 10);
-                WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Name()));
+                WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Name()));
               }
               stream.WriteByte((byte) 16);
-              WireCodec.A(stream, instance.Precision());
+              WireCodec.WriteUInt32(stream, instance.Precision());
               stream.WriteByte((byte) 24);
-              WireCodec.A(stream, instance.Resolution());
+              WireCodec.WriteUInt32(stream, instance.Resolution());
               stream.WriteByte((byte) 32);
-              WireCodec.A(stream, instance.Interval());
+              WireCodec.WriteUInt32(stream, instance.Interval());
               stream.WriteByte((byte) 40);
-              WireCodec.A(stream, instance.Delay());
+              WireCodec.WriteUInt32(stream, instance.Delay());
               stream.WriteByte((byte) 48);
-              // Written with the WireCodec.a overload that takes an int. Reading uses WireCodec.d,
+              // Written with WireCodec.WriteInt32. Reading uses WireCodec.ReadInt32,
               // and the two must stay paired.
-              WireCodec.a(stream, instance.Sequence());
+              WireCodec.WriteInt32(stream, instance.Sequence());
               if (instance.Comment() == null)
                 return;
               stream.WriteByte((byte) 58);
-              WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Comment()));
+              WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Comment()));
             }
 
             public static byte[] ToByteArray(Reading2.Detail2 instance)
@@ -1950,7 +1950,7 @@ namespace Tracking
             public static void WriteDelimitedTo(Stream stream, Reading2.Detail2 instance)
             {
               byte[] data = Reading2.Detail2.ToByteArray(instance);
-              WireCodec.A(stream, (uint) data.Length);
+              WireCodec.WriteUInt32(stream, (uint) data.Length);
               stream.Write(data, 0, data.Length);
             }
 
@@ -2049,19 +2049,19 @@ namespace Tracking
                 switch (keyByte)
                 {
                   case 10:
-                    instance.Title(WireCodec.A(stream));
+                    instance.Title(WireCodec.ReadString(stream));
                     continue;
                   case 16:
-                    instance.Level(WireCodec.d(stream));
+                    instance.Level(WireCodec.ReadInt32(stream));
                     continue;
                   case 26:
-                    instance.Text(WireCodec.A(stream));
+                    instance.Text(WireCodec.ReadString(stream));
                     continue;
                   default:
-                    WireField field = WireCodec.A((byte) keyByte, stream);
-                    if (field.A() == 0U)
+                    WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                    if (field.FieldNumber() == 0U)
                       throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                    WireCodec.a(stream, field);
+                    WireCodec.SkipField(stream, field);
                     continue;
                 }
               }
@@ -2071,7 +2071,7 @@ namespace Tracking
             public static Reading2.Note MergeDelimitedFrom(Stream stream, Reading2.Note instance)
             {
               // Requires a seekable stream, because Position is read to compute the limit.
-              long length = WireCodec.E(stream);
+              long length = WireCodec.ReadUInt32(stream);
               long limit = stream.Position + length;
               while (true)
               {
@@ -2087,19 +2087,19 @@ namespace Tracking
                 switch (keyByte)
                 {
                   case 10:
-                    instance.Title(WireCodec.A(stream));
+                    instance.Title(WireCodec.ReadString(stream));
                     continue;
                   case 16:
-                    instance.Level(WireCodec.d(stream));
+                    instance.Level(WireCodec.ReadInt32(stream));
                     continue;
                   case 26:
-                    instance.Text(WireCodec.A(stream));
+                    instance.Text(WireCodec.ReadString(stream));
                     continue;
                   default:
-                    WireField field = WireCodec.A((byte) keyByte, stream);
-                    if (field.A() == 0U)
+                    WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                    if (field.FieldNumber() == 0U)
                       throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                    WireCodec.a(stream, field);
+                    WireCodec.SkipField(stream, field);
                     continue;
                 }
               }
@@ -2123,19 +2123,19 @@ namespace Tracking
                 switch (keyByte)
                 {
                   case 10:
-                    instance.Title(WireCodec.A(stream));
+                    instance.Title(WireCodec.ReadString(stream));
                     continue;
                   case 16:
-                    instance.Level(WireCodec.d(stream));
+                    instance.Level(WireCodec.ReadInt32(stream));
                     continue;
                   case 26:
-                    instance.Text(WireCodec.A(stream));
+                    instance.Text(WireCodec.ReadString(stream));
                     continue;
                   default:
-                    WireField field = WireCodec.A((byte) keyByte, stream);
-                    if (field.A() == 0U)
+                    WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                    if (field.FieldNumber() == 0U)
                       throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                    WireCodec.a(stream, field);
+                    WireCodec.SkipField(stream, field);
                     continue;
                 }
               }
@@ -2151,14 +2151,14 @@ namespace Tracking
               if (instance.Title() == null)
                 throw new ArgumentNullException(Strings.ErrorMessages.StringAt36(), Strings.ErrorMessages.StringAt32());
               stream.WriteByte((byte) 10);
-              WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Title()));
+              WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Title()));
               stream.WriteByte((byte) 16);
-              // Level pairs with WireCodec.d on the read side, as Sequence does in Detail2.
-              WireCodec.a(stream, instance.Level());
+              // Level pairs with WireCodec.ReadInt32 on the read side, as Sequence does in Detail2.
+              WireCodec.WriteInt32(stream, instance.Level());
               if (instance.Text() == null)
                 return;
               stream.WriteByte((byte) 26);
-              WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Text()));
+              WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Text()));
             }
 
             public static byte[] ToByteArray(Reading2.Note instance)
@@ -2173,7 +2173,7 @@ namespace Tracking
             public static void WriteDelimitedTo(Stream stream, Reading2.Note instance)
             {
               byte[] data = Reading2.Note.ToByteArray(instance);
-              WireCodec.A(stream, (uint) data.Length);
+              WireCodec.WriteUInt32(stream, (uint) data.Length);
               stream.Write(data, 0, data.Length);
             }
 
@@ -2324,21 +2324,21 @@ namespace Tracking
             switch (keyByte)
             {
               case 8:
-                instance.Start(WireCodec.f(stream));
+                instance.Start(WireCodec.ReadUInt64(stream));
                 continue;
               case 16:
-                instance.End(WireCodec.f(stream));
+                instance.End(WireCodec.ReadUInt64(stream));
                 continue;
               case 24:
                 // Like ReadingKind, the varint is cast to the enum without a range check. The enum
                 // starts at 1, so a stored 0 is unnamed.
-                instance.Kind((Recording.Sample.Annotation.AnnotationKind) WireCodec.f(stream));
+                instance.Kind((Recording.Sample.Annotation.AnnotationKind) WireCodec.ReadUInt64(stream));
                 continue;
               case 34:
-                instance.Label(WireCodec.A(stream));
+                instance.Label(WireCodec.ReadString(stream));
                 continue;
               case 42:
-                instance.Description(WireCodec.A(stream));
+                instance.Description(WireCodec.ReadString(stream));
                 continue;
               case 50:
                 if (instance.Position() == null)
@@ -2347,10 +2347,10 @@ namespace Tracking
                   Recording.Coordinate.MergeDelimitedFrom(stream, instance.Position());
                 continue;
               default:
-                WireField field = WireCodec.A((byte) keyByte, stream);
-                if (field.A() == 0U)
+                WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                if (field.FieldNumber() == 0U)
                   throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                WireCodec.a(stream, field);
+                WireCodec.SkipField(stream, field);
                 continue;
             }
           }
@@ -2364,7 +2364,7 @@ namespace Tracking
         public static Recording.Sample.Annotation MergeDelimitedFrom(Stream stream, Recording.Sample.Annotation instance)
         {
           // Requires a seekable stream, because Position is read to compute the limit.
-          long length = WireCodec.E(stream);
+          long length = WireCodec.ReadUInt32(stream);
           long limit = stream.Position + length;
           while (true)
           {
@@ -2380,19 +2380,19 @@ namespace Tracking
             switch (keyByte)
             {
               case 8:
-                instance.Start(WireCodec.f(stream));
+                instance.Start(WireCodec.ReadUInt64(stream));
                 continue;
               case 16:
-                instance.End(WireCodec.f(stream));
+                instance.End(WireCodec.ReadUInt64(stream));
                 continue;
               case 24:
-                instance.Kind((Recording.Sample.Annotation.AnnotationKind) WireCodec.f(stream));
+                instance.Kind((Recording.Sample.Annotation.AnnotationKind) WireCodec.ReadUInt64(stream));
                 continue;
               case 34:
-                instance.Label(WireCodec.A(stream));
+                instance.Label(WireCodec.ReadString(stream));
                 continue;
               case 42:
-                instance.Description(WireCodec.A(stream));
+                instance.Description(WireCodec.ReadString(stream));
                 continue;
               case 50:
                 if (instance.Position() == null)
@@ -2401,10 +2401,10 @@ namespace Tracking
                   Recording.Coordinate.MergeDelimitedFrom(stream, instance.Position());
                 continue;
               default:
-                WireField field = WireCodec.A((byte) keyByte, stream);
-                if (field.A() == 0U)
+                WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                if (field.FieldNumber() == 0U)
                   throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                WireCodec.a(stream, field);
+                WireCodec.SkipField(stream, field);
                 continue;
             }
           }
@@ -2428,19 +2428,19 @@ namespace Tracking
             switch (keyByte)
             {
               case 8:
-                instance.Start(WireCodec.f(stream));
+                instance.Start(WireCodec.ReadUInt64(stream));
                 continue;
               case 16:
-                instance.End(WireCodec.f(stream));
+                instance.End(WireCodec.ReadUInt64(stream));
                 continue;
               case 24:
-                instance.Kind((Recording.Sample.Annotation.AnnotationKind) WireCodec.f(stream));
+                instance.Kind((Recording.Sample.Annotation.AnnotationKind) WireCodec.ReadUInt64(stream));
                 continue;
               case 34:
-                instance.Label(WireCodec.A(stream));
+                instance.Label(WireCodec.ReadString(stream));
                 continue;
               case 42:
-                instance.Description(WireCodec.A(stream));
+                instance.Description(WireCodec.ReadString(stream));
                 continue;
               case 50:
                 if (instance.Position() == null)
@@ -2449,10 +2449,10 @@ namespace Tracking
                   Recording.Coordinate.MergeDelimitedFrom(stream, instance.Position());
                 continue;
               default:
-                WireField field = WireCodec.A((byte) keyByte, stream);
-                if (field.A() == 0U)
+                WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+                if (field.FieldNumber() == 0U)
                   throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
-                WireCodec.a(stream, field);
+                WireCodec.SkipField(stream, field);
                 continue;
             }
           }
@@ -2466,22 +2466,22 @@ namespace Tracking
         public static void WriteTo(Stream stream, Recording.Sample.Annotation instance)
         {
           stream.WriteByte((byte) 8);
-          WireCodec.A(stream, instance.Start());
+          WireCodec.WriteUInt64(stream, instance.Start());
           stream.WriteByte((byte) 16);
-          WireCodec.A(stream, instance.End());
+          WireCodec.WriteUInt64(stream, instance.End());
           stream.WriteByte((byte) 24);
           // The enum is written as its numeric value, so renumbering AnnotationKind changes what
           // is stored.
-          WireCodec.A(stream, (ulong) instance.Kind());
+          WireCodec.WriteUInt64(stream, (ulong) instance.Kind());
           if (instance.Label() != null)
           {
             stream.WriteByte((byte) 34);
-            WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Label()));
+            WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Label()));
           }
           if (instance.Description() != null)
           {
             stream.WriteByte((byte) 42);
-            WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Description()));
+            WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Description()));
           }
           if (instance.Position() == null)
             return;
@@ -2490,7 +2490,7 @@ namespace Tracking
           {
             Recording.Coordinate.WriteTo(ms, instance.Position());
             uint length = (uint) ms.Length;
-            WireCodec.A(stream, length);
+            WireCodec.WriteUInt32(stream, length);
             // Only the measured length is copied out of the possibly larger internal buffer.
             stream.Write(ms.GetBuffer(), 0, (int) length);
           }
@@ -2508,7 +2508,7 @@ namespace Tracking
         public static void WriteDelimitedTo(Stream stream, Recording.Sample.Annotation instance)
         {
           byte[] data = Recording.Sample.Annotation.ToByteArray(instance);
-          WireCodec.A(stream, (uint) data.Length);
+          WireCodec.WriteUInt32(stream, (uint) data.Length);
           stream.Write(data, 0, data.Length);
         }
 
@@ -2899,43 +2899,43 @@ namespace Tracking
           switch (keyByte)
           {
             case 10:
-              instance.Model(WireCodec.A(stream));
+              instance.Model(WireCodec.ReadString(stream));
               continue;
             case 18:
-              instance.Manufacturer(WireCodec.A(stream));
+              instance.Manufacturer(WireCodec.ReadString(stream));
               continue;
             case 26:
-              instance.SerialNumber(WireCodec.A(stream));
+              instance.SerialNumber(WireCodec.ReadString(stream));
               continue;
             case 34:
-              instance.FirmwareVersion(WireCodec.A(stream));
+              instance.FirmwareVersion(WireCodec.ReadString(stream));
               continue;
             case 40:
-              instance.ProductId(WireCodec.E(stream));
+              instance.ProductId(WireCodec.ReadUInt32(stream));
               continue;
             case 48:
-              instance.VendorId(WireCodec.E(stream));
+              instance.VendorId(WireCodec.ReadUInt32(stream));
               continue;
             case 58:
-              instance.Name(WireCodec.A(stream));
+              instance.Name(WireCodec.ReadString(stream));
               continue;
             case 66:
-              instance.Description(WireCodec.A(stream));
+              instance.Description(WireCodec.ReadString(stream));
               continue;
             case 74:
-              instance.Address(WireCodec.A(stream));
+              instance.Address(WireCodec.ReadString(stream));
               continue;
             case 82:
-              instance.Region(WireCodec.A(stream));
+              instance.Region(WireCodec.ReadString(stream));
               continue;
             case 88:
-              instance.Channel(WireCodec.E(stream));
+              instance.Channel(WireCodec.ReadUInt32(stream));
               continue;
             case 96:
-              instance.Revision(WireCodec.E(stream));
+              instance.Revision(WireCodec.ReadUInt32(stream));
               continue;
             case 104:
-              instance.Capacity(WireCodec.E(stream));
+              instance.Capacity(WireCodec.ReadUInt32(stream));
               continue;
             // Key 113 is field 14 with wire type 1, since 14 × 8 + 1 = 113. That wire type is a
             // fixed 8-byte value, so it is read with BinaryReader and not as a varint. WriteTo
@@ -2944,56 +2944,56 @@ namespace Tracking
               instance.Scale(reader.ReadDouble());
               continue;
             case 122:
-              instance.Codename(WireCodec.A(stream));
+              instance.Codename(WireCodec.ReadString(stream));
               continue;
             default:
               // Any key byte of 128 or more falls through to here, because the cases above only
-              // match single-byte keys. The byte is passed to WireCodec.A together with the
+              // match single-byte keys. The byte is passed to WireCodec.ReadKey together with the
               // stream, and the result is then switched on. The values 16U to 22U below pair with
               // the two-byte keys that WriteTo writes at the end: 128,1 / 136,1 / 144,1 / 154,1 /
               // 162,1 / 170,1 / 176,1.
-              WireField field = WireCodec.A((byte) keyByte, stream);
+              WireField field = WireCodec.ReadKey((byte) keyByte, stream);
               // A result of 0 is rejected outright. The values 16 to 22 are taken only when
               // field.a() matches the expected kind. Otherwise the case continues without reading
               // a value.
-              switch (field.A())
+              switch (field.FieldNumber())
               {
                 case 0U:
                   throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 case 16U:
                   // When field.a() is not 0, nothing is read for this entry, and the loop goes on
                   // at the next byte.
-                  if ((int) field.a() == 0)
-                    instance.Kind((Recording.DeviceInfo.DeviceKind) (int) WireCodec.f(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Kind((Recording.DeviceInfo.DeviceKind) (int) WireCodec.ReadUInt64(stream));
                   continue;
                 case 17U:
-                  if ((int) field.a() == 0)
-                    instance.Enabled(WireCodec.G(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Enabled(WireCodec.ReadBool(stream));
                   continue;
                 case 18U:
-                  if ((int) field.a() == 0)
-                    instance.Generation(WireCodec.E(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Generation(WireCodec.ReadUInt32(stream));
                   continue;
                 case 19U:
-                  if (field.a() == WireType.B)
-                    instance.Owner(WireCodec.A(stream));
+                  if (field.Type() == WireType.LengthDelimited)
+                    instance.Owner(WireCodec.ReadString(stream));
                   continue;
                 case 20U:
-                  if (field.a() == WireType.B)
-                    instance.Signature(WireCodec.A(stream));
+                  if (field.Type() == WireType.LengthDelimited)
+                    instance.Signature(WireCodec.ReadString(stream));
                   continue;
                 case 21U:
-                  if (field.a() == WireType.B)
-                    instance.Token(WireCodec.A(stream));
+                  if (field.Type() == WireType.LengthDelimited)
+                    instance.Token(WireCodec.ReadString(stream));
                   continue;
                 case 22U:
-                  if ((int) field.a() == 0)
-                    instance.Flags(WireCodec.E(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Flags(WireCodec.ReadUInt32(stream));
                   continue;
                 default:
-                  // Any other key is passed to WireCodec.a and the loop continues with the next
+                  // Any other key is passed to WireCodec.SkipField and the loop continues with the next
                   // byte.
-                  WireCodec.a(stream, field);
+                  WireCodec.SkipField(stream, field);
                   continue;
               }
           }
@@ -3011,7 +3011,7 @@ namespace Tracking
         // As in MergeFrom, Kind is reset to Primary first so that an absent entry reads as
         // Primary.
         instance.Kind(Recording.DeviceInfo.DeviceKind.Primary);
-        long length = WireCodec.E(stream);
+        long length = WireCodec.ReadUInt32(stream);
         long limit = stream.Position + length;
         while (true)
         {
@@ -3027,86 +3027,86 @@ namespace Tracking
           switch (keyByte)
           {
             case 10:
-              instance.Model(WireCodec.A(stream));
+              instance.Model(WireCodec.ReadString(stream));
               continue;
             case 18:
-              instance.Manufacturer(WireCodec.A(stream));
+              instance.Manufacturer(WireCodec.ReadString(stream));
               continue;
             case 26:
-              instance.SerialNumber(WireCodec.A(stream));
+              instance.SerialNumber(WireCodec.ReadString(stream));
               continue;
             case 34:
-              instance.FirmwareVersion(WireCodec.A(stream));
+              instance.FirmwareVersion(WireCodec.ReadString(stream));
               continue;
             case 40:
-              instance.ProductId(WireCodec.E(stream));
+              instance.ProductId(WireCodec.ReadUInt32(stream));
               continue;
             case 48:
-              instance.VendorId(WireCodec.E(stream));
+              instance.VendorId(WireCodec.ReadUInt32(stream));
               continue;
             case 58:
-              instance.Name(WireCodec.A(stream));
+              instance.Name(WireCodec.ReadString(stream));
               continue;
             case 66:
-              instance.Description(WireCodec.A(stream));
+              instance.Description(WireCodec.ReadString(stream));
               continue;
             case 74:
-              instance.Address(WireCodec.A(stream));
+              instance.Address(WireCodec.ReadString(stream));
               continue;
             case 82:
-              instance.Region(WireCodec.A(stream));
+              instance.Region(WireCodec.ReadString(stream));
               continue;
             case 88:
-              instance.Channel(WireCodec.E(stream));
+              instance.Channel(WireCodec.ReadUInt32(stream));
               continue;
             case 96:
-              instance.Revision(WireCodec.E(stream));
+              instance.Revision(WireCodec.ReadUInt32(stream));
               continue;
             case 104:
-              instance.Capacity(WireCodec.E(stream));
+              instance.Capacity(WireCodec.ReadUInt32(stream));
               continue;
             case 113:
               instance.Scale(reader.ReadDouble());
               continue;
             case 122:
-              instance.Codename(WireCodec.A(stream));
+              instance.Codename(WireCodec.ReadString(stream));
               continue;
             default:
-              WireField field = WireCodec.A((byte) keyByte, stream);
-              switch (field.A())
+              WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+              switch (field.FieldNumber())
               {
                 case 0U:
                   throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 case 16U:
-                  if ((int) field.a() == 0)
-                    instance.Kind((Recording.DeviceInfo.DeviceKind) (int) WireCodec.f(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Kind((Recording.DeviceInfo.DeviceKind) (int) WireCodec.ReadUInt64(stream));
                   continue;
                 case 17U:
-                  if ((int) field.a() == 0)
-                    instance.Enabled(WireCodec.G(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Enabled(WireCodec.ReadBool(stream));
                   continue;
                 case 18U:
-                  if ((int) field.a() == 0)
-                    instance.Generation(WireCodec.E(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Generation(WireCodec.ReadUInt32(stream));
                   continue;
                 case 19U:
-                  if (field.a() == WireType.B)
-                    instance.Owner(WireCodec.A(stream));
+                  if (field.Type() == WireType.LengthDelimited)
+                    instance.Owner(WireCodec.ReadString(stream));
                   continue;
                 case 20U:
-                  if (field.a() == WireType.B)
-                    instance.Signature(WireCodec.A(stream));
+                  if (field.Type() == WireType.LengthDelimited)
+                    instance.Signature(WireCodec.ReadString(stream));
                   continue;
                 case 21U:
-                  if (field.a() == WireType.B)
-                    instance.Token(WireCodec.A(stream));
+                  if (field.Type() == WireType.LengthDelimited)
+                    instance.Token(WireCodec.ReadString(stream));
                   continue;
                 case 22U:
-                  if ((int) field.a() == 0)
-                    instance.Flags(WireCodec.E(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Flags(WireCodec.ReadUInt32(stream));
                   continue;
                 default:
-                  WireCodec.a(stream, field);
+                  WireCodec.SkipField(stream, field);
                   continue;
               }
           }
@@ -3135,86 +3135,86 @@ namespace Tracking
           switch (keyByte)
           {
             case 10:
-              instance.Model(WireCodec.A(stream));
+              instance.Model(WireCodec.ReadString(stream));
               continue;
             case 18:
-              instance.Manufacturer(WireCodec.A(stream));
+              instance.Manufacturer(WireCodec.ReadString(stream));
               continue;
             case 26:
-              instance.SerialNumber(WireCodec.A(stream));
+              instance.SerialNumber(WireCodec.ReadString(stream));
               continue;
             case 34:
-              instance.FirmwareVersion(WireCodec.A(stream));
+              instance.FirmwareVersion(WireCodec.ReadString(stream));
               continue;
             case 40:
-              instance.ProductId(WireCodec.E(stream));
+              instance.ProductId(WireCodec.ReadUInt32(stream));
               continue;
             case 48:
-              instance.VendorId(WireCodec.E(stream));
+              instance.VendorId(WireCodec.ReadUInt32(stream));
               continue;
             case 58:
-              instance.Name(WireCodec.A(stream));
+              instance.Name(WireCodec.ReadString(stream));
               continue;
             case 66:
-              instance.Description(WireCodec.A(stream));
+              instance.Description(WireCodec.ReadString(stream));
               continue;
             case 74:
-              instance.Address(WireCodec.A(stream));
+              instance.Address(WireCodec.ReadString(stream));
               continue;
             case 82:
-              instance.Region(WireCodec.A(stream));
+              instance.Region(WireCodec.ReadString(stream));
               continue;
             case 88:
-              instance.Channel(WireCodec.E(stream));
+              instance.Channel(WireCodec.ReadUInt32(stream));
               continue;
             case 96:
-              instance.Revision(WireCodec.E(stream));
+              instance.Revision(WireCodec.ReadUInt32(stream));
               continue;
             case 104:
-              instance.Capacity(WireCodec.E(stream));
+              instance.Capacity(WireCodec.ReadUInt32(stream));
               continue;
             case 113:
               instance.Scale(reader.ReadDouble());
               continue;
             case 122:
-              instance.Codename(WireCodec.A(stream));
+              instance.Codename(WireCodec.ReadString(stream));
               continue;
             default:
-              WireField field = WireCodec.A((byte) keyByte, stream);
-              switch (field.A())
+              WireField field = WireCodec.ReadKey((byte) keyByte, stream);
+              switch (field.FieldNumber())
               {
                 case 0U:
                   throw new InvalidDataException(Strings.ErrorMessages.StringAt15());
                 case 16U:
-                  if ((int) field.a() == 0)
-                    instance.Kind((Recording.DeviceInfo.DeviceKind) (int) WireCodec.f(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Kind((Recording.DeviceInfo.DeviceKind) (int) WireCodec.ReadUInt64(stream));
                   continue;
                 case 17U:
-                  if ((int) field.a() == 0)
-                    instance.Enabled(WireCodec.G(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Enabled(WireCodec.ReadBool(stream));
                   continue;
                 case 18U:
-                  if ((int) field.a() == 0)
-                    instance.Generation(WireCodec.E(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Generation(WireCodec.ReadUInt32(stream));
                   continue;
                 case 19U:
-                  if (field.a() == WireType.B)
-                    instance.Owner(WireCodec.A(stream));
+                  if (field.Type() == WireType.LengthDelimited)
+                    instance.Owner(WireCodec.ReadString(stream));
                   continue;
                 case 20U:
-                  if (field.a() == WireType.B)
-                    instance.Signature(WireCodec.A(stream));
+                  if (field.Type() == WireType.LengthDelimited)
+                    instance.Signature(WireCodec.ReadString(stream));
                   continue;
                 case 21U:
-                  if (field.a() == WireType.B)
-                    instance.Token(WireCodec.A(stream));
+                  if (field.Type() == WireType.LengthDelimited)
+                    instance.Token(WireCodec.ReadString(stream));
                   continue;
                 case 22U:
-                  if ((int) field.a() == 0)
-                    instance.Flags(WireCodec.E(stream));
+                  if ((int) field.Type() == 0)
+                    instance.Flags(WireCodec.ReadUInt32(stream));
                   continue;
                 default:
-                  WireCodec.a(stream, field);
+                  WireCodec.SkipField(stream, field);
                   continue;
               }
           }
@@ -3235,53 +3235,53 @@ namespace Tracking
         if (instance.Model() != null)
         {
           stream.WriteByte((byte) 10);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Model()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Model()));
         }
         if (instance.Manufacturer() != null)
         {
           stream.WriteByte((byte) 18);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Manufacturer()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Manufacturer()));
         }
         if (instance.SerialNumber() != null)
         {
           stream.WriteByte((byte) 26);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.SerialNumber()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.SerialNumber()));
         }
         if (instance.FirmwareVersion() != null)
         {
           stream.WriteByte((byte) 34);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.FirmwareVersion()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.FirmwareVersion()));
         }
         stream.WriteByte((byte) 40);
-        WireCodec.A(stream, instance.ProductId());
+        WireCodec.WriteUInt32(stream, instance.ProductId());
         stream.WriteByte((byte) 48);
-        WireCodec.A(stream, instance.VendorId());
+        WireCodec.WriteUInt32(stream, instance.VendorId());
         if (instance.Name() != null)
         {
           stream.WriteByte((byte) 58);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Name()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Name()));
         }
         if (instance.Description() != null)
         {
           stream.WriteByte((byte) 66);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Description()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Description()));
         }
         if (instance.Address() != null)
         {
           stream.WriteByte((byte) 74);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Address()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Address()));
         }
         if (instance.Region() != null)
         {
           stream.WriteByte((byte) 82);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Region()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Region()));
         }
         stream.WriteByte((byte) 88);
-        WireCodec.A(stream, instance.Channel());
+        WireCodec.WriteUInt32(stream, instance.Channel());
         stream.WriteByte((byte) 96);
-        WireCodec.A(stream, instance.Revision());
+        WireCodec.WriteUInt32(stream, instance.Revision());
         stream.WriteByte((byte) 104);
-        WireCodec.A(stream, instance.Capacity());
+        WireCodec.WriteUInt32(stream, instance.Capacity());
         // The Scale double goes out as 8 raw bytes through BinaryWriter, which writes
         // little-endian. This is what reader.ReadDouble expects on the read side.
         stream.WriteByte((byte) 113);
@@ -3289,46 +3289,46 @@ namespace Tracking
         if (instance.Codename() != null)
         {
           stream.WriteByte((byte) 122);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Codename()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Codename()));
         }
         // Two-byte key. 128,1 is the varint for 128, which is 16 × 8 + 0: field 16 with wire type
         // 0. Field numbers from 16 up no longer fit in one key byte, because 16 × 8 = 128 already
         // sets the continuation bit.
         stream.Write(new byte[2]{ (byte) 128, (byte) 1 }, 0, 2);
         // Written as the numeric enum value, so renumbering DeviceKind changes stored data.
-        WireCodec.A(stream, (ulong) instance.Kind());
+        WireCodec.WriteUInt64(stream, (ulong) instance.Kind());
         // 136,1 is the varint for 136 = 17 × 8 + 0: field 17 as a varint. It is matched by case
         // 17U on read.
         stream.Write(new byte[2]{ (byte) 136, (byte) 1 }, 0, 2);
-        // A bool entry, read back with WireCodec.G under case 17U.
-        WireCodec.A(stream, instance.Enabled());
+        // A bool entry, read back with WireCodec.ReadBool under case 17U.
+        WireCodec.WriteBool(stream, instance.Enabled());
         // 144,1 is the varint for 144 = 18 × 8 + 0: field 18 as a varint. It is matched by case
         // 18U on read.
         stream.Write(new byte[2]{ (byte) 144, (byte) 1 }, 0, 2);
-        WireCodec.A(stream, instance.Generation());
+        WireCodec.WriteUInt32(stream, instance.Generation());
         if (instance.Owner() != null)
         {
           // 154,1 is the varint for 154 = 19 × 8 + 2: field 19 as a length-prefixed string. It is
           // matched by case 19U, which requires WireType.B.
           stream.Write(new byte[2]{ (byte) 154, (byte) 1 }, 0, 2);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Owner()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Owner()));
         }
         if (instance.Signature() != null)
         {
           // 162,1 is the varint for 162 = 20 × 8 + 2: field 20 as a length-prefixed string.
           stream.Write(new byte[2]{ (byte) 162, (byte) 1 }, 0, 2);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Signature()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Signature()));
         }
         if (instance.Token() != null)
         {
           // 170,1 is the varint for 170 = 21 × 8 + 2: field 21 as a length-prefixed string.
           stream.Write(new byte[2]{ (byte) 170, (byte) 1 }, 0, 2);
-          WireCodec.A(stream, Encoding.UTF8.GetBytes(instance.Token()));
+          WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Token()));
         }
         // 176,1 is the varint for 176 = 22 × 8 + 0: field 22 as a varint. It is always written,
         // even when Flags is 0.
         stream.Write(new byte[2]{ (byte) 176, (byte) 1 }, 0, 2);
-        WireCodec.A(stream, instance.Flags());
+        WireCodec.WriteUInt32(stream, instance.Flags());
       }
 
       public static byte[] ToByteArray(Recording.DeviceInfo instance)
@@ -3343,7 +3343,7 @@ namespace Tracking
       public static void WriteDelimitedTo(Stream stream, Recording.DeviceInfo instance)
       {
         byte[] data = Recording.DeviceInfo.ToByteArray(instance);
-        WireCodec.A(stream, (uint) data.Length);
+        WireCodec.WriteUInt32(stream, (uint) data.Length);
         stream.Write(data, 0, data.Length);
       }
 

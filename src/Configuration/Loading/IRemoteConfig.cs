@@ -1,3 +1,5 @@
+using JetBrains.Annotations;
+
 namespace Configuration.Loading
 {
     /// <summary>
@@ -7,6 +9,6 @@ namespace Configuration.Loading
     {
         System.Threading.Tasks.Task<AppConfig> GetConfig();
 
-        System.Threading.Tasks.Task SaveConfig([Config]AppConfig config);
+        System.Threading.Tasks.Task SaveConfig([NotNull]AppConfig config);
     }
 }

@@ -8,15 +8,15 @@ namespace Tracking
     /// </summary>
     internal interface IApplicationLifetimeSource
     {
-        bool IsOnline { get; set; }
+        bool ExceptionInterceptionEnabled { get; set; }
 
-        event EventHandler Connected;
+        event EventHandler Launching;
 
-        event EventHandler Disconnected;
+        event EventHandler Closing;
 
-        event EventHandler Updated;
+        event EventHandler Activated;
 
-        event EventHandler Closed;
+        event EventHandler Deactivated;
 
         event EventHandler<App.Lifecycle.ErrorEventArgs> UnhandledError;
     }
