@@ -85,17 +85,15 @@ namespace Yandex.Disk
             }
 
             // Throws if "HTMLViewerLocal" is absent from the application state.
-            var state1 = PhoneApplicationService.Current.State["HTMLViewerLocal"]; // Всегда здесь
-            var f1 = (LocalFile)state1;
-            _fullPath = f1.FullPath;
-            _filename = f1.Name;
-            _path = f1.Path;
+            var localFile = (LocalFile)PhoneApplicationService.Current.State["HTMLViewerLocal"]; // Всегда здесь
+            _fullPath = localFile.FullPath;
+            _filename = localFile.Name;
+            _path = localFile.Path;
 
             webBrowser1.Background = new SolidColorBrush(Colors.Black);
             _progress.IsIndeterminate = true;
 
-            var f = await StorageFile.GetFileFromPathAsync(_fullPath);
-            StorageFile file = f;
+            StorageFile file = await StorageFile.GetFileFromPathAsync(_fullPath);
 
             var buf = await FileIO.ReadBufferAsync(file);
             using (var reader = DataReader.FromBuffer(buf))

@@ -34,8 +34,8 @@ namespace Yandex.Disk.Utils
                 var root = ml.RootPictureAlbum;
                 var d = root.Albums;
                 var cr = from c in d where c.Name == "Camera Roll" select c;
-                var root2 = cr.FirstOrDefault();
-                return root2 == null ? null : root2.Pictures;
+                var cameraRoll = cr.FirstOrDefault();
+                return cameraRoll == null ? null : cameraRoll.Pictures;
             }
         }
 

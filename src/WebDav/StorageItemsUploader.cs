@@ -304,8 +304,8 @@ namespace WebDav
                     {
                         // The resume action is created once and reused. It checks the connection
                         // again on the pool thread before restarting the chain.
-                        if (ot == null)
-                            ot = new Action(() =>
+                        if (_resumeUpload == null)
+                            _resumeUpload = () =>
                             {
                                 if (NetHelpers.IsConnected())
                                 {
@@ -313,8 +313,8 @@ namespace WebDav
                                     Paused = false;
                                     Upload();
                                 }
-                            });
-                        Task.Run(ot);
+                            };
+                        Task.Run(_resumeUpload);
                     }
                     else
                     {
@@ -347,7 +347,7 @@ namespace WebDav
             return false;
         }
 
-        private static Action ot = null;
+        private static Action _resumeUpload = null;
 
         private static void Wait()
         {
