@@ -280,8 +280,8 @@ namespace Yandex.Disk.WP.AlriRia
                             foreach (NetFile item in group)
                             {
                                 Func<NetFile, bool> selector = null;
-                                Func<DownloadOperation, bool> func2 = null;
-                                Func<NetFile, bool> func3 = null;
+                                Func<DownloadOperation, bool> byDownloadGuid = null;
+                                Func<NetFile, bool> byFullPath = null;
                                 // Cancellation is checked once per item, so Flush or
                                 // StopListUpdatings stops the loop between items rather than in
                                 // the middle of one.
@@ -322,23 +322,23 @@ namespace Yandex.Disk.WP.AlriRia
                                                 }
                                                 else
                                                 {
-                                                    if (func2 == null)
+                                                    if (byDownloadGuid == null)
                                                     {
                                                         // A download is matched to the saved item by
                                                         // comparing its GUID as a string with the
                                                         // DownloadGuid stored in the database.
-                                                        func2 = e => e.Guid.ToString().Equals(offitem.DownloadGuid);
+                                                        byDownloadGuid = e => e.Guid.ToString().Equals(offitem.DownloadGuid);
                                                     }
-                                                    DownloadOperation a = dowloads.FirstOrDefault(func2);
+                                                    DownloadOperation download = dowloads.FirstOrDefault(byDownloadGuid);
                                                     item.SetOfflineInfo(offitem);
-                                                    if (a != null)
+                                                    if (download != null)
                                                     {
                                                         item.Progress = new Progress<DownloadOperation>();
                                                         // Attaching reconnects progress reporting to a
                                                         // transfer the background downloader already holds.
                                                         // The returned task is not awaited, so the loop goes
                                                         // on while the download runs.
-                                                        a.AttachAsync().AsTask(item.Progress);
+                                                        download.AttachAsync().AsTask(item.Progress);
                                                     }
                                                 }
                                             }
@@ -418,11 +418,11 @@ namespace Yandex.Disk.WP.AlriRia
                                 // Items that no longer exist online are counted, and any local
                                 // copy of them is deleted.
                                 cnt++;
-                                if (func3 == null)
+                                if (byFullPath == null)
                                 {
-                                    func3 = e => e.FullPath.Equals(item.FullPath);
+                                    byFullPath = e => e.FullPath.Equals(item.FullPath);
                                 }
-                                NetFile itemForDelete = itemsForUpdate.FirstOrDefault(func3);
+                                NetFile itemForDelete = itemsForUpdate.FirstOrDefault(byFullPath);
                                 if (itemForDelete != null)
                                 {
                                     await OfflineStorage.Delete(itemForDelete);
@@ -519,7 +519,7 @@ namespace Yandex.Disk.WP.AlriRia
                         foreach (NetFile item in group)
                         {
                             Func<NetFile, bool> selector = null;
-                            Func<DownloadOperation, bool> func2 = null;
+                            Func<DownloadOperation, bool> byDownloadGuid = null;
                             if (selector == null)
                             {
                                 selector = e => e.FullPath.Equals(item.FullPath);
@@ -530,15 +530,15 @@ namespace Yandex.Disk.WP.AlriRia
                                 item.SetOfflineInfo(offitem);
                                 if (item.IsFile)
                                 {
-                                    if (func2 == null)
+                                    if (byDownloadGuid == null)
                                     {
-                                        func2 = e => e.Guid.ToString().Equals(offitem.DownloadGuid);
+                                        byDownloadGuid = e => e.Guid.ToString().Equals(offitem.DownloadGuid);
                                     }
-                                    DownloadOperation a = dowloads.FirstOrDefault(func2);
-                                    if (a != null)
+                                    DownloadOperation download = dowloads.FirstOrDefault(byDownloadGuid);
+                                    if (download != null)
                                     {
                                         item.Progress = new Progress<DownloadOperation>();
-                                        a.AttachAsync().AsTask(item.Progress);
+                                        download.AttachAsync().AsTask(item.Progress);
                                     }
                                 }
                             }

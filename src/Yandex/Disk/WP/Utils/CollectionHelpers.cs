@@ -109,15 +109,15 @@ namespace Yandex.Disk.WP.Utils
             var realpath = System.Net.WebUtility.UrlDecode(response.href);
             // Assumes every href starts with the five-character "/disk" prefix; a shorter href
             // makes Remove throw.
-            var realpath2 = realpath.Remove(0, 5);//cutting /disk
-            var name = String.IsNullOrEmpty(response.propstat.prop.displayname) ? PathHelpers.GetName(realpath2, "/") : response.propstat.prop.displayname;
+            var diskPath = realpath.Remove(0, 5);//cutting /disk
+            var name = String.IsNullOrEmpty(response.propstat.prop.displayname) ? PathHelpers.GetName(diskPath, "/") : response.propstat.prop.displayname;
             var netFile = new NetFile(name, response.propstat.prop, parent);
             // Any status ending in "OK" counts as existing online.
             netFile.IsExistsOnline = response.propstat.status.EndsWith("OK");
             // With no parent, Path is taken from the href's parent folder instead.
             if (parent == null)
             {
-                var path = PathHelpers.GetParentPath(realpath2, "/");
+                var path = PathHelpers.GetParentPath(diskPath, "/");
                 netFile.Path = path;
             }
             return netFile;
@@ -126,13 +126,13 @@ namespace Yandex.Disk.WP.Utils
         static NetFile GetNetFileD(Response response, NetFile parent, string srchref)
         {
             var realpath = System.Net.WebUtility.UrlDecode(System.Uri.UnescapeDataString(response.href));
-            var realpath2 = realpath.Remove(0, 5);//cutting /disk
-            var name = String.IsNullOrEmpty(response.propstat.prop.displayname) ? PathHelpers.GetName(realpath2, "/") : response.propstat.prop.displayname;
+            var diskPath = realpath.Remove(0, 5);//cutting /disk
+            var name = String.IsNullOrEmpty(response.propstat.prop.displayname) ? PathHelpers.GetName(diskPath, "/") : response.propstat.prop.displayname;
             var netFile = new NetFile(name, response.propstat.prop, parent);
             netFile.IsExistsOnline = response.propstat.status.EndsWith("OK");
             if (parent == null)
             {
-                var path = PathHelpers.GetParentPath(realpath2, "/");
+                var path = PathHelpers.GetParentPath(diskPath, "/");
                 netFile.Path = path;
             }
             return netFile;

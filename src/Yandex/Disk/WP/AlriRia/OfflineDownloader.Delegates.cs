@@ -22,7 +22,7 @@ namespace Yandex.Disk.WP.AlriRia
         /// Add, aborts the whole pass before the flag is written, so the restore retries on the
         /// next call.
         /// </summary>
-        internal static async Task _Check() {
+        internal static async Task RestoreMissingSyncedFiles() {
             try {
                 if (!ApplicationData.Current.LocalSettings.Values.ContainsKey("RestoredFiles")) {
                     IList<NetFile> AllFiles = await OfflineDB.GetSyncedFiles();

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Windows.Storage;
 using SQLite;
 using Yandex.Disk.WP.Models.Files;
+using Yandex.Disk.WP.Portable.Types;
 using Yandex.Disk.WP.Models;
 using Yandex.Disk.WP.Utils;
 
@@ -18,9 +19,9 @@ namespace Yandex.Disk.WP.Models
         /// </summary>
         public static async Task<bool> IsExist(NetFile file)
         {
-            // True if a folder with nonzero FolderIndex has status 3, or any row has status 4.
-            NetFile file1 = await _dbAsync.Table<NetFile>().Where(e => (e.IsDirectory && e.FolderIndex != 0 && (int)e.Status == 3) || (int)e.Status == 4).FirstOrDefaultAsync();
-            if (file1 == null)
+            // True if a folder with nonzero FolderIndex is syncing, or any row is synced.
+            NetFile item = await _dbAsync.Table<NetFile>().Where(e => (e.IsDirectory && e.FolderIndex != 0 && e.Status == OfflineStatus.Syncing) || e.Status == OfflineStatus.Synced).FirstOrDefaultAsync();
+            if (item == null)
                 return false;
             else
                 return true;
@@ -28,11 +29,11 @@ namespace Yandex.Disk.WP.Models
 
         public static async Task<ObservableCollection<NetFile>> GetOfflineFolders()
         {
-            // Folders need nonzero FolderIndex; status 5 rows are left out of folders and files.
-            List<NetFile> folders = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory && e.FolderIndex != 0 && (int)e.Status != 5).OrderBy(e => e.Name).ToListAsync();
+            // Folders need nonzero FolderIndex; cancelled rows are left out of folders and files.
+            List<NetFile> folders = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory && e.FolderIndex != 0 && e.Status != OfflineStatus.Cancel).OrderBy(e => e.Name).ToListAsync();
 
             var t = _dbAsync.Table<NetFile>()
-                .Where(e => e.IsDirectory == false && (int)e.Status != 5)
+                .Where(e => e.IsDirectory == false && e.Status != OfflineStatus.Cancel)
                 .OrderBy(e => e.Name)
                 .ToListAsync();
             var files = await t;
@@ -47,16 +48,15 @@ namespace Yandex.Disk.WP.Models
             // Direct children only: rows whose Path equals the folder's FullPath.
             var db = _dbAsync.Table<NetFile>().Where(e => e.Path.Equals(folder.FullPath));
             var files = await db.ToListAsync();
-            List<NetFile> list1 = files;
             
             var groups = new ObservableCollection<GroupedOC>();
             // Camera folders come back grouped by the helper; others as one group.
             if (folder.IsPhotoCamera)
-                groups = CollectionHelpers.CreateGroupedOCImages(list1);
+                groups = CollectionHelpers.CreateGroupedOCImages(files);
             else
             {
                 // OrderBy on bool puts folders (IsFile false) before files, each ordered by name.
-                GroupedOC neww = new GroupedOC(list1.OrderBy(e => e.IsFile).ThenBy(e => e.Name));
+                GroupedOC neww = new GroupedOC(files.OrderBy(e => e.IsFile).ThenBy(e => e.Name));
                 groups.Add(neww);
             }
             
@@ -66,14 +66,14 @@ namespace Yandex.Disk.WP.Models
 
         public static async Task<ObservableCollection<NetFile>> GetOfflineDeletedFolders()
         {
-            List<NetFile> list1 = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory && (int)e.Status == 2).ToListAsync();
-            return new ObservableCollection<NetFile>(list1);
+            List<NetFile> folders = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory && e.Status == OfflineStatus.Deleting).ToListAsync();
+            return new ObservableCollection<NetFile>(folders);
         }
 
         public static async Task<ObservableCollection<NetFile>> GetOfflineDeletedFiles()
         {
-            List<NetFile> list1 = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory == false && (int)e.Status == 2).ToListAsync();
-            return new ObservableCollection<NetFile>(list1);
+            List<NetFile> files = await _dbAsync.Table<NetFile>().Where(e => e.IsDirectory == false && e.Status == OfflineStatus.Deleting).ToListAsync();
+            return new ObservableCollection<NetFile>(files);
         }
     }
 }

@@ -36,7 +36,8 @@ namespace WebDav
 {
     /// <summary>
     /// Static WebDAV client façade; all state is shared across the app, so at most one tracked
-    /// background download (curWC) and one tracked upload (curWCU) exist at a time.
+    /// background download (_currentDownload) and one tracked upload (_currentUpload) exist at a
+    /// time.
     /// </summary>
     public static class AlriRia
     {
@@ -46,9 +47,9 @@ namespace WebDav
         /// false.
         /// </summary>
         public static int CountOp = 0;
-        private static BackgroundTransferRequest curWC;
-        private static WebClient curWCU;
-        private static WebClient curWCGS;
+        private static BackgroundTransferRequest _currentDownload;
+        private static WebClient _currentUpload;
+        private static WebClient _simpleListClient;
         private static CancellationTokenSource _currentListClient;
         private static bool _isGetListAbort = false;
         public static bool isUpdating { get; private set; }
@@ -147,28 +148,28 @@ namespace WebDav
         public static void Cancel(bool bgdownfree = false)
         {
             WebDavData.Abort = true;
-            if (bgdownfree && curWC != null)
+            if (bgdownfree && _currentDownload != null)
             {
                 // Remove throws for a request the service no longer holds, so presence is checked
                 // first.
-                if (ContainsInBackgrReq(curWC))
+                if (ContainsInBackgrReq(_currentDownload))
                 {
-                    BackgroundTransferService.Remove(curWC);
+                    BackgroundTransferService.Remove(_currentDownload);
                     ResetDownData();
                 }
             }
-            if (curWCU != null)
+            if (_currentUpload != null)
             {
-                curWCU.CancelAsync();
+                _currentUpload.CancelAsync();
                 ResetUpload();
             }
         }
 
         public static void CancelSimpleGetList()
         {
-            if (curWCGS != null)
+            if (_simpleListClient != null)
             {
-                curWCGS.CancelAsync();
+                _simpleListClient.CancelAsync();
             }
         }
 
@@ -178,9 +179,9 @@ namespace WebDav
         /// </summary>
         private static void ResetDownData()
         {
-            if (curWC != null)
+            if (_currentDownload != null)
             {
-                curWC = null;
+                _currentDownload = null;
                 CountOp--;
                 WebDavData.Abort = true;
             }
@@ -230,7 +231,7 @@ namespace WebDav
                 bst.TransferPreferences = TransferPreferences.AllowCellularAndBattery;
             }
 
-            curWC = bst;
+            _currentDownload = bst;
 
             var dlf = new LocalFile(false, sp, Yandex.Disk.WP.Portable.Utils.PathHelpers.Correct(file.Name));
             if (progress != null)
@@ -557,11 +558,11 @@ namespace WebDav
 
         /// <summary>
         /// WebClient variant of the resumable upload. Only one can run at a time; a second call
-        /// returns a failure at once while curWCU is set.
+        /// returns a failure at once while _currentUpload is set.
         /// </summary>
         public async static Task<Yandex.Disk.WP.Portable.Types.NetResult> Upload(LocalFile file, string savePath = "/", NetProgressInfo progress = null)
         {
-            if (curWCU != null)
+            if (_currentUpload != null)
             {
                 return new NetResult(string.Empty, false);
             }
@@ -607,7 +608,7 @@ namespace WebDav
 
                 wc = CreateWebClient();
                 WebDavData.Abort = false;
-                curWCU = wc;
+                _currentUpload = wc;
 
                 wc.Headers["X-Yandex-Target-MD5"] = md5;
                 wc.Headers["Content-Length"] = (file.Size - len).ToString();
@@ -694,7 +695,7 @@ namespace WebDav
             }
             finally
             {
-                // Clears curWCU and decrements CountOp on every path, including early returns; it
+                // Clears _currentUpload and decrements CountOp on every path, including early returns; it
                 // also sets Abort.
                 ResetUpload();
             }
@@ -706,9 +707,9 @@ namespace WebDav
 
         private static void ResetUpload()
         {
-            if (curWCU != null)
+            if (_currentUpload != null)
             {
-                curWCU = null;
+                _currentUpload = null;
                 WebDavData.Abort = true;
                 CountOp--;
             }
@@ -1112,7 +1113,7 @@ namespace WebDav
             try
             {
                 WebClient wc = BWebDav.CreateWebClientE();
-                curWCGS = wc;
+                _simpleListClient = wc;
 
                 wc.Headers["Depth"] = "1";
                 string wAmount = "&offset=" + offset;

@@ -157,14 +157,14 @@ namespace WebDav
 				// properties.
 				mClient.Headers["Depth"] = "0";
 
-				var taskc2 = mClient.UploadStringTaskAsync(WebDavData.ServerFolder + "/", "PROPFIND",
+				var propfindTask = mClient.UploadStringTaskAsync(WebDavData.ServerFolder + "/", "PROPFIND",
 					DavData.clientsettings);
 
-				await TaskEx.WhenAll(taskc2);
+				await TaskEx.WhenAll(propfindTask);
 
-				if (taskc2.Exception == null)
+				if (propfindTask.Exception == null)
 				{
-						var ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(taskc2.Result));
+						var ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(propfindTask.Result));
 						var serializer = new XmlSerializer(typeof (Root));
 						var root = (Root) serializer.Deserialize(ms);
 						var prop = root.Responses[0].propstat.prop;

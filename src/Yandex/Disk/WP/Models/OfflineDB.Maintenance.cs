@@ -115,8 +115,8 @@ namespace Yandex.Disk.WP.Models
         public async static Task<bool> DoesOfflineCacheContainPath(string fullPath)
         {
             // Substring match on FullPath, so any cached row whose path contains fullPath counts,
-            // including deeper entries. Only rows with status value 5 are considered.
-            var item = await _dbAsync.Table<NetFile>().Where(e => (int)e.Status == 5 && e.FullPath.Contains(fullPath)).FirstOrDefaultAsync();
+            // including deeper entries. Only cancelled rows are considered.
+            var item = await _dbAsync.Table<NetFile>().Where(e => e.Status == OfflineStatus.Cancel && e.FullPath.Contains(fullPath)).FirstOrDefaultAsync();
           
             return item!=null;
         }
