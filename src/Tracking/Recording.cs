@@ -336,7 +336,7 @@ namespace Tracking
       // out. A Recording from an empty Parse therefore fails here.
       if (instance.StartTime() == null)
         throw new ArgumentNullException(Strings.ErrorMessages.StringAt31(), Strings.ErrorMessages.StringAt32());
-      stream.WriteByte((byte) 10);
+      stream.WriteByte(10);
       using (MemoryStream ms = new MemoryStream())
       {
         TimeStamp.WriteTo(ms, instance.StartTime());
@@ -350,7 +350,7 @@ namespace Tracking
       }
       if (instance.EndTime() != null)
       {
-        stream.WriteByte((byte) 18);
+        stream.WriteByte(18);
         using (MemoryStream ms = new MemoryStream())
         {
           TimeStamp.WriteTo(ms, instance.EndTime());
@@ -365,7 +365,7 @@ namespace Tracking
         // list is read as it stands, so it must not be changed during the write.
         foreach (Recording.Sample sample in instance.Samples())
         {
-          stream.WriteByte((byte) 26);
+          stream.WriteByte(26);
           using (MemoryStream ms = new MemoryStream())
           {
             Recording.Sample.WriteTo(ms, sample);
@@ -377,7 +377,7 @@ namespace Tracking
       }
       if (instance.Device() != null)
       {
-        stream.WriteByte((byte) 34);
+        stream.WriteByte(34);
         using (MemoryStream ms = new MemoryStream())
         {
           Recording.DeviceInfo.WriteTo(ms, instance.Device());
@@ -389,7 +389,7 @@ namespace Tracking
       // Source is the last entry, so a null Source simply ends the write here.
       if (instance.Source() == null)
         return;
-      stream.WriteByte((byte) 42);
+      stream.WriteByte(42);
       using (MemoryStream ms = new MemoryStream())
       {
         Recording.DeviceInfo.WriteTo(ms, instance.Source());
@@ -746,19 +746,19 @@ namespace Tracking
       {
         // Not disposed, because disposing the writer would close the stream it wraps.
         BinaryWriter writer = new BinaryWriter(stream);
-        stream.WriteByte((byte) 9);
+        stream.WriteByte(9);
         writer.Write(instance.Latitude());
-        stream.WriteByte((byte) 17);
+        stream.WriteByte(17);
         writer.Write(instance.Longitude());
-        stream.WriteByte((byte) 24);
+        stream.WriteByte(24);
         WireCodec.WriteUInt64(stream, instance.Timestamp());
-        stream.WriteByte((byte) 32);
+        stream.WriteByte(32);
         WireCodec.WriteUInt32(stream, instance.Accuracy());
-        stream.WriteByte((byte) 40);
+        stream.WriteByte(40);
         WireCodec.WriteUInt32(stream, instance.Heading());
-        stream.WriteByte((byte) 48);
+        stream.WriteByte(48);
         WireCodec.WriteUInt32(stream, instance.Speed());
-        stream.WriteByte((byte) 56);
+        stream.WriteByte(56);
         // Altitude is widened to ulong, so a negative value is sign-extended to 64 bits and takes
         // the full varint length. For example, -5 becomes 0xFFFFFFFFFFFFFFFB. The (int) cast on
         // read keeps the low 32 bits, which gives back -5.
@@ -1015,11 +1015,11 @@ namespace Tracking
       /// </summary>
       public static void WriteTo(Stream stream, Recording.Sample instance)
       {
-        stream.WriteByte((byte) 8);
+        stream.WriteByte(8);
         WireCodec.WriteUInt64(stream, instance.Time());
         if (instance.Fix() == null)
           throw new ArgumentNullException(Strings.ErrorMessages.StringAt33(), Strings.ErrorMessages.StringAt32());
-        stream.WriteByte((byte) 18);
+        stream.WriteByte(18);
         using (MemoryStream ms = new MemoryStream())
         {
           Recording.Sample.Location.WriteTo(ms, instance.Fix());
@@ -1033,7 +1033,7 @@ namespace Tracking
           return;
         foreach (Recording.Sample.Annotation annotation in instance.Annotations())
         {
-          stream.WriteByte((byte) 26);
+          stream.WriteByte(26);
           using (MemoryStream ms = new MemoryStream())
           {
             Recording.Sample.Annotation.WriteTo(ms, annotation);
@@ -1321,7 +1321,7 @@ namespace Tracking
         {
           if (instance.Stamp() == null)
             throw new ArgumentNullException(Strings.ErrorMessages.StringAt34(), Strings.ErrorMessages.StringAt32());
-          stream.WriteByte((byte) 10);
+          stream.WriteByte(10);
           using (MemoryStream ms = new MemoryStream())
           {
             TimeStamp.WriteTo(ms, instance.Stamp());
@@ -1331,13 +1331,13 @@ namespace Tracking
           }
           if (instance.Label() == null)
             throw new ArgumentNullException(Strings.ErrorMessages.StringAt35(), Strings.ErrorMessages.StringAt32());
-          stream.WriteByte((byte) 18);
+          stream.WriteByte(18);
           // The string goes out as UTF-8, so its length prefix counts bytes, not characters. For
           // example, "é" is 2 bytes.
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Label()));
           if (instance.Position() != null)
           {
-            stream.WriteByte((byte) 26);
+            stream.WriteByte(26);
             using (MemoryStream ms = new MemoryStream())
             {
               Recording.Coordinate.WriteTo(ms, instance.Position());
@@ -1348,7 +1348,7 @@ namespace Tracking
           }
           if (instance.Reading() == null)
             return;
-          stream.WriteByte((byte) 34);
+          stream.WriteByte(34);
           using (MemoryStream ms = new MemoryStream())
           {
             Recording.Sample.Location.Reading2.WriteTo(ms, instance.Reading());
@@ -1584,12 +1584,12 @@ namespace Tracking
           /// </summary>
           public static void WriteTo(Stream stream, Recording.Sample.Location.Reading2 instance)
           {
-            stream.WriteByte((byte) 8);
+            stream.WriteByte(8);
             // Written as the numeric enum value, so renumbering ReadingKind changes stored data.
             WireCodec.WriteUInt64(stream, (ulong) instance.Category());
             if (instance.Detail() != null)
             {
-              stream.WriteByte((byte) 18);
+              stream.WriteByte(18);
               using (MemoryStream ms = new MemoryStream())
               {
                 Reading2.Detail2.WriteTo(ms, instance.Detail());
@@ -1602,7 +1602,7 @@ namespace Tracking
               return;
             foreach (Reading2.Note note in instance.Notes())
             {
-              stream.WriteByte((byte) 26);
+              stream.WriteByte(26);
               using (MemoryStream ms = new MemoryStream())
               {
                 Reading2.Note.WriteTo(ms, note);
@@ -1917,24 +1917,24 @@ namespace Tracking
             {
               if (instance.Name() != null)
               {
-                stream.WriteByte((byte) 10);
+                stream.WriteByte(10);
                 WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Name()));
               }
-              stream.WriteByte((byte) 16);
+              stream.WriteByte(16);
               WireCodec.WriteUInt32(stream, instance.Precision());
-              stream.WriteByte((byte) 24);
+              stream.WriteByte(24);
               WireCodec.WriteUInt32(stream, instance.Resolution());
-              stream.WriteByte((byte) 32);
+              stream.WriteByte(32);
               WireCodec.WriteUInt32(stream, instance.Interval());
-              stream.WriteByte((byte) 40);
+              stream.WriteByte(40);
               WireCodec.WriteUInt32(stream, instance.Delay());
-              stream.WriteByte((byte) 48);
+              stream.WriteByte(48);
               // Written with WireCodec.WriteInt32. Reading uses WireCodec.ReadInt32,
               // and the two must stay paired.
               WireCodec.WriteInt32(stream, instance.Sequence());
               if (instance.Comment() == null)
                 return;
-              stream.WriteByte((byte) 58);
+              stream.WriteByte(58);
               WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Comment()));
             }
 
@@ -2150,14 +2150,14 @@ namespace Tracking
             {
               if (instance.Title() == null)
                 throw new ArgumentNullException(Strings.ErrorMessages.StringAt36(), Strings.ErrorMessages.StringAt32());
-              stream.WriteByte((byte) 10);
+              stream.WriteByte(10);
               WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Title()));
-              stream.WriteByte((byte) 16);
+              stream.WriteByte(16);
               // Level pairs with WireCodec.ReadInt32 on the read side, as Sequence does in Detail2.
               WireCodec.WriteInt32(stream, instance.Level());
               if (instance.Text() == null)
                 return;
-              stream.WriteByte((byte) 26);
+              stream.WriteByte(26);
               WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Text()));
             }
 
@@ -2465,27 +2465,27 @@ namespace Tracking
         /// </summary>
         public static void WriteTo(Stream stream, Recording.Sample.Annotation instance)
         {
-          stream.WriteByte((byte) 8);
+          stream.WriteByte(8);
           WireCodec.WriteUInt64(stream, instance.Start());
-          stream.WriteByte((byte) 16);
+          stream.WriteByte(16);
           WireCodec.WriteUInt64(stream, instance.End());
-          stream.WriteByte((byte) 24);
+          stream.WriteByte(24);
           // The enum is written as its numeric value, so renumbering AnnotationKind changes what
           // is stored.
           WireCodec.WriteUInt64(stream, (ulong) instance.Kind());
           if (instance.Label() != null)
           {
-            stream.WriteByte((byte) 34);
+            stream.WriteByte(34);
             WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Label()));
           }
           if (instance.Description() != null)
           {
-            stream.WriteByte((byte) 42);
+            stream.WriteByte(42);
             WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Description()));
           }
           if (instance.Position() == null)
             return;
-          stream.WriteByte((byte) 50);
+          stream.WriteByte(50);
           using (MemoryStream ms = new MemoryStream())
           {
             Recording.Coordinate.WriteTo(ms, instance.Position());
@@ -3234,100 +3234,100 @@ namespace Tracking
         BinaryWriter writer = new BinaryWriter(stream);
         if (instance.Model() != null)
         {
-          stream.WriteByte((byte) 10);
+          stream.WriteByte(10);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Model()));
         }
         if (instance.Manufacturer() != null)
         {
-          stream.WriteByte((byte) 18);
+          stream.WriteByte(18);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Manufacturer()));
         }
         if (instance.SerialNumber() != null)
         {
-          stream.WriteByte((byte) 26);
+          stream.WriteByte(26);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.SerialNumber()));
         }
         if (instance.FirmwareVersion() != null)
         {
-          stream.WriteByte((byte) 34);
+          stream.WriteByte(34);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.FirmwareVersion()));
         }
-        stream.WriteByte((byte) 40);
+        stream.WriteByte(40);
         WireCodec.WriteUInt32(stream, instance.ProductId());
-        stream.WriteByte((byte) 48);
+        stream.WriteByte(48);
         WireCodec.WriteUInt32(stream, instance.VendorId());
         if (instance.Name() != null)
         {
-          stream.WriteByte((byte) 58);
+          stream.WriteByte(58);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Name()));
         }
         if (instance.Description() != null)
         {
-          stream.WriteByte((byte) 66);
+          stream.WriteByte(66);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Description()));
         }
         if (instance.Address() != null)
         {
-          stream.WriteByte((byte) 74);
+          stream.WriteByte(74);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Address()));
         }
         if (instance.Region() != null)
         {
-          stream.WriteByte((byte) 82);
+          stream.WriteByte(82);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Region()));
         }
-        stream.WriteByte((byte) 88);
+        stream.WriteByte(88);
         WireCodec.WriteUInt32(stream, instance.Channel());
-        stream.WriteByte((byte) 96);
+        stream.WriteByte(96);
         WireCodec.WriteUInt32(stream, instance.Revision());
-        stream.WriteByte((byte) 104);
+        stream.WriteByte(104);
         WireCodec.WriteUInt32(stream, instance.Capacity());
         // The Scale double goes out as 8 raw bytes through BinaryWriter, which writes
         // little-endian. This is what reader.ReadDouble expects on the read side.
-        stream.WriteByte((byte) 113);
+        stream.WriteByte(113);
         writer.Write(instance.Scale());
         if (instance.Codename() != null)
         {
-          stream.WriteByte((byte) 122);
+          stream.WriteByte(122);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Codename()));
         }
         // Two-byte key. 128,1 is the varint for 128, which is 16 × 8 + 0: field 16 with wire type
         // 0. Field numbers from 16 up no longer fit in one key byte, because 16 × 8 = 128 already
         // sets the continuation bit.
-        stream.Write(new byte[2]{ (byte) 128, (byte) 1 }, 0, 2);
+        stream.Write(new byte[2]{ 128, 1 }, 0, 2);
         // Written as the numeric enum value, so renumbering DeviceKind changes stored data.
         WireCodec.WriteUInt64(stream, (ulong) instance.Kind());
         // 136,1 is the varint for 136 = 17 × 8 + 0: field 17 as a varint. It is matched by case
         // 17U on read.
-        stream.Write(new byte[2]{ (byte) 136, (byte) 1 }, 0, 2);
+        stream.Write(new byte[2]{ 136, 1 }, 0, 2);
         // A bool entry, read back with WireCodec.ReadBool under case 17U.
         WireCodec.WriteBool(stream, instance.Enabled());
         // 144,1 is the varint for 144 = 18 × 8 + 0: field 18 as a varint. It is matched by case
         // 18U on read.
-        stream.Write(new byte[2]{ (byte) 144, (byte) 1 }, 0, 2);
+        stream.Write(new byte[2]{ 144, 1 }, 0, 2);
         WireCodec.WriteUInt32(stream, instance.Generation());
         if (instance.Owner() != null)
         {
           // 154,1 is the varint for 154 = 19 × 8 + 2: field 19 as a length-prefixed string. It is
           // matched by case 19U, which requires WireType.B.
-          stream.Write(new byte[2]{ (byte) 154, (byte) 1 }, 0, 2);
+          stream.Write(new byte[2]{ 154, 1 }, 0, 2);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Owner()));
         }
         if (instance.Signature() != null)
         {
           // 162,1 is the varint for 162 = 20 × 8 + 2: field 20 as a length-prefixed string.
-          stream.Write(new byte[2]{ (byte) 162, (byte) 1 }, 0, 2);
+          stream.Write(new byte[2]{ 162, 1 }, 0, 2);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Signature()));
         }
         if (instance.Token() != null)
         {
           // 170,1 is the varint for 170 = 21 × 8 + 2: field 21 as a length-prefixed string.
-          stream.Write(new byte[2]{ (byte) 170, (byte) 1 }, 0, 2);
+          stream.Write(new byte[2]{ 170, 1 }, 0, 2);
           WireCodec.WriteBytes(stream, Encoding.UTF8.GetBytes(instance.Token()));
         }
         // 176,1 is the varint for 176 = 22 × 8 + 0: field 22 as a varint. It is always written,
         // even when Flags is 0.
-        stream.Write(new byte[2]{ (byte) 176, (byte) 1 }, 0, 2);
+        stream.Write(new byte[2]{ 176, 1 }, 0, 2);
         WireCodec.WriteUInt32(stream, instance.Flags());
       }
 
