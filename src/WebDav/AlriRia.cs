@@ -394,8 +394,7 @@ namespace WebDav
         public static async Task<long> HeadFile(LocalFile file, string dirTo, bool sethash = true)
         {
             string MD5 = await StreamHelpers.GetMD5(file.FullPath);
-            long res = await BWebDav.HeadFile(file.Name, dirTo, MD5, file.Size, sethash, true);
-            return res;
+            return await BWebDav.HeadFile(file.Name, dirTo, MD5, file.Size, sethash, true);
         }
 
         /// <summary>

@@ -30,8 +30,7 @@ namespace Yandex.Disk.WP.AlriRia
                         if (response != null && response.IsSuccessStatusCode)
                         {
                             // Only the ETag is used; the index body is discarded.
-                            var indexEtag = response.Headers["Etag"];
-                            return indexEtag;
+                            return response.Headers["Etag"];
                         }
                     }
                 }
@@ -83,8 +82,7 @@ namespace Yandex.Disk.WP.AlriRia
                                 // built, paired with the tag of the same response.
                                 IBuffer buffer = await response.Content.ReadAsBufferAsync();
                                 var indexEtag = response.Headers["Etag"];
-                                var indexData = new IndexResult(buffer, indexEtag);
-                                return indexData;
+                                return new IndexResult(buffer, indexEtag);
                             }
                         }
                     }

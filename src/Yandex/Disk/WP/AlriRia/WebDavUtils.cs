@@ -56,8 +56,7 @@ namespace Yandex.Disk.WP.AlriRia
                             // deserialization throw rather than expand entities.
                             var reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit });
                             var root = (Root)xmlSerializer.Deserialize(reader);
-                            var itemlist = root.CreateGroupedOCFromGroupPropfind();
-                            return itemlist;
+                            return root.CreateGroupedOCFromGroupPropfind();
                         }
                     else
                         return null;
@@ -132,8 +131,7 @@ namespace Yandex.Disk.WP.AlriRia
                             var xmlSerializer = new XmlSerializer(typeof(Root));
                             var reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit });
                             var root = (Root)xmlSerializer.Deserialize(reader);
-                            var file = root.CreateFile(parent);
-                            return file;
+                            return root.CreateFile(parent);
                         }
                     }
                     else

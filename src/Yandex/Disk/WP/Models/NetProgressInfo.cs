@@ -191,8 +191,7 @@ namespace Yandex.Disk.WP.Models
         {
             get
             {
-                string result = string.Format("{0} {1}%", commandText, percents); ;
-                return result;
+                return string.Format("{0} {1}%", commandText, percents);
             }
         }
 

@@ -17,8 +17,7 @@ namespace Yandex.Disk.WP.Models
             var ls = await _dbAsync.Table<NetFile>()
                 .Where(e => e.Status == OfflineStatus.Synced && e.Path.Equals(folderPath)).ToListAsync();
      
-            var paths = ls.Select(e => e.FullPath).ToList();
-            return paths;
+            return ls.Select(e => e.FullPath).ToList();
         }
 
 

@@ -45,13 +45,11 @@ namespace Yandex.Disk.WP.Models
             // быстрая проверка, что файл есть. т.к. сорка уже одна из первых запросов, то это приемлемо
             if (await Exists(item))
             {
-                var res = await _dbAsync.UpdateAsync(item);
-                return res;
+                return await _dbAsync.UpdateAsync(item);
             }
             else
             {
-                var res = await _dbAsync.InsertAsync(item);
-                return res;
+                return await _dbAsync.InsertAsync(item);
             }
         }
 

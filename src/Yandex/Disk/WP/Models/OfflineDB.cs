@@ -304,8 +304,7 @@ namespace Yandex.Disk.WP.Models
         public static async Task<IEnumerable<NetFile>> GetItemsForDownload()
         {
             // Files queued, downloading or waiting for a download again.
-            var items = await _dbAsync.Table<NetFile>().Where(x => x.IsDirectory == false && (x.Status == OfflineStatus.Pending || x.Status == OfflineStatus.Syncing || x.Status == OfflineStatus.Waiting || x.Status == OfflineStatus.ForceDownload)).ToArrayAsync();
-            return items;
+            return await _dbAsync.Table<NetFile>().Where(x => x.IsDirectory == false && (x.Status == OfflineStatus.Pending || x.Status == OfflineStatus.Syncing || x.Status == OfflineStatus.Waiting || x.Status == OfflineStatus.ForceDownload)).ToArrayAsync();
         }
 
         public static Task<NetFile> GetItem(Guid guid)

@@ -108,8 +108,7 @@ namespace Yandex.Disk.WP.Storage
         {
             var parent = await StorageFolder.GetFolderFromPathAsync(PathHelpers.GetParentPath(fullPath, "\\"));
             // ReplaceExisting truncates any file already at this path.
-            StorageFile file = await parent.CreateFileAsync(PathHelpers.GetName(fullPath, "\\"), CreationCollisionOption.ReplaceExisting);
-            return file;
+            return await parent.CreateFileAsync(PathHelpers.GetName(fullPath, "\\"), CreationCollisionOption.ReplaceExisting);
         }
 
         public static async Task CreateFolderIfNotExists(string path)
@@ -430,8 +429,7 @@ namespace Yandex.Disk.WP.Storage
             try
             {
                 var file = await StorageFile.GetFileFromPathAsync(path);
-                var stream = await file.OpenAsync(access);
-                return stream;
+                return await file.OpenAsync(access);
             }
             catch (FileNotFoundException)
             {
@@ -592,8 +590,7 @@ namespace Yandex.Disk.WP.Storage
         public static async Task<IReadOnlyList<StorageFolder>> GetFolders(string fullPath)
         {
             var folder = await StorageFolder.GetFolderFromPathAsync(fullPath);
-            var folders = await folder.GetFoldersAsync();
-            return folders;
+            return await folder.GetFoldersAsync();
 
         }
         
@@ -607,8 +604,7 @@ namespace Yandex.Disk.WP.Storage
         {
             // Asks the file system for free space on the volume that holds this folder, in bytes.
             var props =  await folder.Properties.RetrievePropertiesAsync(new string[] { "System.FreeSpace" });
-            var size = (ulong) props["System.FreeSpace"];
-            return size;
+            return (ulong) props["System.FreeSpace"];
         }
 
         public static string SimplifyLocalPath(string fullPath)

@@ -27,8 +27,7 @@ namespace Yandex.Disk.WP.Utils
             var md5 = new MD5CryptoServiceProvider();
             md5.ComputeHash(stream);
             // Hex digits in lower case without separators, e.g. bytes 0A FF become "0aff".
-            var val = BitConverter.ToString(md5.Hash).Replace("-", "").ToLower();
-            return val;
+            return BitConverter.ToString(md5.Hash).Replace("-", "").ToLower();
         }
 
         public static async Task<string> GetMD5(string fullPath)
@@ -71,8 +70,7 @@ namespace Yandex.Disk.WP.Utils
             }
             // GetValueAndReset leaves the hash object empty, so it cannot be reused to extend this
             // digest.
-            var val = CryptographicBuffer.EncodeToHexString(hash.GetValueAndReset());
-            return val;
+            return CryptographicBuffer.EncodeToHexString(hash.GetValueAndReset());
         }
         /// <summary>
         /// Copies from the current position of fromStream; the caller owns and disposes it.
