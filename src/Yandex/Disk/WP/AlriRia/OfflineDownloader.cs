@@ -487,7 +487,7 @@ namespace Yandex.Disk.WP.AlriRia
 
         /// <summary>
         /// False when the folder's files do not fit in the free space. A finished folder is also
-        /// marked as Got, and the shared batch token cancelled.
+        /// marked as Synced, and the shared batch token cancelled.
         /// </summary>
         private static async Task<bool> CanDownload(IndexFolder indexFolder, NetFile dbfolder)
         {
@@ -504,7 +504,7 @@ namespace Yandex.Disk.WP.AlriRia
 
                 if (isFinished)
                 {
-                    // A finished folder is marked Got only when no other item is still syncing.
+                    // A finished folder is marked Synced only when no other item is still syncing.
                     if (!list.Any(f => dbfolder.IsOffline && !f.FullPath.Equals(dbfolder.FullPath) && f.Status == OfflineStatus.Syncing))
                     {
                         dbfolder.Status = OfflineStatus.Synced;

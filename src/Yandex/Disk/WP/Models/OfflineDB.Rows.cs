@@ -125,8 +125,7 @@ namespace Yandex.Disk.WP.Models
 	//**********************************************************
 
     /// <summary>
-    /// True only when a row exists for the path and its status is DeletedLocal or
-    /// DeletedLocalSynced.
+    /// True only when a row exists for the path and its status is Deleting.
     /// </summary>
     public static async Task<bool> IsDeleting(string fullPath)
     {

@@ -130,7 +130,7 @@ namespace Yandex.Disk.WP.Storage
             {
                 await OfflineDB.Delete(item);
                 // When no stored local path is known, a partial or complete file is looked for at
-                // the path derived from the network path, but only for Offline or InProgress
+                // the path derived from the network path, but only for Synced or Syncing
                 // status.
                 if (!string.IsNullOrEmpty(item.OfflineFullPath))
                 {
